@@ -6,8 +6,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Collections;
-using Ixmeno.Model;
-using Ixmeno.Math;
 
 public static class StringTools
 {

@@ -12,7 +12,6 @@ using Ixmeno.Gui.Quick.WidgetModifiers;
 using Ixmeno.Input;
 using Ixmeno.IO;
 using Ixmeno.Logging;
-using Ixmeno.Modding;
 using Ixmeno.Pooling;
 using Ixmeno.Timing;
 using Microsoft.Scripting;

@@ -13,7 +13,6 @@ using Ixmeno.Serialization.Base;
 using Ixmeno.Serialization.Binary;
 using Ixmeno.Serialization.ObjectBits;
 using Ixmeno.Serialization.ObjectText;
-using Ixmeno.Serialization.ObjectText.ODP;
 using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.CompilerServices;

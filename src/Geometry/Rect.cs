@@ -2,7 +2,6 @@ using Ixmeno.Developer.Editing;
 using Ixmeno.Gui;
 using Ixmeno.Gui.Quick;
 using Ixmeno.Gui.Quick.WidgetModifiers;
-using Ixmeno.Mathematics;
 using Ixmeno.ObjectText;
 using Ixmeno.Serialization;
 using System;

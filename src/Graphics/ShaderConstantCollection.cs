@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Ixmeno.Collections;
-using Ixmeno.Exceptions;
 using Ixmeno.Geometry;
 
 namespace Ixmeno.Graphics

@@ -2,7 +2,6 @@ using Ixmeno.Geometry;
 using Ixmeno.Graphics;
 using Ixmeno.Gui.Components;
 using Ixmeno.Gui.Components.Audio;
-using Ixmeno.Gui.Components.Droppers;
 using Ixmeno.Gui.Components.Focus;
 using Ixmeno.Gui.Components.Hierarchy;
 using Ixmeno.Gui.Components.Menus;

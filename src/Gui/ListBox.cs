@@ -1,7 +1,5 @@
 using Ixmeno.Gui.Components.AutoSizing;
-using Ixmeno.Gui.Components.Borders;
 using Ixmeno.Gui.Components.Children;
-using Ixmeno.Gui.Components.Scrolling;
 using Ixmeno.Gui.Components.Selection;
 using Ixmeno.Serialization;
 using System.Linq;

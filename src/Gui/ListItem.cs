@@ -9,7 +9,6 @@ using System;
 using H = Ixmeno;
 using Ixmeno.Geometry;
 using Ixmeno.Gui.Components.Selection;
-using Ixmeno.Gui.Components.Borders;
 using Ixmeno.Gui.Components.Text;
 
 namespace Ixmeno.Gui;

@@ -1,9 +1,7 @@
-using Ixmeno.AssetManagement;
 using Ixmeno.Graphics;
 using Ixmeno.Gui.Components.Scene;
 using Ixmeno.Scene2D;
 using Ixmeno.Serialization;
-using Ixmeno.Serialization.Xml;
 using Ixmeno.Utilities;
 using System;
 

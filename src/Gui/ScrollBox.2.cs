@@ -1,18 +1,15 @@
 using System;
 using Ixmeno.Geometry;
 using Ixmeno.Serialization;
-using Ixmeno.Resources;
 using Ixmeno.Graphics;
 using Ixmeno.Gui.Components;
 using Ixmeno.Gui.Components.Children;
-using Ixmeno.Gui.Components.Drawing;
 using Ixmeno.Gui.Components.Graphics;
 using Ixmeno.Gui.Components.Hierarchy;
 using Ixmeno.Gui.Components.ScrollBars;
 using Ixmeno.Gui.Components.AutoSizing;
 using Ixmeno.Gui.Components.Input;
 using Ixmeno.Gui.Components.Masking;
-using Ixmeno.Gui.Components.Processing;
 using Ixmeno.Gui.Components.Values;
 using Ixmeno.Gui.Components.Toggles;
 

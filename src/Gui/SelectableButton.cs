@@ -2,21 +2,17 @@ using System;
 using Ixmeno.Geometry;
 using Ixmeno.Graphics;
 using Ixmeno.Graphics.Text;
-using Ixmeno.Resources;
 using Ixmeno.Serialization;
 using Ixmeno.Gui.Components;
 using Ixmeno.Gui.Components.AutoSizing;
 using Ixmeno.Gui.Components.Children;
-using Ixmeno.Gui.Components.Drawing;
 using Ixmeno.Gui.Components.Graphics;
 using Ixmeno.Gui.Components.Hierarchy;
 using Ixmeno.Gui.Components.Input;
-using Ixmeno.Gui.Components.Processing;
 using Ixmeno.Gui.Components.Values;
 using Ixmeno.Gui.Components.Text;
 using Ixmeno.Gui.Components.Audio;
 using Ixmeno.Gui.Components.Selection;
-using Ixmeno.Gui.Components.Extensions;
 
 namespace Ixmeno.Gui
 {

@@ -4,12 +4,10 @@ using Ixmeno.Serialization;
 using Ixmeno.Gui.Components;
 using Ixmeno.Gui.Components.AutoSizing;
 using Ixmeno.Gui.Components.Children;
-using Ixmeno.Gui.Components.Drawing;
 using Ixmeno.Gui.Components.Graphics;
 using Ixmeno.Gui.Components.Hierarchy;
 using Ixmeno.Gui.Components.Input;
 using Ixmeno.Gui.Components.Masking;
-using Ixmeno.Resources;
 
 namespace Ixmeno.Gui
 {

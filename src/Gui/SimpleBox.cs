@@ -3,7 +3,6 @@ using Ixmeno.Serialization;
 using Ixmeno.Gui.Components;
 using Ixmeno.Gui.Components.AutoSizing;
 using Ixmeno.Gui.Components.Children;
-using Ixmeno.Gui.Components.Drawing;
 using Ixmeno.Gui.Components.Graphics;
 using Ixmeno.Gui.Components.Hierarchy;
 using Ixmeno.Gui.Components.Input;

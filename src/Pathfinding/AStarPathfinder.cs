@@ -1,8 +1,6 @@
 using Ixmeno.Collections;
-using Ixmeno.Exceptions;
 using Ixmeno.Geometry;
 using Ixmeno.Pooling;
-using Ixmeno.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

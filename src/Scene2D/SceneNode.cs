@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using Ixmeno.Collections;
 using Ixmeno.Developer.Editing;
 using Ixmeno.Geometry;
-using Ixmeno.Mathematics;
 using Ixmeno.Performance;
 
 namespace Ixmeno.Scene2D;

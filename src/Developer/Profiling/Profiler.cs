@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-using Ixmeno.Math;
 
 namespace Ixmeno.Developer.Profiling
 {

@@ -4,7 +4,6 @@ using Ixmeno.Gui.Components.Hierarchy;
 using Ixmeno.Gui.Quick.WidgetModifiers;
 using Ixmeno.Gui.Quick.WidgetTypes;
 using Ixmeno.Gui.Quick.WidgetTypes.Parents;
-using Ixmeno.RunTime.Code.Objects.Values;
 
 namespace Ixmeno.Gui.Quick;
 

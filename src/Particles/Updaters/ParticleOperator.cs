@@ -1,6 +1,5 @@
 using System;
 using Ixmeno.Developer.Editing;
-using Ixmeno.Mathematics;
 using Ixmeno.Random;
 using Ixmeno.Serialization;
 

@@ -1,6 +1,5 @@
 using Ixmeno.Developer.Editing;
 using Ixmeno.Geometry;
-using Ixmeno.Geometry.Transform;
 using Ixmeno.Particles;
 using Ixmeno.Particles.Updaters;
 using Ixmeno.Serialization;

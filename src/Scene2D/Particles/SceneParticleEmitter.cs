@@ -1,11 +1,8 @@
-using Ixmeno.AssetManagement;
 using Ixmeno.Developer.Editing;
 using Ixmeno.Geometry;
-using Ixmeno.Math;
 using Ixmeno.Particles;
 using Ixmeno.Serialization;
 using Ixmeno.Timing;
-using Ixmeno.Utility;
 using System;
 using System.Numerics;
 

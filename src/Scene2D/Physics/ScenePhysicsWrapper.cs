@@ -1,13 +1,8 @@
-using Ixmeno.CppInterface.TileMap;
 using Ixmeno.Developer.Editing;
 using Ixmeno.Geometry;
-using Ixmeno.Geometry.Transform;
-using Ixmeno.Math;
 using Ixmeno.Performance;
 using Ixmeno.Physics2D.Dynamics;
-using Ixmeno.Physics2D.Settings;
 using Ixmeno.Serialization;
-using Ixmeno.Utility;
 using System;
 using System.Collections.Generic;
 

@@ -1,12 +1,9 @@
-using Ixmeno.Math;
 using Ixmeno.Numerics;
 using Ixmeno.ObjectBits;
-using Ixmeno.ObjectStructure;
 using Ixmeno.ObjectText;
 using Ixmeno.Serialization;
 using Ixmeno.Serialization.Binary;
 using Ixmeno.Serialization.ObjectBits;
-using Ixmeno.Serialization.ObjectStructure;
 using Ixmeno.Serialization.ObjectText;
 using System;
 using System.Globalization;

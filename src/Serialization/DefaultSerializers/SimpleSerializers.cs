@@ -1,10 +1,6 @@
-using Ixmeno.ClassInstantiation;
-using Ixmeno.Error;
 using Ixmeno.Input;
 using Ixmeno.ObjectBits;
 using Ixmeno.ObjectText;
-using Ixmeno.Resource;
-using Ixmeno.Security;
 using Ixmeno.Serialization.Base;
 using Ixmeno.Serialization.Binary;
 using Ixmeno.Serialization.ObjectBits;

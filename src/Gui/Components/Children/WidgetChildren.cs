@@ -9,7 +9,6 @@ using Ixmeno.Geometry;
 using Ixmeno.Graphics.RenderTrees;
 using Ixmeno.Gui.Components.AutoSizing;
 using Ixmeno.Gui.Components.DataBinding;
-using Ixmeno.Gui.Components.FormElements;
 using Ixmeno.Gui.Components.Hierarchy;
 using Ixmeno.Gui.Components.Rects;
 using Ixmeno.Gui.Components.Status;
