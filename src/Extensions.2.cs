@@ -362,6 +362,48 @@ namespace Ixmeno
 			return Read(reader.BaseStream, ptr, bytes);
 		}
 
+		/// <summary>
+		/// Writes the given number of bytes from the pointer to the stream, copying them through the
+		/// per-thread buffer one chunk at a time.
+		/// </summary>
+		public static unsafe void Write(this Stream stream, byte* ptr, int bytes)
+		{
+			if (stream == null) { throw new ArgumentNullException(nameof(stream)); }
+			byte[] buf = s_buf.Value!;
+			while (bytes > 0)
+			{
+				int chunk = Math.Min(bytes, buf.Length);
+				new ReadOnlySpan<byte>(ptr, chunk).CopyTo(buf);
+				stream.Write(buf, 0, chunk);
+				ptr += chunk;
+				bytes -= chunk;
+			}
+		}
+
+		/// <summary>
+		/// Reads up to the given number of bytes from the stream to the pointer, through the
+		/// per-thread buffer, and returns the count read; it is less only at the end of the stream.
+		/// </summary>
+		public static unsafe int Read(this Stream stream, byte* ptr, int bytes)
+		{
+			if (stream == null) { throw new ArgumentNullException(nameof(stream)); }
+			byte[] buf = s_buf.Value!;
+			int total = 0;
+			while (bytes > 0)
+			{
+				int read = stream.Read(buf, 0, Math.Min(bytes, buf.Length));
+				if (read == 0)
+				{
+					break;
+				}
+				new ReadOnlySpan<byte>(buf, 0, read).CopyTo(new Span<byte>(ptr, read));
+				ptr += read;
+				bytes -= read;
+				total += read;
+			}
+			return total;
+		}
+
 		#endregion
 
 		#endregion

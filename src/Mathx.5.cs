@@ -472,6 +472,36 @@ namespace Ixmeno
         }
 
         /// <summary>
+        /// Rounds toward negative infinity: -2.3 gives -3.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static double Floor(double value)
+        {
+            return Math.Floor(value);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static float Floor(float value)
+        {
+            return MathF.Floor(value);
+        }
+
+        /// <summary>
+        /// Rounds toward positive infinity: -2.7 gives -2.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static double Ceiling(double value)
+        {
+            return Math.Ceiling(value);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static float Ceiling(float value)
+        {
+            return MathF.Ceiling(value);
+        }
+
+        /// <summary>
         /// The quotient is rounded to the nearest integer, not truncated, so the result can be
         /// negative where % would be positive. For example, 5 rem 3: 5 / 3 rounds to 2, and 5 - 6 =
         /// -1.

@@ -127,7 +127,7 @@ public static partial class Mathx {
     /// <param name="value2">The second of two numbers to compare.</param>
     /// <returns>Parameter <paramref name="value1" /> or <paramref name="value2" />, whichever is larger.</returns>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static float Max(float value1, float value2) {
+    public static float Max(this float value1, float value2) {
         // Same NaN and signed-zero rules as the double overload.
         return Math.Max(value1, value2);
     }
@@ -161,7 +161,7 @@ public static partial class Mathx {
     /// <param name="value2">The second of two numbers to compare.</param>
     /// <returns>Parameter <paramref name="value1" /> or <paramref name="value2" />, whichever is larger.</returns>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static int Max(int value1, int value2) {
+    public static int Max(this int value1, int value2) {
         return Math.Max(value1, value2);
     }
 
@@ -322,7 +322,7 @@ public static partial class Mathx {
     /// <param name="value2">The second of two numbers to compare.</param>
     /// <returns>Parameter <paramref name="value1" /> or <paramref name="value2" />, whichever is smaller.</returns>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static float Min(float value1, float value2) {
+    public static float Min(this float value1, float value2) {
         return Math.Min(value1, value2);
     }
 
@@ -355,7 +355,7 @@ public static partial class Mathx {
     /// <param name="value2">The second of two numbers to compare.</param>
     /// <returns>Parameter <paramref name="value1" /> or <paramref name="value2" />, whichever is smaller.</returns>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static int Min(int value1, int value2) {
+    public static int Min(this int value1, int value2) {
         return Math.Min(value1, value2);
     }
 

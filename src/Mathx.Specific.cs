@@ -407,4 +407,107 @@ public static partial class Mathx {
         // The constant is 2^-100, which undoes the +100 added when twoToK was built.
         return y * twoToK * 7.888609052e-31f;
     }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static double Pow(double x, double y) {
+        return Math.Pow(x, y);
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static float Pow(float x, float y) {
+        return MathF.Pow(x, y);
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static double Cos(double radians) {
+        return Math.Cos(radians);
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static float Cos(float radians) {
+        return MathF.Cos(radians);
+    }
+
+    /// <summary>
+    ///   Returns the sine and the cosine of an angle in one call. Note the order: sine first.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static void SinCos(float radians, out float sin, out float cos) {
+        (sin, cos) = MathF.SinCos(radians);
+    }
+
+    /// <summary>
+    ///   Returns the largest float that compares less than value: 360 gives 359.99997.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static float BitDecrement(float value) {
+        return MathF.BitDecrement(value);
+    }
+
+    // fdlibm reads and writes a double as two 32-bit words: the high word holds the sign, the
+    // exponent and the top 20 mantissa bits, the low word the remaining 32 mantissa bits.
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private static void __extractWords(out int hi, out int lo, ref double value) {
+        long bits = DoubleToInt64Bits(value);
+        hi = (int)(bits >> 32);
+        lo = (int)bits;
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private static int __getHighWord(ref double value) {
+        return (int)(DoubleToInt64Bits(value) >> 32);
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private static int __getLowWord(ref double value) {
+        return (int)DoubleToInt64Bits(value);
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private static void __setHighWord(ref double value, int hi) {
+        value = __insertWords(hi, __getLowWord(ref value));
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private static void __setLowWord(ref double value, int lo) {
+        value = __insertWords(__getHighWord(ref value), lo);
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private static double __insertWords(int hi, int lo) {
+        return Int64BitsToDouble(((long)hi << 32) | (uint)lo);
+    }
+
+    /// <summary>
+    ///   fdlibm k_log.h: for f = x - 1 with x reduced to [sqrt(2)/2, sqrt(2)], returns
+    ///   log(1 + f) - f + f*f/2 through s = f/(2+f) and a degree-14 polynomial in s. The callers
+    ///   add the -f*f/2 and f parts themselves, split for extra precision.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private static double __k_log1p(double f) {
+        double s = f / (2.0 + f);
+        double z = s * s;
+        double w = z * z;
+        double t1 = w * (3.999999999940941908e-01 + w * (2.222219843214978396e-01 + w * 1.531383769920937332e-01));
+        double t2 = z * (6.666666666666735130e-01 + w * (2.857142874366239149e-01 + w * (1.818357216161805012e-01 + w * 1.479819860511658591e-01)));
+        double R = t2 + t1;
+        double hfsq = 0.5 * f * f;
+        return s * (hfsq + R);
+    }
+
+    /// <summary>
+    ///   fdlibm k_logf.h: the float form of <see cref="__k_log1p" />, with a shorter polynomial.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private static float __k_log1pf(float f) {
+        float s = f / (2.0f + f);
+        float z = s * s;
+        float w = z * z;
+        float t1 = w * (0.400009722f + w * 0.242790788f);
+        float t2 = z * (0.666666627f + w * 0.284987867f);
+        float R = t2 + t1;
+        float hfsq = 0.5f * f * f;
+        return s * (hfsq + R);
+    }
 }

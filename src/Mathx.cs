@@ -36,6 +36,11 @@ public static partial class Mathx {
     public const float TwoPIf = (float)(TwoPI);
 
     /// <summary>
+    ///   A full turn in radians, the same value as <see cref="TwoPIf" />.
+    /// </summary>
+    public const float Tau = TwoPIf;
+
+    /// <summary>
     ///   Represents half the ratio of the circumference of a circle to its diameter, specified as a <see cref="double" />.
     /// </summary>
     public const double HalfPI = 1.5707963267948966;

@@ -115,6 +115,14 @@ public class UntilValueTaskQueue<TValue> where TValue : IAdditionOperators<TValu
     }
 
     /// <summary>
+    /// Completes once Value has grown by delta from what it is now.
+    /// </summary>
+    public Task UntilDelta(TValue delta)
+    {
+        return UntilValue(Value + delta);
+    }
+
+    /// <summary>
     /// Cancels all the tasks that haven't been completed yet.
     /// </summary>
     public void CancelAll()

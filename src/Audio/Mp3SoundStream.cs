@@ -56,7 +56,7 @@ namespace Ixmeno.Audio
             _stream = stream ?? throw new ArgumentNullException(nameof(stream));
             _closeStreamOnDispose = closeStreamOnDispose;
             // Whether the caller's stream is closed is decided here by _closeStreamOnDispose.
-            // Frames are decoded through NAudio's ACM decompressor.
+            // Frames are decoded through the managed NLayer decompressor.
             _reader = new Mp3FileReaderBase(stream, CreateAcmFrameDecompressor);
         }
 
@@ -94,8 +94,8 @@ namespace Ixmeno.Audio
         /// Creates the decompressor structure
         /// </summary>
         /// <param name="mp3Format">Mp3 WAV Format</param>
-        /// <returns>An ACM Mp3 frame decompressor</returns>
+        /// <returns>An NLayer Mp3 frame decompressor, which works on every platform</returns>
         private static IMp3FrameDecompressor CreateAcmFrameDecompressor(WaveFormat mp3Format) =>
-            new AcmMp3FrameDecompressor(mp3Format);
+            new NLayerMp3FrameDecompressor(mp3Format);
     }
 }

@@ -140,7 +140,7 @@ namespace Ixmeno.Audio
 						// Effects are only read from group nodes; a plain field node cannot hold
 						// the named settings.
 						if (source is not OTGroupNode group)
-								throw new DeserializeException($"Unable to read Material from non-Group node at path '{source.PathWithFile}'.");
+								throw new DeserializeException($"Unable to read SoundEffect from non-Group node at path '{source.PathWithFile}'.");
 
 						// "RandomSounds" takes precedence when both keys are present; if neither
 						// is present, Sounds keeps its current value.

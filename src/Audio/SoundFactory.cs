@@ -232,9 +232,9 @@ namespace Ixmeno.Audio
 
 						if (node is OTFieldNode)
 						{
-								// A plain field node holds only a path, so it is kept only when no
-								// streaming mode needs writing.
-								if (sound is null || sound.CreateParams.StreamingMode is StreamingMode.Off)
+								// A plain field node holds only a path, so it is kept only when the
+								// streaming mode is Auto, which is what Read takes for a missing one.
+								if (sound is null || sound.CreateParams.StreamingMode is StreamingMode.Auto)
 								{
 										s.Write(node, (FilePath)filePath);
 										return;
@@ -250,9 +250,9 @@ namespace Ixmeno.Audio
 
 						if (sound is not null)
 						{
-								// StreamingMode is written only when not Off, or to overwrite an
+								// StreamingMode is written only when not Auto, or to overwrite an
 								// entry that is already there.
-								if (sound.CreateParams.StreamingMode is not StreamingMode.Off
+								if (sound.CreateParams.StreamingMode is not StreamingMode.Auto
 									|| group.Contains("StreamingMode"))
 										s.WriteToPath(group, "StreamingMode", sound.CreateParams.StreamingMode);
 						}

@@ -389,7 +389,7 @@ public class DeveloperTools : GuiRoot
             {
                 var a1 = i * (MathF.PI * 2 / sides);
                 var a2 = (i + 1) * (MathF.PI * 2 / sides);
-                App.Graphics.Draw(new Seg(circle.Origin + new Vector2(MathF.Cos(a1), MathF.Sin(a1)) * circle.Radius, circle.Origin + new Vector2(MathF.Cos(a2), MathF.Sin(a2)) * circle.Radius, color));
+                App.Graphics.Draw(new Seg(circle.Center + new Vector2(MathF.Cos(a1), MathF.Sin(a1)) * circle.Radius, circle.Center + new Vector2(MathF.Cos(a2), MathF.Sin(a2)) * circle.Radius, color));
             }
         }));
     }
@@ -416,7 +416,7 @@ public class DeveloperTools : GuiRoot
             {
                 var a1 = i * (MathF.PI * 2 / sides);
                 var a2 = (i + 1) * (MathF.PI * 2 / sides);
-                App.Graphics.Draw(new Tri(circle.Origin, circle.Origin + new Vector2(MathF.Cos(a1), MathF.Sin(a1)) * circle.Radius, circle.Origin + new Vector2(MathF.Cos(a2), MathF.Sin(a2)) * circle.Radius, color, color, color));
+                App.Graphics.Draw(new Tri(circle.Center, circle.Center + new Vector2(MathF.Cos(a1), MathF.Sin(a1)) * circle.Radius, circle.Center + new Vector2(MathF.Cos(a2), MathF.Sin(a2)) * circle.Radius, color, color, color));
             }
         }));
     }

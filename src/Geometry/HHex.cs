@@ -145,6 +145,20 @@ public unsafe struct HHex : IEquatable<HHex>, IComparable, IComparable<HHex>, IE
 	readonly public bool IsNeighborOf(in HHex hc) => DistanceTo(in hc) == 1;
 
 	/// <summary>
+	/// Gets the neighbouring cube in a single direction, one of the E to SE offsets below.
+	/// </summary>
+	readonly public HHex GetAtDirection(HHexDirection direction) => direction switch
+	{
+		HHexDirection.E => this + E,
+		HHexDirection.NE => this + NE,
+		HHexDirection.NW => this + NW,
+		HHexDirection.W => this + W,
+		HHexDirection.SW => this + SW,
+		HHexDirection.SE => this + SE,
+		_ => throw new ArgumentOutOfRangeException(nameof(direction), direction, "A single direction is required."),
+	};
+
+	/// <summary>
 	/// Gets a sequence of cubes around this cube, in all specified directions.
 	/// </summary>
 	readonly public IEnumerable<HHex> GetNeighbors(HHexDirection neighbors = HHexDirection.All)
@@ -240,8 +254,8 @@ public unsafe struct HHex : IEquatable<HHex>, IComparable, IComparable<HHex>, IE
 		{
 			// Q and R are interpolated as floats and rounded back with RoundFromFloats.
 			// Intermediate points can fall between cells, and rounding picks one cell per step.
-			float q = Mathf.LinearInterpolate(q0, q1, invDistance * i);
-			float r = Mathf.LinearInterpolate(r0, r1, invDistance * i);
+			float q = Mathx.Lerp(q0, q1, invDistance * i);
+			float r = Mathx.Lerp(r0, r1, invDistance * i);
 			yield return RoundFromFloats(q, r);
 		}
 	}

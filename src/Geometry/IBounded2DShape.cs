@@ -7,7 +7,7 @@ namespace Ixmeno.Geometry
     /// <summary>
     /// Represents the union of 2D shapes with bounds.
     /// </summary>
-    public interface IBounded2DShape : I2DShape, IShape, IShapeMethods<IBounded2DShape>, IShapeMethods<I2DShape>, IShapeMethods<IShape>, IShapeCardinalMethods, IBounded2D
+    public interface IBounded2DShape : I2DShape, IShape, IShapeMethods<IBounded2DShape>, IShapeMethods<I2DShape>, IShapeMethods<IShape>, IShapeMethods<Rect>, IShapeCardinalMethods, IBounded2D
     {
     }
 }

@@ -183,6 +183,10 @@ public partial struct                                IntVector2 :
             _ => this
         };
 
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public readonly IntVector2 Rotate90Around(in IntVector2 point, int rotations) =>
+        (this - point).Rotate90(rotations) + point;
+
     // This computes v - 2*dot(v, n)*n without any normalisation, so it is only a true mirror when
     // normal is a unit axis vector. For example, (3, -2) with normal (0, 1) has d = -2 and gives
     // (3, 2). A longer normal scales the result: normal (0, 2) turns (3, -2) into (3, 14).
@@ -320,6 +324,19 @@ public partial struct                                IntVector2 :
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static IntVector2 operator -(in IntVector2 v) => new IntVector2(-v.X, -v.Y);
     static IntVector2 IUnaryNegationOperators<IntVector2, IntVector2>.operator -(IntVector2 value) => -value;
+
+    // The generic-math interfaces take their operands by value; these forward to the in-parameter
+    // operators above and below.
+    static bool IEqualityOperators<IntVector2, IntVector2, bool>.operator ==(IntVector2 left, IntVector2 right) => left == right;
+    static bool IEqualityOperators<IntVector2, IntVector2, bool>.operator !=(IntVector2 left, IntVector2 right) => left != right;
+    static IntVector2 IAdditionOperators<IntVector2, IntVector2, IntVector2>.operator +(IntVector2 left, IntVector2 right) => left + right;
+    static IntVector2 ISubtractionOperators<IntVector2, IntVector2, IntVector2>.operator -(IntVector2 left, IntVector2 right) => left - right;
+    static IntVector2 IMultiplyOperators<IntVector2, IntVector2, IntVector2>.operator *(IntVector2 left, IntVector2 right) => left * right;
+    static IntVector2 IDivisionOperators<IntVector2, IntVector2, IntVector2>.operator /(IntVector2 left, IntVector2 right) => left / right;
+    static IntVector2 IModulusOperators<IntVector2, IntVector2, IntVector2>.operator %(IntVector2 left, IntVector2 right) => left % right;
+    static IntVector2 IMultiplyOperators<IntVector2, int, IntVector2>.operator *(IntVector2 left, int right) => left * right;
+    static IntVector2 IDivisionOperators<IntVector2, int, IntVector2>.operator /(IntVector2 left, int right) => left / right;
+    static IntVector2 IModulusOperators<IntVector2, int, IntVector2>.operator %(IntVector2 left, int right) => left % right;
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static IntVector2 operator *(in IntVector2 v1, in IntVector2 v2) => new IntVector2(v1.X * v2.X, v1.Y * v2.Y);

@@ -452,7 +452,7 @@ public static readonly Line Zero = new(Vector2.Zero, Vector2.Zero);
 	}
 	readonly IShape? IShapeMethods<Vector2>.FindIntersection(in Vector2 point)
 	{
-		return IntersectsWith(point) ? point : null;
+		return Contains(point) ? point : null;
 	}
 #endregion
 #region DistanceTo/Squared

@@ -199,7 +199,7 @@ public partial struct IntVector4 :
     /// <param name="xy">The x and y component.</param>
     /// <param name="zw">The z and w component.</param>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public IntVector4(in IntVector3 xy, in IntVector2 zw)
+    public IntVector4(in IntVector2 xy, in IntVector2 zw)
     {
         X = xy.X;
         Y = xy.Y;
@@ -593,6 +593,19 @@ public partial struct IntVector4 :
     /// <param name="value">Vector to negate.</param>
     /// <returns>Resultant vector: {X = -v.X, Y = -v.Y, Z = -v.Z, W = -v.W}</returns>
     static IntVector4 IUnaryNegationOperators<IntVector4, IntVector4>.operator -(IntVector4 value) => -value;
+
+    // The generic-math interfaces take their operands by value; these forward to the in-parameter
+    // operators above and below.
+    static bool IEqualityOperators<IntVector4, IntVector4, bool>.operator ==(IntVector4 left, IntVector4 right) => left == right;
+    static bool IEqualityOperators<IntVector4, IntVector4, bool>.operator !=(IntVector4 left, IntVector4 right) => left != right;
+    static IntVector4 IAdditionOperators<IntVector4, IntVector4, IntVector4>.operator +(IntVector4 left, IntVector4 right) => left + right;
+    static IntVector4 ISubtractionOperators<IntVector4, IntVector4, IntVector4>.operator -(IntVector4 left, IntVector4 right) => left - right;
+    static IntVector4 IMultiplyOperators<IntVector4, IntVector4, IntVector4>.operator *(IntVector4 left, IntVector4 right) => left * right;
+    static IntVector4 IDivisionOperators<IntVector4, IntVector4, IntVector4>.operator /(IntVector4 left, IntVector4 right) => left / right;
+    static IntVector4 IModulusOperators<IntVector4, IntVector4, IntVector4>.operator %(IntVector4 left, IntVector4 right) => left % right;
+    static IntVector4 IMultiplyOperators<IntVector4, int, IntVector4>.operator *(IntVector4 left, int right) => left * right;
+    static IntVector4 IDivisionOperators<IntVector4, int, IntVector4>.operator /(IntVector4 left, int right) => left / right;
+    static IntVector4 IModulusOperators<IntVector4, int, IntVector4>.operator %(IntVector4 left, int right) => left % right;
 
     /// <summary>
     /// Multiplies two vectors.

@@ -211,6 +211,24 @@ public struct VHex : IEquatable<VHex>, IComparable, IComparable<VHex>, IEditable
         return this.DistanceTo(in hc) == 1;
     }
 
+    /// <summary>
+    /// Returns the adjacent <see cref="VHex"/> in a single direction, one of the SE to NE offsets
+    /// above.
+    /// </summary>
+    public readonly VHex GetAtDirection(VHexDirection direction)
+    {
+        return direction switch
+        {
+            VHexDirection.SE => this + SE,
+            VHexDirection.S => this + S,
+            VHexDirection.SW => this + SW,
+            VHexDirection.NW => this + NW,
+            VHexDirection.N => this + N,
+            VHexDirection.NE => this + NE,
+            _ => throw new ArgumentOutOfRangeException(nameof(direction), direction, "A single direction is required."),
+        };
+    }
+
 
     /// <summary>
     /// Returns <see cref="VHex"/>s adjacent to this one, based on which neighbors are set on <paramref name="neighbors"/>.
@@ -328,7 +346,7 @@ public struct VHex : IEquatable<VHex>, IComparable, IComparable<VHex>, IEditable
                 if (i == 0 && !includeStart) continue;
                 if (i == N && !includeEnd) continue;
                 // The division is done in float so that i / N yields fractions instead of 0.
-                yield return RoundFromFloats(NMath.Lerp(start.X, end.X, (float) i / N), NMath.Lerp(start.Y, end.Y, (float) i / N));
+                yield return RoundFromFloats(Mathx.Lerp((float) start.X, (float) end.X, (float) i / N), Mathx.Lerp((float) start.Y, (float) end.Y, (float) i / N));
             }
         }
     }
@@ -376,7 +394,7 @@ public struct VHex : IEquatable<VHex>, IComparable, IComparable<VHex>, IEditable
     {
         // Q and R map to x = 0.75·Q and y = (√3/2)·(Q/2 + R). Example: (2,0) maps to (1.5, 0.866).
         // FromPoint must remain the algebraic inverse of this mapping.
-        return new Vector2(0.75f * (float) this.Q, (float) (NMath.Sqrt3 / 2) * (0.5f * (float) this.Q + (float) this.R));
+        return new Vector2(0.75f * (float) this.Q, (float) (Math.Sqrt(3) / 2) * (0.5f * (float) this.Q + (float) this.R));
     }
 
 
@@ -389,8 +407,8 @@ public struct VHex : IEquatable<VHex>, IComparable, IComparable<VHex>, IEditable
         {
             // Corner angles are 30, 90, …, 330 degrees at unit radius around (Q, R) as floats.
             double angle_deg = 30.0 + 60.0 * i;
-            double angle_rad = NMath.Pi / 180 * angle_deg;
-            yield return new Vector2(x + (float) NMath.Cos(angle_rad), y + (float) NMath.Sin(angle_rad));
+            double angle_rad = Math.PI / 180 * angle_deg;
+            yield return new Vector2(x + (float) Math.Cos(angle_rad), y + (float) Math.Sin(angle_rad));
         }
     }
 
@@ -441,7 +459,7 @@ public struct VHex : IEquatable<VHex>, IComparable, IComparable<VHex>, IEditable
         // These invert ToPoint: Y/√3 - X/3 equals R/2, so doubling it gives R. Results land
         // between tiles and are snapped by RoundFromFloats.
         float q = point.X * (4.0f / 3.0f);
-        float r = (point.Y * (float) (1.0 / NMath.Sqrt3) - point.X / 3.0f) * 2.0f;
+        float r = (point.Y * (float) (1.0 / Math.Sqrt(3)) - point.X / 3.0f) * 2.0f;
         return RoundFromFloats(q, r);
     }
 

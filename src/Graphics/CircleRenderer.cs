@@ -627,7 +627,7 @@ public partial class CircleRenderer : ISprite, IMaterial, IRenderable, IDisposab
     private void RecomputeQuads(GraphicsManager gfx)
     {
         // QuadCount is only the initial capacity. The list is kept and cleared on later rebuilds.
-        _quads ??= new(App.Graphics, QuadCount, PerformanceMode.Dynamic);
+        _quads ??= new(gfx, QuadCount, PerformanceMode.Dynamic);
         _quads.Clear();
         bool hasCustomDashPattern = (_dashes?.Count > 0);
         var dashes = hasCustomDashPattern ? _dashes! : s_defaultDashes;

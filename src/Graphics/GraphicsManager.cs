@@ -1233,7 +1233,7 @@ public abstract class GraphicsManager : IDisposable
 	public RectRef Clipper
 	{
 		get => p_clipper;
-		private set
+		set
 		{
 			// Same value comparison as Viewport, so redundant assignments from push/pop pairs are
 			// filtered out.

@@ -14,6 +14,51 @@ using Ixmeno.ObjectText;
 namespace Ixmeno.Graphics
 {
 	/// <summary>
+	/// A constant declared by a <see cref="Shader"/>: its name, value type and the ID under which
+	/// <see cref="GraphicsManager"/> stores its value.
+	/// </summary>
+	public class ShaderConstant
+	{
+		/// <summary>
+		/// The shader that declares the constant.
+		/// </summary>
+		public Shader Shader { get; }
+
+		/// <summary>
+		/// The name of the constant in the shader source.
+		/// </summary>
+		public string Name { get; }
+
+		/// <summary>
+		/// The ID that the name and type are allocated under, shared by every shader that declares
+		/// the same name and type.
+		/// </summary>
+		public ShaderConstantID ID { get; }
+
+		/// <summary>
+		/// The value type of the constant.
+		/// </summary>
+		public ShaderConstantType Type { get; }
+
+		/// <summary>
+		/// The CLR type of the constant's values.
+		/// </summary>
+		public Type SystemType { get; }
+
+		/// <summary>
+		/// Allocates the ID of the name and type, so values can also be set and read by name.
+		/// </summary>
+		public ShaderConstant(Shader shader, string name, ShaderConstantType type)
+		{
+			Shader = shader ?? throw new ArgumentNullException(nameof(shader));
+			Name = name ?? throw new ArgumentNullException(nameof(name));
+			Type = type;
+			SystemType = type.ToSystemType();
+			ID = ShaderConstantID.Allocate(name, type);
+		}
+	}
+
+	/// <summary>
 	/// An event to indicate that a <see cref="ShaderConstant"/> has been updated, which
 	/// way may be used by <see cref="ShaderProgram"/>s bound to that
 	/// <see cref="ShaderConstant"/>.

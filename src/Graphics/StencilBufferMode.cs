@@ -2,6 +2,7 @@ using Ixmeno.ObjectBits;
 using Ixmeno.ObjectText;
 using Ixmeno.PortableHashing;
 using Ixmeno.Serialization;
+using Ixmeno.Serialization.Base;
 using Ixmeno.Serialization.Binary;
 using Ixmeno.Serialization.ObjectBits;
 using Ixmeno.Serialization.ObjectText;

@@ -52,8 +52,8 @@ public class ListItem : SelectableButton {
                 // The selected slice starts as a copy of the normal one, then gets opaque yellow
                 // borders and a half-transparent yellow centre.
                 p_default.SelectedNineSlice.CopySettingsFrom(p_default.StateNormalNineSlice);
-                p_default.SelectedNineSlice.CopyBordersFrom(new Sprite(null, new Color(1, 1, 0, 1)));
-                p_default.SelectedNineSlice.CenterSprite.CopyFrom(new Sprite(null, new Color(1, 1, 0, 0.5f)));
+                p_default.SelectedNineSlice.CopyBordersFrom(new Sprite(null, new Color(1, 1, 0, 1), Vector2.Zero, Rect.Zero));
+                p_default.SelectedNineSlice.CenterSprite.CopyFrom(new Sprite(null, new Color(1, 1, 0, 0.5f), Vector2.Zero, Rect.Zero));
                 p_default.SelectedNineSlice.Flags = NineSliceFlags.Center;
 
                 p_default.SelectedTextRenderer.CopySettingsFrom(p_default.StateNormalTextRenderer);

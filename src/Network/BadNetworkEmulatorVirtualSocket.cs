@@ -251,6 +251,7 @@ namespace Ixmeno.Network
 				else if (!this._socket.SendPacket(data, destination))
 				{
 					// The socket didn't send the packet, add it to the queue so we'll try again
+					data.Retain();
 					lock (this._sendQueue)
 					{
 						// An immediate send that fails is queued with the current time, so the

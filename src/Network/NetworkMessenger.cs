@@ -149,7 +149,8 @@ public partial class NetworkMessenger : Messenger
 
         _socket.PacketReceivedAsync += OnReceivedAsync;
 
-        if (broadcastPort != 0)
+        //the IPv4 socket already receives broadcasts sent to its own port
+        if (broadcastPort != 0 && broadcastPort != IPV4Port)
         {
             UdpClient broadcastReceiveClient = new();
             broadcastReceiveClient.ExclusiveAddressUse = false;

@@ -26,7 +26,7 @@ partial class NetworkMessenger
             //refill the send allowance for the elapsed time, capped at one second's worth
             Time elapsed = (Time)Mathx.Min((double)(ClockTime - _lastSendTime), 1d);
             long allowance = (long)(MaxSendRate * (float)elapsed);
-            _sendBytesRemaining = Mathx.Min(_sendBytesRemaining + allowance, allowance);
+            _sendBytesRemaining = allowance + Mathx.Min(_sendBytesRemaining, 0L);
 
             EnqueuePings();
             SendPackets();

@@ -1116,7 +1116,7 @@ namespace Ixmeno.ObjectBits
 						reader.BaseStream.Position = 0;
 						if (reader.TryReadString(out var str))
 						{
-							sb.Append(" String:" + StringTools.FormatString(str, breakChars: true, control: true));
+							sb.Append(" String:" + StringTools.FormatString(str, forceFormat: true));
 						}
 						if (bytes.Length == 1)
 						{

@@ -130,7 +130,7 @@ namespace Ixmeno.Particles
                                     var (system, updater, dts) = ((TempWrapper<(ParticleSystem, IParticleDataUpdater, ParticleDeltaTime)>)data).Value;
                                     updater.UpdateParticles(system._state, in dts, j, k - j, GetRand());
                                 },
-                                data: tdata.Value
+                                data: tdata
                             );
                         }
                         else
@@ -155,7 +155,7 @@ namespace Ixmeno.Particles
                                 var (system, init, dts) = ((TempWrapper<(ParticleSystem, IParticleDataUpdater, ParticleDeltaTime)>)data).Value;
                                 init.UpdateParticles(system._state, in dts, j, k - j, GetRand());
                             },
-                            data: tdata.Value
+                            data: tdata
                         );
                     }
                     else
@@ -181,7 +181,7 @@ namespace Ixmeno.Particles
                                     var (system, updater, dts) = ((TempWrapper<(ParticleSystem, IParticleDataUpdater, ParticleDeltaTime)>)data!).Value;
                                     updater.UpdateParticles(system._state, in dts, j, k - j, GetRand());
                                 },
-                                data: tdata.Value
+                                data: tdata
                             );
                         }
                         else
@@ -392,16 +392,25 @@ namespace Ixmeno.Particles
                 // Ranges of 32 or fewer particles always run on the calling thread.
                 if (count > 32 && Def.EnableMultithreading && Def.Updaters[i].AllowMultithreading)
                 {
-                    using var tdata = TempWrapper<(ParticleSystem, IParticleDataUpdater, ParticleDeltaTime)>.Alloc((this, updater, dt));
+                    using var tdata = TempWrapper<(ParticleSystem, IParticleDataUpdater, ParticleDeltaTime, int)>.Alloc((this, updater, dt, startIndex));
                     FastParallel.For(
                         startIndex,
                         startIndex + count,
                         static (j, k, data) =>
                         {
-                            var (system, updater, dt) = ((TempWrapper<(ParticleSystem, IParticleDataUpdater, ParticleDeltaTime)>)data).Value;
-                            updater.UpdateParticles(system._state, in dt, j, k - j, GetRand());
+                            var (system, updater, dt, start) = ((TempWrapper<(ParticleSystem, IParticleDataUpdater, ParticleDeltaTime, int)>)data).Value;
+                            if (dt.UniformDT.HasValue)
+                            {
+                                updater.UpdateParticles(system._state, in dt, j, k - j, GetRand());
+                                return;
+                            }
+                            // Updaters index dt from their own start, so the chunk gets the part
+                            // of dt that begins at particle j.
+                            using var chunkDt = new ParticleDeltaTime(k - j);
+                            for (var n = 0; n < k - j; ++n) chunkDt[n] = dt[j - start + n];
+                            updater.UpdateParticles(system._state, in chunkDt, j, k - j, GetRand());
                         },
-                        data: tdata.Value
+                        data: tdata
                     );
                 }
                 else

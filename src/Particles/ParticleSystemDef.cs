@@ -1,4 +1,5 @@
 using Ixmeno.Developer.Editing;
+using Ixmeno.Graphics;
 using Ixmeno.Serialization;
 
 namespace Ixmeno.Particles

@@ -142,9 +142,8 @@ namespace Ixmeno.Particles
                     _d[(int)pd.Type][(int)(uint)pd.ID] = null;
                     return true;
                 }
-                // Kept data is set to the flag value that the flip below makes stale, so it must
+                // Kept data keeps the current flag, which the flip below makes stale, so it must
                 // be requested again to survive the next call.
-                _d[(int)pd.Type][(int)(uint)pd.ID]!.UsedFlag = !_usedFlag;
                 return false;
             });
             _usedFlag = !_usedFlag;

@@ -21,6 +21,41 @@ namespace Ixmeno.Performance
             // don't allocate
             return null;
         }
+
+        /// <summary>
+        /// Stores combine(current, handler), which callers pass as the delegate sum. The dictionary
+        /// is created on the first add.
+        /// </summary>
+        public void Add<THandler>(SparseEventKey eventKey, THandler handler, Func<THandler?, THandler, THandler?> combine) where THandler : Delegate
+        {
+            _handlers ??= new Dictionary<SparseEventKey, Delegate>();
+            Store(eventKey, combine(Get<THandler>(eventKey), handler));
+        }
+
+        /// <summary>
+        /// Stores combine(current, handler), which callers pass as the delegate difference. A null
+        /// result removes the key.
+        /// </summary>
+        public void Remove<THandler>(SparseEventKey eventKey, THandler handler, Func<THandler?, THandler, THandler?> combine) where THandler : Delegate
+        {
+            if (_handlers is null)
+            {
+                return;
+            }
+            Store(eventKey, combine(Get<THandler>(eventKey), handler));
+        }
+
+        void Store(SparseEventKey eventKey, Delegate? handler)
+        {
+            if (handler is null)
+            {
+                _handlers!.Remove(eventKey);
+            }
+            else
+            {
+                _handlers![eventKey] = handler;
+            }
+        }
     }
 
     public readonly struct SparseEventKey : IEquatable<SparseEventKey>

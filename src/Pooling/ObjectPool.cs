@@ -97,6 +97,32 @@ public class FixedSizePool<T> where T : class
             return false;
         }
     }
+
+    /** Returns false when the pool is full. */
+    public bool TryPut(T obj)
+    {
+        int nextAvailableIndex;
+        do
+        {
+            nextAvailableIndex = _nextAvailableIndex;
+            if (nextAvailableIndex >= _objects.Length - 1)
+            {
+                return false;
+            }
+        } while (Interlocked.CompareExchange(ref _nextAvailableIndex, nextAvailableIndex + 1, nextAvailableIndex)
+                 != nextAvailableIndex);
+
+        // The claimed slot may still hold an object that a concurrent take has claimed but not
+        // yet swapped out, so the loop spins until the slot is empty.
+        ref var slot = ref _objects[nextAvailableIndex + 1];
+        while (Interlocked.CompareExchange(ref slot, obj, null) != null)
+        {
+        }
+
+        Interlocked.Increment(ref _count);
+
+        return true;
+    }
 }
 
 public static class ObjectPool<T> where T : class

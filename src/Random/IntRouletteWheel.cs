@@ -121,7 +121,7 @@ public class IntRouletteWheel<T> : CollectionBase<WeightedObject<T, int>>
 
         // For example, with weights 2 and 5 the total is 7. A draw of 4 exceeds 2, leaving 2,
         // which is at most 5, so index 1 is chosen.
-        int randVal = rand.Int32(0, _totalWeight);
+        int randVal = rand.Int32(1, _totalWeight);
 
         for (int i = 0; i < _objects.Count; ++i)
         {

@@ -479,7 +479,7 @@ namespace Ixmeno.Random
         /// <summary>
         /// Uniformly distributed <see cref="Angle"/> value between 0 and 360.
         /// </summary>
-        public Angle Angle() => (Angle)(Single() * Mathx.TAU);
+        public Angle Angle() => (Angle)(Single() * Mathx.Tau);
 
         /// <summary>
         /// Uniformly distributed <see cref="Angle"/> value between <paramref name="low"/> and <paramref name="high"/>.

@@ -21,6 +21,16 @@ public abstract class Cursor : IDisposable
     public CreationParameters CreateParams { get; }
 
     /// <summary>
+    /// Get whether the cursor is a built-in operating system cursor rather than an image.
+    /// </summary>
+    public bool IsOSCursor => CreateParams.OSCursor.HasValue;
+
+    /// <summary>
+    /// Get the path to the cursor image file, or null if the cursor is not backed by a file.
+    /// </summary>
+    public AbsolutePath File => CreateParams.FilePath;
+
+    /// <summary>
     /// Size and creation parameters are fixed at construction; derived classes only add the
     /// platform resource.
     /// </summary>

@@ -11,7 +11,7 @@ using Ixmeno.ObjectText;
 
 namespace Ixmeno.Windows;
 
-public abstract class CursorManager : IEnumerable<Cursor>, IObjectTextSerializer
+public abstract class CursorManager : IEnumerable<Cursor>, IObjectTextSerializer, IObjectTextDeserializer
 {
     readonly Dictionary<OSCursor, Cursor> _osCursors = [];
     readonly WeakCollection<Cursor> _cursors = new(8, false);
@@ -136,6 +136,44 @@ public abstract class CursorManager : IEnumerable<Cursor>, IObjectTextSerializer
     bool IBaseSerializer<ObjectTextSerializer, IOTNode>.CanWrite(Type type)
     {
         return typeof(Cursor).IsAssignableFrom(type);
+    }
+
+    /// <summary>
+    /// The mirror of Read: an OS cursor as a group with OSCursor, a file cursor as its path alone
+    /// or, when it has a hot spot or scale, as a group with File, HotSpot and Scale.
+    /// </summary>
+    void IBaseSerializer<ObjectTextSerializer, IOTNode>.Write(ObjectTextSerializer s, IOTNode node, object? obj, Type type, ProgressTracker? progressTracker, System.Reflection.MemberInfo? member)
+    {
+        ArgumentNullException.ThrowIfNull(s);
+        ArgumentNullException.ThrowIfNull(node);
+
+        var cursor = obj as Cursor ?? throw new SerializeException("Cannot serialize a null Cursor.");
+
+        if (cursor.CreateParams.OSCursor is OSCursor osCursor)
+        {
+            var osGroup = node as OTGroupNode ?? OTGroupNode.Replace(node);
+            // Read prefers File over OSCursor, so a File left in the group would win.
+            if (osGroup.Contains("File"))
+                osGroup.LocalChildren.Remove(osGroup["File"]);
+            s.WriteToPath(osGroup, "OSCursor", osCursor);
+            return;
+        }
+
+        if (cursor.File is null)
+            throw new SerializeException("Cannot serialize a Cursor that was neither loaded from a file nor an OS cursor.");
+
+        if (node is not OTGroupNode && cursor.CreateParams.HotSpot == IntVector2.Zero && cursor.CreateParams.Scale == 1)
+        {
+            s.Write(node, (FilePath)cursor.File);
+            return;
+        }
+
+        var group = node as OTGroupNode ?? OTGroupNode.Replace(node);
+        s.WriteToPath(group, "File", (FilePath)cursor.File);
+        if (cursor.CreateParams.HotSpot != IntVector2.Zero || group.Contains("HotSpot"))
+            s.WriteToPath(group, "HotSpot", cursor.CreateParams.HotSpot);
+        if (cursor.CreateParams.Scale != 1 || group.Contains("Scale"))
+            s.WriteToPath(group, "Scale", cursor.CreateParams.Scale);
     }
 
     bool IBaseDeserializer<ObjectTextSerializer, IOTNode>.CanRead(Type type)

@@ -118,10 +118,6 @@ public class NullAudioManager : AudioManager
             _audioGroup = audioGroup;
             Filter = filter;
 
-            // Overrides the Position = start assignment above, so playback always begins at zero
-            // whatever start is.
-            Position = Time.Zero;
-
             audioGroup.AddInstance(this);
         }
 
@@ -180,7 +176,10 @@ public class NullAudioManager : AudioManager
     private class NullAudioGroup : AudioGroup
     {
         public NullAudioGroup(string name, AudioGroup parent) : base(name, parent)
-        { }
+        {
+            // A new group plays at its parent's total speed until its own speed changes.
+            UpdateTotalSpeed();
+        }
 
         public override float Volume { get; set; }
 

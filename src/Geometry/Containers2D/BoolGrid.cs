@@ -421,12 +421,12 @@ namespace Ixmeno.Geometry.Containers2D
                     if (isSplitVertically) {
                         IEnumerable<IntVector2> within = Enumerable.Empty<IntVector2>();
                         var splitY = GetVertical(split);
-                        if (!search.IsAbove(splitY)) {
+                        if (!search.IsBelow(splitY)) {
                             var region2 = IntRect.FromEdges(region.Left, region.Top, region.Right, split);
                             var rect2 = Rect.FromEdges(rect.Left, rect.Top, rect.Right, splitY);
                             within = within.Union(GetAllWithin(search, region2, rect2));
                         }
-                        if (!search.IsBelow(splitY)) {
+                        if (!search.IsAbove(splitY)) {
                             var region2 = IntRect.FromEdges(region.Left, split, region.Right, region.Bottom);
                             var rect2 = Rect.FromEdges(rect.Left, splitY, rect.Right, rect.Bottom);
                             within = within.Union(GetAllWithin(search, region2, rect2));

@@ -217,8 +217,6 @@ namespace Ixmeno.Graphics.Null
 				// When the caller keeps ownership, the texture works on its own clone. Disposing
 				// the texture therefore never disposes the caller's TextureData.
 				_data = ownsData ? data : data.Clone();
-
-				SourceSize = sourceSize;
 			}
 
 			~NullTexture()
@@ -456,6 +454,9 @@ namespace Ixmeno.Graphics.Null
 
 			public override int Size => _size;
 			public override string DebugName { get; set; }
+
+			/// <inheritdoc/>
+			public override ref T GetRef(int index, bool readOnly = false) => ref _data[index];
 
 			/// <inheritdoc/>
 			protected override void Dispose(bool disposing)

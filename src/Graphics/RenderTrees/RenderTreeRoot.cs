@@ -6,7 +6,7 @@ namespace Ixmeno.Graphics.RenderTrees
 	/// <summary>
 	/// A <see cref="InternalNode"/> that represents the root node of a <see cref="RenderTree"/>.
 	/// </summary>
-	public partial class RenderTreeRoot : RenderTree.InternalNode, IDisposable
+	public partial class RenderTreeRoot : InternalNode, IDisposable
 	{
 		public RenderTreeRoot()
 		{

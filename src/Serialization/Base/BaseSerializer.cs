@@ -1188,13 +1188,13 @@ public abstract class BaseSerializer<TSerializer, TSource, TDest, TDestSymlink, 
 		public override void ReflectiveWrite(object? obj, Type type, ProgressTracker? progressTracker = null, MemberInfo? member = null)
 		{
 			var dest = _serializer.GetDestFromSymlink(_symlink);
-			_serializer.ReflectiveWrite(dest, obj, progressTracker, type);
+			_serializer.ReflectiveWrite(dest, obj, type, progressTracker, member);
 		}
 		public override void ReflectiveWriteToPath(string path, object? obj, Type type, ProgressTracker? progressTracker = null, MemberInfo? member = null)
 		{
 			var dest = _serializer.GetDestFromSymlink(_symlink);
 			TDest newDest = _serializer.MakeDestAtPath(ref dest, path);
-			_serializer.ReflectiveWrite(newDest, obj, progressTracker, type);
+			_serializer.ReflectiveWrite(newDest, obj, type, progressTracker, member);
 		}
 		public override GenericSerialWriter GetWriterAtPath(string relativePath)
 		{
@@ -1254,12 +1254,12 @@ public abstract class BaseSerializer<TSerializer, TSource, TDest, TDestSymlink, 
 		}
 		public override void ReflectiveRead(object? target, Type type, bool forceNoOption = false, ProgressTracker? progressTracker = null, MemberInfo? member = null)
 		{
-			_serializer.ReflectiveRead(_source, target, forceNoOption, progressTracker, type);
+			_serializer.ReflectiveRead(_source, target, type, forceNoOption, progressTracker, member);
 		}
 		public override void ReflectiveReadFromPath(string path, object? target, Type type, bool forceNoOption = false, ProgressTracker? progressTracker = null, MemberInfo? member = null)
 		{
 			TSource newSource = _serializer.GetSourceAtPath(_source, path);
-			_serializer.ReflectiveRead(newSource, target, forceNoOption, progressTracker, type);
+			_serializer.ReflectiveRead(newSource, target, type, forceNoOption, progressTracker, member);
 		}
 		public override GenericSerialReader GetReaderAtPath(string relativePath)
 		{

@@ -320,9 +320,8 @@ namespace Ixmeno.Serialization.DefaultSerializers
             // filled, so earlier content at this node is discarded.
             OTListNode curListNode =
                 OTListNode.Replace(curNode, a.GetLength(curIndices.Count));
-            // The sub-operation is given the current depth as its count, while each level loops
-            // over that dimension's length.
-            using (pt?.BeginSubOperation(curIndices.Count))
+            // The sub-operation counts this dimension's length, one unit per item.
+            using (pt?.BeginSubOperation(a.GetLength(curIndices.Count)))
             {
                 curIndices.Add(0);
                 for (int i = 0; i < a.GetLength(curIndices.Count - 1); i++)
@@ -347,7 +346,7 @@ namespace Ixmeno.Serialization.DefaultSerializers
                 return;
             }
 
-            using (pt?.BeginSubOperation(curIndices.Count))
+            using (pt?.BeginSubOperation(a.GetLength(curIndices.Count)))
             {
                 curIndices.Add(0);
                 for (int i = 0; i < a.GetLength(curIndices.Count - 1); i++)
@@ -373,7 +372,7 @@ namespace Ixmeno.Serialization.DefaultSerializers
                 return;
             }
 
-            using (pt?.BeginSubOperation(curIndices.Count))
+            using (pt?.BeginSubOperation(a.GetLength(curIndices.Count)))
             {
                 curIndices.Add(0);
                 for (int i = 0; i < a.GetLength(curIndices.Count - 1); i++)
@@ -540,7 +539,7 @@ namespace Ixmeno.Serialization.DefaultSerializers
                 return;
             }
 
-            using (pt?.BeginSubOperation(curIndices.Count))
+            using (pt?.BeginSubOperation(dimensions[curIndices.Count]))
             {
                 curIndices.Add(0);
                 // Loop bounds come from the dimensions read from the stream, which are the same

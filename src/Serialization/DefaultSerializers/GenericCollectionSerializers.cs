@@ -429,7 +429,7 @@ namespace Ixmeno.Serialization.DefaultSerializers {
 			// below fills the array with the elements in index order.
 			Array array = Array.CreateInstance(elementType, (int)type.InvokeMember("Count", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, obj, new object[0]));
 			type.InvokeMember("CopyTo", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, obj, new object[] { array, 0 });
-			writer.Write(array, type, WriteFlags.None, progressTracker, member);
+			writer.Write(array, array.GetType(), WriteFlags.None, progressTracker, member);
 		}
 
 		/// <summary>

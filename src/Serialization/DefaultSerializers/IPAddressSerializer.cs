@@ -8,7 +8,7 @@ using System.Reflection;
 namespace Ixmeno.Serialization.DefaultSerializers
 {
     [DefaultSerializer]
-    internal class IPAddressSerializer : IBinarySerializer, IObjectTextSerializer
+    internal class IPAddressSerializer : IBinarySerializer, IObjectTextSerializer, IBinaryDeserializer, IObjectTextDeserializer
     {
         public bool CanWrite(Type type)
         {

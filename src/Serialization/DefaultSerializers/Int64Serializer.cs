@@ -10,7 +10,7 @@ using System.Reflection;
 namespace Ixmeno.Serialization.DefaultSerializers
 {
     [DefaultSerializer]
-    public class Int64Serializer : IBinarySerializer, IObjectBitsSerializer, IObjectTextSerializer
+    public class Int64Serializer : IBinarySerializer, IObjectBitsSerializer, IObjectTextSerializer, IBinaryDeserializer, IObjectBitsDeserializer, IObjectTextDeserializer
     {
         public bool CanWrite(Type type)
         {

@@ -6,7 +6,7 @@ using System.Reflection;
 namespace Ixmeno.Serialization.DefaultSerializers
 {
     [DefaultSerializer]
-    public class ObjectTextNodeSerializer : IObjectTextSerializer
+    public class ObjectTextNodeSerializer : IObjectTextSerializer, IObjectTextDeserializer
     {
         public bool CanWrite(Type type)
         {

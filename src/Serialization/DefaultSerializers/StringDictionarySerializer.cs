@@ -13,7 +13,7 @@ namespace Ixmeno.Serialization.DefaultSerializers;
 /// becomes a named child rather than a list of pairs.
 /// </summary>
 [DefaultSerializer(Order = -1)]
-public class StringDictionarySerializer : IObjectTextSerializer
+public class StringDictionarySerializer : IObjectTextSerializer, IObjectTextDeserializer, IObjectTextContentDeserializer
 {
     private static readonly GenericDictionarySerializer s_genericSerializer =
         SerializerCache.Get<GenericDictionarySerializer>();
@@ -76,7 +76,7 @@ public class StringDictionarySerializer : IObjectTextSerializer
             var value = valueProperty.GetValue(pair);
             // Each value is written under a child named by its key, so existing children for kept
             // keys are updated rather than recreated.
-            s.WriteToPath(target, key, value, valueProperty.PropertyType, over: member);
+            s.WriteToPath(target, key, value, valueProperty.PropertyType, member: member);
             progressTracker?.IncreaseProgress();
         }
     }
@@ -130,7 +130,7 @@ public class StringDictionarySerializer : IObjectTextSerializer
             using (var state = SerialState.BeginOperation())
             {
                 state.SetCustomObject("Key", key); // provide key for DictionarySerializer
-                var value = s.ReadFromPath(node, key, valueType, over: member);
+                var value = s.ReadFromPath(node, key, valueType, member: member);
                 // Add throws on a duplicate key, so two children with the same name fail the read.
                 addMethod.Invoke(result, new[] {key, value});
             }
@@ -184,7 +184,7 @@ public class StringDictionarySerializer : IObjectTextSerializer
             using (var state = SerialState.BeginOperation())
             {
                 state.SetCustomObject("Key", key); // provide key for DictionarySerializer
-                var value = s.ReadFromPath(node, key, valueType, over: member);
+                var value = s.ReadFromPath(node, key, valueType, member: member);
                 addMethod.Invoke(obj, new[] {key, value});
             }
 

@@ -15,7 +15,8 @@ namespace Ixmeno.Serialization.DefaultSerializers;
 [DefaultSerializer]
 public class StringSerializer : IBinarySerializer,
                                 IObjectBitsSerializer,
-                                IObjectTextSerializer
+                                IObjectTextSerializer,
+                                IBinaryDeserializer, IObjectBitsDeserializer, IObjectTextDeserializer
 {
     /// <inheritdoc />
     public bool CanWrite(Type type)

@@ -9,7 +9,8 @@ namespace Ixmeno.Serialization.DefaultSerializers;
 
 [DefaultSerializer]
 public class TimeSpanSerializer : IGenericSerializer,
-                                  IObjectTextSerializer
+                                  IObjectTextSerializer,
+                                  IGenericDeserializer, IObjectTextDeserializer
 {
     /// <inheritdoc />
     public bool CanWrite(Type type)
@@ -24,7 +25,7 @@ public class TimeSpanSerializer : IGenericSerializer,
         var value = (TimeSpan) obj;
         // Generic formats store the raw tick count, so no precision is lost and the culture has no
         // effect.
-        writer.Write(value.Ticks, over: member);
+        writer.Write(value.Ticks, member: member);
     }
 
     /// <inheritdoc />
@@ -35,7 +36,7 @@ public class TimeSpanSerializer : IGenericSerializer,
         // The "c" format with the invariant culture gives text such as 1.02:03:04.5000000 for 1
         // day, 2 h, 3 min and 4.5 s, which Parse reads back.
         var text = value.ToString("c", CultureInfo.InvariantCulture);
-        s.Write(dest, text, over: member);
+        s.Write(dest, text, member: member);
     }
 
     /// <inheritdoc />
@@ -47,14 +48,14 @@ public class TimeSpanSerializer : IGenericSerializer,
     /// <inheritdoc />
     public object Read(GenericSerialReader reader, Type type, ProgressTracker progressTracker, MemberInfo member)
     {
-        return new TimeSpan(reader.Read<long>(over: member));
+        return new TimeSpan(reader.Read<long>(member: member));
     }
 
     /// <inheritdoc />
     public object Read(ObjectTextSerializer s, IOTNode source, Type type, ProgressTracker progressTracker,
         MemberInfo member)
     {
-        var text = s.Read<string>(source, over: member);
+        var text = s.Read<string>(source, member: member);
         return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
     }
 }

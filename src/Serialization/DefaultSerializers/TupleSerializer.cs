@@ -13,7 +13,8 @@ namespace Ixmeno.Serialization.DefaultSerializers;
 [DefaultSerializer]
 public class TupleSerializer : IBinarySerializer,
                                IObjectTextSerializer,
-                               IObjectBitsSerializer
+                               IObjectBitsSerializer,
+                               IBinaryDeserializer, IObjectBitsDeserializer, IObjectTextDeserializer
 {
     /// <inheritdoc />
     public bool CanWrite(Type type)
@@ -45,7 +46,7 @@ public class TupleSerializer : IBinarySerializer,
         for (int i = 0; i < count; i++)
         {
             var (item, itemType) = GetItem(obj, type, i);
-            s.Write(writer, item, itemType, over: member, progressTracker: progressTracker);
+            s.Write(writer, item, itemType, member: member, progressTracker: progressTracker);
             progressTracker?.IncreaseProgress();
         }
     }
@@ -63,7 +64,7 @@ public class TupleSerializer : IBinarySerializer,
         for (int i = 0; i < count; i++)
         {
             var (item, itemType) = GetItem(obj, type, i);
-            s.Write(target[i], item, itemType, over: member, progressTracker: progressTracker);
+            s.Write(target[i], item, itemType, member: member, progressTracker: progressTracker);
             progressTracker?.IncreaseProgress();
         }
     }
@@ -81,7 +82,7 @@ public class TupleSerializer : IBinarySerializer,
             // Items are added as children in order, and Read matches them by index.
             var child = new OBNode();
             node.AddChild(child);
-            s.Write(child, item, itemType, over: member, progressTracker: progressTracker);
+            s.Write(child, item, itemType, member: member, progressTracker: progressTracker);
             progressTracker?.IncreaseProgress();
         }
     }
@@ -104,7 +105,7 @@ public class TupleSerializer : IBinarySerializer,
         for (int i = 0; i < count; i++)
         {
             var itemType = GetItemType(type, i);
-            var value = s.Read(reader, itemType, over: member, progressTracker: progressTracker);
+            var value = s.Read(reader, itemType, member: member, progressTracker: progressTracker);
             SetItem(obj, type, i, value);
             progressTracker?.IncreaseProgress();
         }
@@ -130,7 +131,7 @@ public class TupleSerializer : IBinarySerializer,
         for (int i = 0; i < count; i++)
         {
             var itemType = GetItemType(type, i);
-            var value = s.Read(list[i], itemType, over: member, progressTracker: progressTracker);
+            var value = s.Read(list[i], itemType, member: member, progressTracker: progressTracker);
             SetItem(obj, type, i, value);
             progressTracker?.IncreaseProgress();
         }
@@ -162,7 +163,7 @@ public class TupleSerializer : IBinarySerializer,
         for (int i = 0; i < count; i++)
         {
             var itemType = GetItemType(type, i);
-            var value = s.Read(node[i], itemType, over: member, progressTracker: progressTracker);
+            var value = s.Read(node[i], itemType, member: member, progressTracker: progressTracker);
             SetItem(obj, type, i, value);
             progressTracker?.IncreaseProgress();
         }

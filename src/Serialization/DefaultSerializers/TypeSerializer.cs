@@ -5,7 +5,7 @@ using Ixmeno.Serialization.Generic;
 namespace Ixmeno.Serialization.DefaultSerializers;
 
 [DefaultSerializer]
-public class TypeSerializer : IGenericSerializer
+public class TypeSerializer : IGenericSerializer, IGenericDeserializer
 {
     /// <inheritdoc />
     public bool CanWrite(Type type)
@@ -22,7 +22,7 @@ public class TypeSerializer : IGenericSerializer
         var typeType = (Type) obj;
         // The full assembly-qualified name is stored, and Read falls back step by step when it
         // cannot be resolved as written.
-        writer.Write(typeType.AssemblyQualifiedName, over: member);
+        writer.Write(typeType.AssemblyQualifiedName, member: member);
     }
 
     /// <inheritdoc />
@@ -34,7 +34,7 @@ public class TypeSerializer : IGenericSerializer
     /// <inheritdoc />
     public object Read(GenericSerialReader reader, Type type, ProgressTracker progressTracker, MemberInfo member)
     {
-        var assemblyQualified = reader.Read<string>(over: member);
+        var assemblyQualified = reader.Read<string>(member: member);
         var result = Type.GetType(assemblyQualified);
         if (result != null)
             return result;

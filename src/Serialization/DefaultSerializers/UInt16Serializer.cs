@@ -17,7 +17,8 @@ namespace Ixmeno.Serialization.DefaultSerializers;
 [DefaultSerializer]
 public class UInt16Serializer : IBinarySerializer,
                                 IObjectBitsSerializer,
-                                IObjectTextSerializer
+                                IObjectTextSerializer,
+                                IBinaryDeserializer, IObjectBitsDeserializer, IObjectTextDeserializer
 {
     /// <inheritdoc />
     public bool CanWrite(Type type)

@@ -230,6 +230,11 @@ public class ObjectBitsSerializer : BasePathSerializer<ObjectBitsSerializer, OBN
         return source.ExistsAtPath(path);
     }
 
+    protected override bool SourceHasPaths(OBNode source, List<string> paths)
+    {
+        return paths.Any(p => source.ExistsAtPath(p));
+    }
+
     protected override void LogSourceInfo(OBNode source)
     {
     }

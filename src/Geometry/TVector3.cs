@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using Ixmeno.ObjectText;
+using Ixmeno.PortableHashing;
+using Ixmeno.Serialization;
+using Ixmeno.Serialization.Base;
+using Ixmeno.Serialization.ObjectText;
+
+namespace Ixmeno.Geometry;
+
+/// <summary>
+/// An arbitrary 3D vector.
+/// </summary>
+/// <typeparam name="T">The type of data used for the components.</typeparam>
+[ReflectiveSerialization( Explicit = true ), ReflectivePortableHashing( Explicit = true )]
+public struct TVector3<T> : IObjectTextSerializable, IObjectTextContentDeserializable, IEquatable<TVector3<T>>
+{
+    // The component order X, Y, Z is relied on by the positional list format, Deconstruct
+    // and the hash, as in TVector4.
+    [Serialize( InheritMember = true ), PortableHash]
+    public T X;
+
+    [Serialize( InheritMember = true ), PortableHash]
+    public T Y;
+
+    [Serialize( InheritMember = true ), PortableHash]
+    public T Z;
+
+    /// <summary>
+    /// Creates a new <see cref="TVector3{T}" />.
+    /// </summary>
+    public TVector3( T X, T Y, T Z )
+    {
+        this.X = X;
+        this.Y = Y;
+        this.Z = Z;
+    }
+
+    #region Serialization/Deserialization
+
+    // A list node is written by position, any other node through the reflective writer.
+    readonly void IBaseSerializable<ObjectTextSerializer, IOTNode>.WriteTo( ObjectTextSerializer s, IOTNode node, ProgressTracker? progressTracker, System.Reflection.MemberInfo? member )
+    {
+        if ( node is OTListNode list )
+        {
+            s.WriteToPath( list, "0", X, member: member );
+            s.WriteToPath( list, "1", Y, member: member );
+            s.WriteToPath( list, "2", Z, member: member );
+        }
+        else
+        {
+            s.ReflectiveWrite( node, this, member: member );
+        }
+    }
+
+    // Groups are read by component name, lists by position.
+    void IBaseContentDeserializable<ObjectTextSerializer, IOTNode>.ReadContentFrom( ObjectTextSerializer s, IOTNode source, ProgressTracker? progressTracker, System.Reflection.MemberInfo? member )
+    {
+        if ( source is OTGroupNode group )
+        {
+            X = s.Read<T>( group["X"], member: member );
+            Y = s.Read<T>( group["Y"], member: member );
+            Z = s.Read<T>( group["Z"], member: member );
+        }
+        else if ( source is OTListNode list )
+        {
+            X = s.Read<T>( list[0], member: member );
+            Y = s.Read<T>( list[1], member: member );
+            Z = s.Read<T>( list[2], member: member );
+        }
+        else
+        {
+            throw new Serialization.DeserializeException( $"Unable to deserialize a TVector3 from ObjectText node at path \"{source.PathWithFile}\"." );
+        }
+    }
+
+    #endregion
+
+    #region Comparison and Hashing
+
+    /// <summary>
+    /// Returns a <see cref="System.String" /> that represents this instance.
+    /// </summary>
+    public readonly override string ToString()
+    {
+        return $"TVector3 {{ X = {X}, Y = {Y}, Z = {Z} }}";
+    }
+
+    public static bool operator !=( TVector3<T> left, TVector3<T> right )
+    {
+        return !( left == right );
+    }
+
+    public static bool operator ==( TVector3<T> left, TVector3<T> right )
+    {
+        return left.Equals( right );
+    }
+
+    // Uses the same comparer as Equals, so equal vectors hash equally.
+    public readonly override int GetHashCode()
+    {
+        return ( ( EqualityComparer<T>.Default.GetHashCode( this.X ) ) * -1521134295 + EqualityComparer<T>.Default.GetHashCode( this.Y ) ) * -1521134295 + EqualityComparer<T>.Default.GetHashCode( this.Z );
+    }
+
+    public readonly override bool Equals( object? obj )
+    {
+        return obj is TVector3<T> other && Equals( other );
+    }
+
+    public readonly bool Equals( TVector3<T> other )
+    {
+        return EqualityComparer<T>.Default.Equals( X, other.X ) && EqualityComparer<T>.Default.Equals( Y, other.Y ) && EqualityComparer<T>.Default.Equals( Z, other.Z );
+    }
+
+    #endregion
+
+    /// <summary>
+    /// Deconstructs the current instance into the following variables.
+    /// </summary>
+    public readonly void Deconstruct( out T X, out T Y, out T Z )
+    {
+        X = this.X;
+        Y = this.Y;
+        Z = this.Z;
+    }
+}

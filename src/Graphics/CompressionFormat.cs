@@ -1,0 +1,9 @@
+namespace Ixmeno.Graphics;
+
+/// <summary>
+/// Block compression applied to texture data. No encoder exists, so textures stay uncompressed.
+/// </summary>
+public enum CompressionFormat
+{
+    None,
+}
