@@ -226,7 +226,7 @@ public class AppPreferences : IDictionary<string, object?>, IObjectTextSerializa
     {
         // The node must be the list that WriteTo produces from the dictionary.
         if (source is not OTListNode objList)
-            throw new DeserializeException($"Cannot deserialize AppPreferences from non-list node ${source}");
+            throw new DeserializeException($"Cannot deserialize AppPreferences from non-list node {source}");
 
         foreach (var node in objList)
         {

@@ -24,6 +24,7 @@ using Quad = Ixmeno.Graphics.Quad;
 using Tri = Ixmeno.Graphics.Tri;
 using Font = Ixmeno.Graphics.Text.Font;
 using FontStyle = Ixmeno.Graphics.Text.FontStyle;
+using SpriteScaleMode = Ixmeno.Graphics.SpriteScaleMode;
 
 namespace Ixmeno.Developer;
 

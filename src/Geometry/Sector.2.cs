@@ -17,13 +17,27 @@ namespace Ixmeno.Geometry
         }
 
         /// <summary>
-        /// A rect is contained when its four edges are. The part of the circle outside the slice
-        /// is a wedge reaching out to infinity, so it cannot fit inside the rect without crossing
-        /// one of the edges.
+        /// A rect is contained when it fits in the circle, its corners lie in the slice, and
+        /// neither radius edge runs through its inside. Any part of the rect outside the slice
+        /// would put the missing wedge, which reaches out to infinity, across one of those edges.
         /// </summary>
         public readonly bool Contains(in Rect rect)
         {
-            return Contains(rect.TopEdge) && Contains(rect.RightEdge) && Contains(rect.BottomEdge) && Contains(rect.LeftEdge);
+            if (!Circle.Contains(rect)) return false;
+            if (Arc.Width == Angle.ThreeSixty) return true;
+            if (!Contains(rect.TopLeftCorner) || !Contains(rect.TopRightCorner) ||
+                !Contains(rect.BottomLeftCorner) || !Contains(rect.BottomRightCorner)) return false;
+            return !CutsThrough(in rect, NearSegment) && !CutsThrough(in rect, FarSegment);
+
+            // The clipped part of the edge runs through the inside exactly when its midpoint is
+            // strictly inside; a part lying along the border only touches.
+            static bool CutsThrough(in Rect r, Segment edge)
+            {
+                var part = r.FindIntersection(in edge);
+                if (part == null) return false;
+                var mid = part.Value.Center;
+                return mid.X > r.Left && mid.X < r.Right && mid.Y > r.Top && mid.Y < r.Bottom;
+            }
         }
 
         /// <summary>
@@ -35,7 +49,7 @@ namespace Ixmeno.Geometry
             if (sector.Circle.Radius == 0f) return Contains(sector.Circle.Center);
             if (sector.Arc.Width == Angle.ThreeSixty) return Contains(sector.Circle);
             // The radius edges carry the apex and both ends of the curved edge.
-            if (!Contains(sector.NearSegment) || !Contains(sector.FarSegment)) return false;
+            if (!ContainsEdge(sector.NearSegment) || !ContainsEdge(sector.FarSegment)) return false;
 
             // Along the curved edge the distance from this centre peaks in the direction pointing
             // away from it; elsewhere the peak is at an end, which was checked above.
@@ -65,6 +79,20 @@ namespace Ixmeno.Geometry
                 float offset = (float)s.Arc.NearEdge.PositiveAngleTo(s.Circle.Center.DirectionTo(p));
                 return offset > 0f && offset < (float)s.Arc.Width;
             }
+        }
+
+        /// <summary>
+        /// Whether a straight edge lies in the slice. Both ends must. A slice wider than a half
+        /// circle is not convex: an edge then leaves it exactly when it runs through the missing
+        /// wedge, entering across one radius edge and leaving across the other.
+        /// </summary>
+        private readonly bool ContainsEdge(in Segment edge)
+        {
+            if (!Contains(edge.Point1) || !Contains(edge.Point2)) return false;
+            if ((float)Arc.Width <= MathF.PI) return true;
+            var near = edge.FindIntersection(NearSegment);
+            var far = edge.FindIntersection(FarSegment);
+            return near == null || far == null || near.Value.DistanceTo(far.Value) <= Circle.Radius * 1e-5f;
         }
 
         /// <summary>

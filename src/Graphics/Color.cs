@@ -1263,7 +1263,7 @@ public partial struct Color :
 					SliderField(gui, "H:", ref hue, 360f, 10f, "0.00");
 					SliderField(gui, "S:", ref saturation, 1f, 0.1f, "0.00");
 					SliderField(gui, "V:", ref value, 1f, 0.1f, "0.00");
-					SliderField(gui, "A:", ref alpha, 1f, 0.1f, "0.0");
+					SliderField(gui, "A:", ref alpha, 255f, 25.5f, "0.0");
 				}
 				else
 				{
@@ -1293,10 +1293,10 @@ public partial struct Color :
 
 				if((bool)useSliders)
 				{
-					SliderField(gui, "R:", ref r, 1f, 0.1f, "0.0");
-					SliderField(gui, "G:", ref g, 1f, 0.1f, "0.0");
-					SliderField(gui, "B:", ref b, 1f, 0.1f, "0.0");
-					SliderField(gui, "A:", ref a, 1f, 0.1f, "0.0");
+					SliderField(gui, "R:", ref r, 255f, 25.5f, "0.0");
+					SliderField(gui, "G:", ref g, 255f, 25.5f, "0.0");
+					SliderField(gui, "B:", ref b, 255f, 25.5f, "0.0");
+					SliderField(gui, "A:", ref a, 255f, 25.5f, "0.0");
 				}
 				else
 				{

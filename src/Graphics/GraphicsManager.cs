@@ -1228,7 +1228,7 @@ public abstract class GraphicsManager : IDisposable
 	private RectRef p_viewport;
 
 	/// <summary>
-	/// Gets the current clipper for rendering (or `null` if there is no current clipper).
+	/// Gets or sets the current clipper for rendering (or `null` if there is no current clipper).
 	/// </summary>
 	public RectRef Clipper
 	{

@@ -24,12 +24,17 @@ public struct Quad
     /// <summary>
     /// Creates a white quad over the rectangle, showing the whole texture.
     /// </summary>
-    public Quad(Rect rect)
+    public Quad(Rect rect) : this(rect, Color.White) { }
+
+    /// <summary>
+    /// Creates a quad of one colour over the rectangle, showing the whole texture.
+    /// </summary>
+    public Quad(Rect rect, Color color)
     {
-        V1 = new Vertex(new Vector3(rect.Left, rect.Top, 0), Color.White, default);
-        V2 = new Vertex(new Vector3(rect.Right, rect.Top, 0), Color.White, default);
-        V3 = new Vertex(new Vector3(rect.Left, rect.Bottom, 0), Color.White, default);
-        V4 = new Vertex(new Vector3(rect.Right, rect.Bottom, 0), Color.White, default);
+        V1 = new Vertex(new Vector3(rect.Left, rect.Top, 0), color, default);
+        V2 = new Vertex(new Vector3(rect.Right, rect.Top, 0), color, default);
+        V3 = new Vertex(new Vector3(rect.Left, rect.Bottom, 0), color, default);
+        V4 = new Vertex(new Vector3(rect.Right, rect.Bottom, 0), color, default);
         SetUVs(DefaultUVRect);
     }
 

@@ -44,6 +44,7 @@ namespace Ixmeno.Gui {
 		/// Writes a Rect as its preset name when it equals a preset, and otherwise writes the plain
 		/// Rect.
 		/// </summary>
+		[DefaultSerializer]
 		public class Serializer : IObjectTextSerializer, IObjectTextDeserializer {
 			public bool CanWrite(Type type) {
 				return type == typeof(Rect);
@@ -65,8 +66,8 @@ namespace Ixmeno.Gui {
 				}
 				
 				// A Rect with no preset match is written through the general serializer with no
-				// member context.
-				s.Write(dest, obj, WriteFlags.None, null, null);
+				// member context, skipping this serializer, which would take it again.
+				s.Write(dest, obj, WriteFlags.SkipCustomSerializer, null, null);
 			}
 
 			public bool CanRead(Type type) {
@@ -83,7 +84,7 @@ namespace Ixmeno.Gui {
 						?? throw new DeserializeException($"Cannot parse anchor preset named '{val}'.");
 				}
 				else
-					return s.Read<Rect>(source, ReadFlags.None, null, null);
+					return s.Read<Rect>(source, ReadFlags.SkipCustomDeserializer, null, null);
 			}
 		}
 	}

@@ -573,6 +573,11 @@ namespace Ixmeno.Gui
             return pixel * InverseUIScale;
         }
 
+        public Vector2 TransformToUI(Vector2 pixelVector)
+        {
+            return new Vector2(pixelVector.X * InverseUIScale, pixelVector.Y * InverseUIScale);
+        }
+
         public Vector3 TransformToUI(Vector3 pixelVector)
         {
             // Z is left unscaled; only X and Y take part in UI scaling.

@@ -30,7 +30,7 @@ namespace Ixmeno.Gui
                 {
                     // Built with null so the constructor does not read Default while it is still
                     // being created.
-                    p_default = new Image(null);
+                    p_default = new Image((Image)null);
                     // Static widget settings are copied first; the image-specific defaults below
                     // then override them.
                     p_default.CopySettingsFrom(StaticWidget.Default);

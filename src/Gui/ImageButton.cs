@@ -30,7 +30,7 @@ namespace Ixmeno.Gui
                 if (p_default == null)
                 {
                     // Built with null so it does not read Default while Default is being created.
-                    p_default = new ImageButton(null);
+                    p_default = new ImageButton((ImageButton)null);
                     // Base button settings are copied first, then image-specific defaults are set
                     // on top.
                     p_default.CopySettingsFrom(Button.Default);

@@ -33,7 +33,7 @@ namespace Ixmeno.Gui
                 if (p_default == null)
                 {
                     // Built with null to avoid recursion into Default.
-                    p_default = new ImageListItem(null);
+                    p_default = new ImageListItem((ImageListItem)null);
                     p_default.CopySettingsFrom(ListItem.Default);
                     p_default.ImageRectController.InnerRectMode = InnerRectMode.Fill;
                     p_default.ImageSprite.ScaleMode = Graphics.SpriteScaleMode.FitMaintainAspect;

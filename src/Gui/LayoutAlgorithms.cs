@@ -229,7 +229,8 @@ namespace Ixmeno.Gui
         /// <summary>
         /// Serializer class for LayoutAlgorithms. Serializes available static algorithms by name.
         /// </summary>
-        public class Serializer : IObjectTextSerializer
+        [DefaultSerializer]
+        public class Serializer : IObjectTextSerializer, IObjectTextDeserializer
         {
             /// <summary>
             /// Whether the serializer can write the given type to primitive types.
@@ -310,8 +311,8 @@ namespace Ixmeno.Gui
                     // An unknown name fails the load instead of falling back to a default layout.
                     throw new DeserializeException("There is no layout algorithm called '" + ofn.Value + "'.");
                 }
-                // Unknown layout algorithm.
-                return s.Read<ILayoutAlgorithm>(source, Serialization.ReadFlags.None, null, member);
+                // Unknown layout algorithm, read without this serializer, which would take it again.
+                return s.Read<ILayoutAlgorithm>(source, Serialization.ReadFlags.SkipCustomDeserializer, null, member);
             }
         }
         #endregion

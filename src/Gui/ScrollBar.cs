@@ -16,8 +16,7 @@ namespace Ixmeno.Gui
     public class ScrollBar : StaticWidget, IRangedValueProvider<float>
     {
         /// <summary>
-        /// Unlike DefaultHorizontalSlider, these two are not built lazily here; they hold whatever
-        /// was last assigned.
+        /// Like DefaultHorizontalSlider, these two are built lazily on first read.
         /// </summary>
         private static ScrollBar p_defaultHorizontal;
         private static ScrollBar p_defaultVertical;
@@ -30,6 +29,10 @@ namespace Ixmeno.Gui
         {
             get
             {
+                if (p_defaultHorizontal == null)
+                {
+                    p_defaultHorizontal = CreateDefault(false);
+                }
                 return p_defaultHorizontal;
             }
             set
@@ -45,6 +48,10 @@ namespace Ixmeno.Gui
         {
             get
             {
+                if (p_defaultVertical == null)
+                {
+                    p_defaultVertical = CreateDefault(true);
+                }
                 return p_defaultVertical;
             }
             set
@@ -235,12 +242,12 @@ namespace Ixmeno.Gui
             Children = new WidgetLayoutChildren<Widget>(DockedChildren);
             Components.Add(Children);
 
-            IncrementButton = new ImageButton(null);
+            IncrementButton = new ImageButton((ImageButton)null);
             IncrementButton.Clicked += OnIncrementClicked;
             // The buttons are docked, so they take space before the paddle and pagers are laid
             // out.
             DockedChildren.Add(IncrementButton);
-            DecrementButton = new ImageButton(null);
+            DecrementButton = new ImageButton((ImageButton)null);
             DecrementButton.Clicked += OnDecrementClicked;
             DockedChildren.Add(DecrementButton);
 
@@ -353,6 +360,50 @@ namespace Ixmeno.Gui
         protected virtual void OnDecreasePageClicked()
         {
             Value = Mathx.Max(Value - PageSize, MinValue);
+        }
+
+        /// <summary>
+        /// A 16-unit bar from the static widget look: arrow buttons docked at both ends, a paddle
+        /// sized from the value range, and invisible pagers on the track either side of it.
+        /// </summary>
+        private static ScrollBar CreateDefault(bool vertical)
+        {
+            ScrollBar bar = new ScrollBar((ScrollBar)null);
+            bar.CopySettingsFrom(StaticWidget.Default);
+            bar.NineSlice.Flags = NineSliceFlags.Center;
+            if (vertical) bar.Width = 16; else bar.Height = 16;
+            SetUpArrowButton(bar.DecrementButton, vertical ? DockMode.Top : DockMode.Left, vertical ? DefaultResources.ArrowUp : DefaultResources.ArrowLeft);
+            SetUpArrowButton(bar.IncrementButton, vertical ? DockMode.Bottom : DockMode.Right, vertical ? DefaultResources.ArrowDown : DefaultResources.ArrowRight);
+            bar.Paddle.CopySettingsFrom(DynamicWidget.Default);
+            bar.Paddle.RectController.Vertical = vertical;
+            bar.Paddle.RectController.PaddleSizeMode = PaddleSizeMode.DynamicValue;
+            bar.Paddle.RectController.PaddlePixelSize = 16;
+            bar.Paddle.RectController.MinPaddlePixelSize = 16;
+            SetUpPager(bar.IncreasePager);
+            SetUpPager(bar.DecreasePager);
+            return bar;
+        }
+
+        private static void SetUpArrowButton(ImageButton button, DockMode dockMode, Graphics.ISprite arrow)
+        {
+            button.CopySettingsFrom(ImageButton.Default);
+            button.DockMode = dockMode;
+            // Docking stretches the button across the bar; along it, it is as long as the bar is thick.
+            button.Width = 16;
+            button.Height = 16;
+            button.ImageSprite.CopySpriteFrom(arrow);
+            // Holding a button keeps stepping the value.
+            button.ClickController.Holdable = true;
+        }
+
+        private static void SetUpPager(ScrollBarPager pager)
+        {
+            pager.CopySettingsFrom(Button.Default);
+            pager.StateNormalNineSlice.Flags = NineSliceFlags.None;
+            pager.StateHighlightedNineSlice.Flags = NineSliceFlags.None;
+            pager.StatePressedNineSlice.Flags = NineSliceFlags.None;
+            pager.StateDisabledNineSlice.Flags = NineSliceFlags.None;
+            pager.ClickController.Holdable = true;
         }
 
         private static ScrollBar GetDefaultFor(Direction dir)

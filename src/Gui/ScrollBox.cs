@@ -42,7 +42,7 @@ namespace Ixmeno.Gui
                     // The corner width follows the vertical bar, so it fills the gap where the two
                     // bars meet.
                     p_default.CornerWidget.Width = p_default.VerticalScrollBar.Width;
-                    p_default.CornerWidget.NineSlice.Flags = Graphics.NineSliceFlags.Center;
+                    p_default.CornerWidget.NineSlice.Flags = NineSliceFlags.Center;
                     // A negative amount inverts the wheel direction relative to the scroll value.
                     p_default.ScrollWheelController.IncrementAmount = -48;
                     p_default.ScrollWheelController.EnableSmoothScrolling = true;

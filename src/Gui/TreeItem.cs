@@ -260,7 +260,7 @@ public class TreeItem<TChild> : LayoutBox<TChild, Widget>,
   /// The <see cref="TreeItem{TChild}"/> whose settings should be copied into this new
   /// <see cref="TreeItem{TChild}"/>, or <c>null</c> to leave all values to their defaults.
   /// </param>
-  public TreeItem(TreeItem copySettingsFrom) : base(null)
+  public TreeItem(TreeItem copySettingsFrom) : base((LayoutBox<TChild, Widget>)null)
   {
     // Build order matters: ItemBox is docked first so that the children lay out below it.
     ItemBox = new LayoutBox(null);

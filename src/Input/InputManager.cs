@@ -110,7 +110,7 @@ namespace Ixmeno.Input
                                 // Only ids with a case here can be requested; any other value
                                 // throws on every call, because the slot stays null and the lock
                                 // path runs again.
-                                throw new NotSupportedException($"InputFloat2AxisID '{id}' is not supported.");
+                                throw new NotSupportedException($"Input2AxisID '{id}' is not supported.");
                         }
                     }
                     

@@ -45,7 +45,7 @@ partial class NetworkMessenger
         _bytesReceivedThisSecond += totalBytes;
         TotalBytesReceived += totalBytes;
 
-        MemoryStream stream = data.GetStream(false);
+        MemoryStream stream = data.GetStream(true);
         var reader = data.GetReader(false);
 
         //read application ID

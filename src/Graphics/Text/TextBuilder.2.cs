@@ -115,9 +115,8 @@ public partial class TextBuilder
 
     private static Quad MakeQuad(Rect rect, Color color, Rect uvRect, float z)
     {
-        var quad = new Quad(rect);
+        var quad = new Quad(rect, color);
         quad.SetUVs(uvRect);
-        quad.V1.Color = quad.V2.Color = quad.V3.Color = quad.V4.Color = color;
         quad.V1.Location.Z = quad.V2.Location.Z = quad.V3.Location.Z = quad.V4.Location.Z = z;
         return quad;
     }

@@ -10,6 +10,15 @@ public class SceneCollidee : SceneComponent
     private int p_collisionLayer = 0;
     private IBounded2DShape? _transformedShape;
 
+    /// <summary>
+    /// Update is overridden only so that the re-add can be queued as a one-time pre-update
+    /// callback; the collidee itself takes no update step.
+    /// </summary>
+    public SceneCollidee()
+    {
+        UpdatingEnabled = false;
+    }
+
     public IShape Shape
     {
         get => p_shape;
@@ -51,10 +60,15 @@ public class SceneCollidee : SceneComponent
             {
                 p_collisionLayer = value;
 
-                // The collidable is re-added so the collidable set sees the new layer.
+                // The collidable is removed and re-added so the collidable set sees the new layer.
+                RemoveFromCollidables();
                 SetNeedsReAddCollidable();
             }
         }
+    }
+
+    protected override void Update(SceneRoot root)
+    {
     }
 
     protected override void OnComponentActivated()
@@ -114,7 +128,7 @@ public class SceneCollidee : SceneComponent
     {
         if (_transformedShape != null)
         {
-            RootNode.Collidables.Add(this, _transformedShape);
+            RootNode.Collidables.Add(this, _transformedShape, CollisionLayer);
         }
     }
 
@@ -122,7 +136,7 @@ public class SceneCollidee : SceneComponent
     {
         if (_transformedShape != null)
         {
-            RootNode.Collidables.Remove(this, _transformedShape);
+            RootNode?.Collidables.Remove(this, _transformedShape);
         }
     }
 

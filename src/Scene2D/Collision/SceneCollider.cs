@@ -63,7 +63,13 @@ public class SceneCollider : SceneComponent
             if (!value.Equals(p_shape))
             {
                 p_shape = value;
-                OnTransformOrShapeChanged(null, null);
+
+                // Detached, there is no node to transform with; activation computes the world
+                // shape later.
+                if (Node != null)
+                {
+                    OnTransformOrShapeChanged(null, null);
+                }
             }
         }
     }

@@ -3,6 +3,7 @@ using Ixmeno.Geometry;
 using Ixmeno.Performance;
 using Ixmeno.Physics2D.Dynamics;
 using Ixmeno.Serialization;
+using Ixmeno.Timing;
 using System;
 using System.Collections.Generic;
 
@@ -249,7 +250,7 @@ namespace Ixmeno.Scene2D.Physics
             }
             else
             {
-                _events.Get(E_CREATING_BODY)?.Invoke(this, EventArgs.Empty);
+                _events.Get<EventHandler<EventArgs>>(E_CREATING_BODY)?.Invoke(this, EventArgs.Empty);
                 // The body is built from stored state, then the stored velocities are applied so
                 // motion carries across a deactivate and reactivate.
                 Body = _createBody.Invoke(this, _storedLocation, _storedRotation);
@@ -257,7 +258,7 @@ namespace Ixmeno.Scene2D.Physics
                 Body.LinearVelocity = _storedLinearVelocity;
                 Body.AngularVelocity = _storedAngularVelocity;
 
-                _events.Get(E_CREATED_BODY)?.Invoke(this, EventArgs.Empty);
+                _events.Get<EventHandler<EventArgs>>(E_CREATED_BODY)?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -272,7 +273,7 @@ namespace Ixmeno.Scene2D.Physics
             {
                 // Everything is saved before removal so the next activation can rebuild an equal
                 // body.
-                _events.Get(E_DESTROYING_BODY)?.Invoke(this, EventArgs.Empty);
+                _events.Get<EventHandler<EventArgs>>(E_DESTROYING_BODY)?.Invoke(this, EventArgs.Empty);
 
                 _storedLocation = Body.Position;
                 _storedRotation = Body.Rotation;
@@ -284,8 +285,48 @@ namespace Ixmeno.Scene2D.Physics
 
                 Body = null;
 
-                _events.Get(E_DESTROYED_BODY)?.Invoke(this, EventArgs.Empty);
+                _events.Get<EventHandler<EventArgs>>(E_DESTROYED_BODY)?.Invoke(this, EventArgs.Empty);
             }
+        }
+
+        /// <summary>
+        /// Runs after the root's physics step: caps the body's velocities for the next step and
+        /// moves the interpolation on, to end at the body's new pose. Without interpolation the
+        /// node takes that pose at once.
+        /// </summary>
+        protected override void FixedUpdate(FixedUpdater fixedUpdater, SceneRoot root)
+        {
+            if (Body == null) return;
+
+            float speed = MathF.Sqrt(Body.LinearVelocity.LengthSquared);
+            if (speed > MaxAbsLinearVelocity)
+                Body.LinearVelocity = Body.LinearVelocity * (MaxAbsLinearVelocity / speed);
+            if (MathF.Abs(Body.AngularVelocity) > MaxAbsAngularVelocity)
+                Body.AngularVelocity = MathF.CopySign(MaxAbsAngularVelocity, Body.AngularVelocity);
+
+            _startLoc = _endLoc;
+            _startRot = _endRot;
+            _endLoc = Body.Position;
+            _endRot = Body.Rotation;
+
+            if (!Interpolate)
+            {
+                _updating = true;
+                Node.SetTransform(_endLoc, _endRot);
+                _updating = false;
+            }
+        }
+
+        /// <summary>
+        /// Runs only while Interpolate is on: places the node between the last two fixed-step
+        /// poses, as far as the root's fixed updater is into the next step.
+        /// </summary>
+        protected override void Update(SceneRoot root)
+        {
+            float t = root.FixedUpdater.TValue;
+            _updating = true;
+            Node.SetTransform(Vector2.Lerp(_startLoc, _endLoc, t), Direction.Lerp(_startRot, _endRot, t));
+            _updating = false;
         }
 
         private void OnLocalTransformChanged(object? sender, EventArgs e)

@@ -854,7 +854,7 @@ namespace Ixmeno.Gui.Components.Children {
                 if( childWidget.AutoSize.IgnoreForParentAutoSize ) {
                     return null;
                 }
-                if( childWidget.AutoSize.AutoWidthMode != AutoWidthMode.None ) {
+                if( childWidget.AutoSize.AutoWidthMode != AutoSizeMode.None ) {
                     float newWidth = childWidget.AutoSize.DesiredScreenWidth;
                     // The anchor point is kept fixed while the width changes. For example, X=10,
                     // width 100 and anchor 0.5 give anchor point 60. A desired width of 40 then
@@ -863,7 +863,7 @@ namespace Ixmeno.Gui.Components.Children {
                     rect.X = newX - newWidth * childWidget.AutoSize.Anchor.X;
                     rect.Width = newWidth;
                 }
-                if( childWidget.AutoSize.AutoHeightMode != AutoHeightMode.None ) {
+                if( childWidget.AutoSize.AutoHeightMode != AutoSizeMode.None ) {
                     float newHeight = childWidget.AutoSize.DesiredScreenHeight;
                     float newY = rect.Y + rect.Height * childWidget.AutoSize.Anchor.Y;
                     rect.Y = newY - newHeight * childWidget.AutoSize.Anchor.Y;

@@ -83,7 +83,7 @@ public class WidgetDockedChildren<TChild> : WidgetChildren<TChild>, IRectProvide
             TChild child = this[i];
             if(!child.SelfActive || child.AutoSize.IgnoreForParentAutoSize)
                 continue;
-            WidgetAutoSize_Sizes(child, out float childWidth, out float childHeight);
+            GetDesiredSizes(child, out float childWidth, out float childHeight);
             if(child.DockMode == DockMode.Left || child.DockMode == DockMode.Right)
             {
                 width += childWidth;
@@ -108,7 +108,7 @@ public class WidgetDockedChildren<TChild> : WidgetChildren<TChild>, IRectProvide
     /// A child's size along its edge is its own (auto size or rect); across the edge it is only
     /// the auto size, or nothing.
     /// </summary>
-    static void WidgetAutoSize_Sizes(TChild child, out float width, out float height)
+    static void GetDesiredSizes(TChild child, out float width, out float height)
     {
         bool horizontalEdge = child.DockMode == DockMode.Top || child.DockMode == DockMode.Bottom;
         if(child.AutoSize.AutoWidthMode != AutoSizeMode.None)

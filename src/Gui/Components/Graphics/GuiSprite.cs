@@ -1,3 +1,14 @@
+using System.Reflection;
+using Ixmeno.Collections;
+using Ixmeno.Geometry;
+using Ixmeno.Graphics;
+using Ixmeno.Graphics.RenderTrees;
+using Ixmeno.ObjectText;
+using Ixmeno.Serialization;
+using Ixmeno.Serialization.Base;
+using Ixmeno.Serialization.ObjectText;
+using Ixmeno.Gui.Components.Rects;
+
 namespace Ixmeno.Gui.Components.Graphics;
 
 /// <summary>
@@ -47,7 +58,19 @@ public class GuiSprite : ISprite, IWidgetSprite, IObjectTextContentDeserializabl
     }
 
     [Serialize(Optional = true)]
-    public Color VertexColor => _quadNode.GetQuadRef().V1.Color;
+    public Color VertexColor
+    {
+        get => _quadNode.GetQuadRef().V1.Color;
+        set
+        {
+            ref Quad quad = ref _quadNode.GetQuadRef();
+            quad.V1.Color = value;
+            quad.V2.Color = value;
+            quad.V3.Color = value;
+            quad.V4.Color = value;
+            _quadNode.QuadRefModified();
+        }
+    }
 
     [Serialize(Optional = true)]
     public Geometry.Rect UVRect

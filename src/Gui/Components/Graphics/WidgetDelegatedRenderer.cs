@@ -1,3 +1,11 @@
+using System.Diagnostics.CodeAnalysis;
+using Ixmeno.Events;
+using Ixmeno.Geometry;
+using Ixmeno.Graphics;
+using Ixmeno.Graphics.RenderTrees;
+using Ixmeno.Serialization;
+using Ixmeno.Gui.Components.Rects;
+
 namespace Ixmeno.Gui.Components.Graphics;
 
 /// <summary>

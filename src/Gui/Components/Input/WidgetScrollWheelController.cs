@@ -1,3 +1,7 @@
+using System.Diagnostics.CodeAnalysis;
+using Ixmeno.Events;
+using Ixmeno.Serialization;
+
 namespace Ixmeno.Gui.Components.Input;
 
 /// <summary>
