@@ -47,6 +47,10 @@ public class Widget : IChildWidget, IRectProvider, IFrameEvents, IWidgetStatus, 
     DockMode p_dockMode;
     Rect _localRect;
     Rect _screenRect;
+    /// <summary>
+    /// The offsets _localRect was worked out from; offsets set during a refresh are not in it yet.
+    /// </summary>
+    Rect _rectAtUpdate;
     bool _autoWidthApplied;
     bool _autoHeightApplied;
     bool _refreshingRects;
@@ -395,19 +399,22 @@ public class Widget : IChildWidget, IRectProvider, IFrameEvents, IWidgetStatus, 
     /// </summary>
     internal void SetLocalRect(Rect target, bool setWidth, bool setHeight)
     {
+        // The local rect moves one for one with the offsets, so the offsets are moved by the
+        // distance to the target, counting offsets set since the rects were last worked out.
         Rect rect = p_rect;
-        rect.X += target.X - _localRect.X;
-        rect.Y += target.Y - _localRect.Y;
+        rect.X += target.X - (_localRect.X + p_rect.X - _rectAtUpdate.X);
+        rect.Y += target.Y - (_localRect.Y + p_rect.Y - _rectAtUpdate.Y);
         if(setWidth && !_autoWidthApplied)
-            rect.Width += target.Width - _localRect.Width;
+            rect.Width += target.Width - (_localRect.Width + p_rect.Width - _rectAtUpdate.Width);
         if(setHeight && !_autoHeightApplied)
-            rect.Height += target.Height - _localRect.Height;
+            rect.Height += target.Height - (_localRect.Height + p_rect.Height - _rectAtUpdate.Height);
         Rect = rect;
     }
 
     void UpdateRects()
     {
         Rect parentRect = _parent?.RectProvider.ScreenRect ?? Rect.Zero;
+        _rectAtUpdate = p_rect;
         var local = new Rect(
             parentRect.Width * p_anchorRect.X + p_rect.X,
             parentRect.Height * p_anchorRect.Y + p_rect.Y,

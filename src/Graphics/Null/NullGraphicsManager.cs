@@ -436,9 +436,10 @@ namespace Ixmeno.Graphics.Null
 			{
 				_size = size;
 
-				// The block is aligned to sizeof(T) and is not zeroed. With T = float and size
-				// 100, this reserves 400 bytes aligned to 4.
-				_data = (T*)NativeMemory.AlignedAlloc((nuint)(size * sizeof(T)), (nuint)(sizeof(T)));
+				// The block is aligned to sizeof(T) rounded up to a power of 2, since alignments
+				// must be powers of 2, and is not zeroed. With T = float and size 100, this
+				// reserves 400 bytes aligned to 4; a 144-byte Quad is aligned to 256.
+				_data = (T*)NativeMemory.AlignedAlloc((nuint)(size * sizeof(T)), s_alignment);
 			}
 
 			~NullGraphicsArray()
@@ -474,14 +475,14 @@ namespace Ixmeno.Graphics.Null
 					nuint newSize = (nuint)(size * sizeof(T));
 					// AlignedRealloc keeps the first min(old, new) elements, and any added
 					// elements are uninitialized.
-					_data = (T*)NativeMemory.AlignedRealloc(_data, newSize, (nuint)(sizeof(T)));
+					_data = (T*)NativeMemory.AlignedRealloc(_data, newSize, s_alignment);
 				}
 				else
 				{
 					// Without keepData, the old block is freed first and a fresh, uninitialized
 					// block is allocated.
 					NativeMemory.AlignedFree(_data);
-					_data = (T*)NativeMemory.AlignedAlloc((nuint)(size * sizeof(T)), (nuint)(sizeof(T)));
+					_data = (T*)NativeMemory.AlignedAlloc((nuint)(size * sizeof(T)), s_alignment);
 				}
 
 				_size = size;
@@ -493,6 +494,7 @@ namespace Ixmeno.Graphics.Null
 				return _data;
 			}
 
+			private static readonly nuint s_alignment = System.Numerics.BitOperations.RoundUpToPowerOf2((nuint)sizeof(T));
 			private T* _data;
 			private int _size;
 		}
