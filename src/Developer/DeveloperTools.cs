@@ -474,8 +474,8 @@ public class DeveloperTools : GuiRoot
             {
                 gui.Label(" Command History: ", QuickWidgetModifiers.PercentileWidth(60), QuickWidgetModifiers.TextAlignLeft);
 
-                // Unlike the log limit, command history is not clamped, so zero is accepted here.
-                _console.MaxCommandHistory = (int)gui.UInt32EditField((uint)_console.MaxCommandHistory, QuickWidgetModifiers.PercentileWidth(40));
+                // Clamped to at least 1 like the log limit, since the console rejects a zero limit.
+                _console.MaxCommandHistory = (int)Math.Max(1, gui.UInt32EditField((uint)_console.MaxCommandHistory, QuickWidgetModifiers.PercentileWidth(40)));
             }
 
             if (gui.MenuItem("Clear Log"))

@@ -1,3 +1,4 @@
+using Ixmeno.Collections;
 using Ixmeno.Geometry;
 using Ixmeno.ObjectText;
 using Ixmeno.PortableHashing;

@@ -42,8 +42,10 @@ public static class EditorHelpers
 
         public void Apply(Widget widget)
         {
-            if(!_inputActive)
+            if (!_inputActive)
+            {
                 widget.SelfInputActive = false;
+            }
         }
     }
 

@@ -36,10 +36,14 @@ public sealed class ContextMenuRef : IQuickWidgetModifier<Widget>
 
 	/// <summary>
 	/// Opens the menu when the right button is pressed over the widget. It does not take the
-	/// mouse, so the widget and its children still get it.
+	/// mouse, so the widget and its children still get it. Widgets get the mouse before what is in
+	/// them, so when nested widgets have menus, the innermost one's is opened: each opener puts its
+	/// menu in place of the one before, and the last one is opened once the frame's input is done.
 	/// </summary>
 	private sealed class Opener : WidgetComponent
 	{
+		private static readonly Dictionary<IGuiRoot, ContextMenu> PendingMenus = new();
+
 		private readonly ContextMenu _menu;
 
 		public Opener(ContextMenu menu)
@@ -52,9 +56,22 @@ public sealed class ContextMenuRef : IQuickWidgetModifier<Widget>
 
 		protected internal override bool OnMouseStayed(ref bool childReacted)
 		{
-			if(Root != null && App.Mouse.RightButton.WasPressed)
-				_menu.ShowNearCursor(Root);
+			IGuiRoot? root = Root;
+			if(root != null && App.Mouse.RightButton.WasPressed)
+			{
+				if(!PendingMenus.ContainsKey(root))
+					root.OutputRetrievable += OpenPendingMenu;
+				PendingMenus[root] = _menu;
+			}
 			return false;
+		}
+
+		private static void OpenPendingMenu(object? sender, EventArgs e)
+		{
+			var root = (IGuiRoot)sender!;
+			root.OutputRetrievable -= OpenPendingMenu;
+			if(PendingMenus.Remove(root, out var menu))
+				menu.ShowNearCursor(root);
 		}
 	}
 }

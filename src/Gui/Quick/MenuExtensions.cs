@@ -1,3 +1,4 @@
+using Ixmeno.Gui.Components.AutoSizing;
 using Ixmeno.Gui.Quick.WidgetModifiers;
 using Ixmeno.Gui.Quick.WidgetTypes;
 
@@ -9,7 +10,15 @@ namespace Ixmeno.Gui.Quick;
 /// </summary>
 public static class MenuExtensions
 {
-	private static readonly QuickWidgetType<MenuCategory> MenuCategoryType = new(() => new MenuCategory());
+	/// <summary>
+	/// As tall as its text, so it shows in a top-to-bottom layout too.
+	/// </summary>
+	private static readonly QuickWidgetType<MenuCategory> MenuCategoryType = new(() =>
+	{
+		var category = new MenuCategory();
+		category.AutoSize.AutoHeightMode = AutoSizeMode.Enable;
+		return category;
+	});
 	/// <summary>
 	/// Context menus are shown above the gui, so they are kept out of the layout.
 	/// </summary>

@@ -17,13 +17,6 @@ public class ListDataSource<T> : IList<T>, IDataSource<T>
         _items = new List<T>();
     }
 
-    public ListDataSource(IEnumerable<T> items)
-    {
-        if(items == null)
-            throw new ArgumentNullException(nameof(items));
-        _items = new List<T>(items);
-    }
-
     public T this[int index]
     {
         get => _items[index];

@@ -13,8 +13,7 @@ public class WidgetDragController : WidgetComponent
     readonly Widget _target;
     Vector2 _startMouseLocation;
     Vector2 _startTargetLocation;
-
-    public bool IsDragging { get; private set; }
+    bool _isDragging;
 
     /// <param name="target">The widget that is moved.</param>
     public WidgetDragController(Widget target)
@@ -40,14 +39,14 @@ public class WidgetDragController : WidgetComponent
     /// </summary>
     protected internal override bool OnMouseStayed(ref bool childReacted)
     {
-        if(!childReacted && !IsDragging && App.Mouse.LeftButton.WasPressed)
+        if(!childReacted && !_isDragging && App.Mouse.LeftButton.WasPressed)
         {
-            IsDragging = true;
+            _isDragging = true;
             _startMouseLocation = Root!.UIMouseLocation;
             _startTargetLocation = _target.Location;
             Widget!.AfterFrameInput += OnAfterFrameInput;
         }
-        return IsDragging;
+        return _isDragging;
     }
 
     void OnAfterFrameInput(object? sender, EventArgs e)
@@ -63,9 +62,9 @@ public class WidgetDragController : WidgetComponent
 
     void StopDragging()
     {
-        if(IsDragging)
+        if(_isDragging)
         {
-            IsDragging = false;
+            _isDragging = false;
             Widget!.AfterFrameInput -= OnAfterFrameInput;
         }
     }

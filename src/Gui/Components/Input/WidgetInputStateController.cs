@@ -48,7 +48,7 @@ public class WidgetInputStateController : WidgetComponent
         widget.InputDeactivated += OnWidgetStatusChanged;
         ((IWidgetStatus)widget).SelfInputActivated += OnWidgetStatusChanged;
         ((IWidgetStatus)widget).SelfInputDeactivated += OnWidgetStatusChanged;
-        widget.BeforeFrameInput += OnBeforeFrameInput;
+        widget.AfterFrameInput += OnAfterFrameInput;
         RefreshState();
     }
 
@@ -60,7 +60,7 @@ public class WidgetInputStateController : WidgetComponent
         widget.InputDeactivated -= OnWidgetStatusChanged;
         ((IWidgetStatus)widget).SelfInputActivated -= OnWidgetStatusChanged;
         ((IWidgetStatus)widget).SelfInputDeactivated -= OnWidgetStatusChanged;
-        widget.BeforeFrameInput -= OnBeforeFrameInput;
+        widget.AfterFrameInput -= OnAfterFrameInput;
         _isHovered = false;
         _isMousePressCaptured = false;
         SetState(InputState.Inactive);
@@ -96,7 +96,11 @@ public class WidgetInputStateController : WidgetComponent
         RefreshState();
     }
 
-    void OnBeforeFrameInput(object? sender, EventArgs e)
+    /// <summary>
+    /// Runs once the mouse has been routed, so the state changes that make clicks come after the
+    /// start of the frame's input, when the click flags of the last frame are cleared.
+    /// </summary>
+    void OnAfterFrameInput(object? sender, EventArgs e)
     {
         // Releasing the button ends the press wherever the mouse is; the hotkey is polled here
         // because it is not routed like the mouse.

@@ -19,6 +19,7 @@ public class WidgetResizeController : WidgetComponent
     bool _dragLeft, _dragTop, _dragRight, _dragBottom;
     Vector2 _startMouseLocation;
     Rect _startScreenRect;
+    bool _isDragging;
 
     /// <summary>
     /// Raised when an edge drag ends.
@@ -30,8 +31,6 @@ public class WidgetResizeController : WidgetComponent
     /// </summary>
     [Serialize(Optional = true)]
     public Vector2 MinSize { get; set; }
-
-    public bool IsDragging { get; private set; }
 
     public void CopySettingsFrom(WidgetResizeController other)
     {
@@ -50,7 +49,7 @@ public class WidgetResizeController : WidgetComponent
     /// </summary>
     protected internal override bool OnMouseStayed(ref bool childReacted)
     {
-        if(IsDragging)
+        if(_isDragging)
             return true;
         if(childReacted)
             return false;
@@ -71,7 +70,7 @@ public class WidgetResizeController : WidgetComponent
             _dragBottom = bottom && !_dragTop;
             _startMouseLocation = mouse;
             _startScreenRect = rect;
-            IsDragging = true;
+            _isDragging = true;
             Widget.AfterFrameInput += OnAfterFrameInput;
         }
         return true;
@@ -108,9 +107,9 @@ public class WidgetResizeController : WidgetComponent
 
     void StopDragging()
     {
-        if(IsDragging)
+        if(_isDragging)
         {
-            IsDragging = false;
+            _isDragging = false;
             Widget!.AfterFrameInput -= OnAfterFrameInput;
             EdgeDragEnded?.Invoke(this, EventArgs.Empty);
         }

@@ -9,9 +9,9 @@ namespace Ixmeno.Gui.Quick.Components;
 /// <summary>
 /// Runs a quick gui in the host box. While the component is active, the callback runs each frame
 /// before input in the Declaration phase, which reuses the widgets of the last frame by type,
-/// modifiers and order within their parent (and creates the missing ones), and after input in the
-/// Output phase, which reads the widgets back. Widgets not declared in a frame are removed. The
-/// gui's variables last as long as the component.
+/// modifiers and order within their parent (and creates the missing ones), and again once the
+/// root has handled the frame's input, in the Output phase, which reads the widgets back. Widgets
+/// not declared in a frame are removed. The gui's variables last as long as the component.
 /// </summary>
 public class QuickWidgetManager : WidgetComponent
 {
@@ -32,6 +32,7 @@ public class QuickWidgetManager : WidgetComponent
 	/// This frame's declared widgets in declaration order, retrieved in the same order.
 	/// </summary>
 	private readonly List<Entry> _declared = new();
+	private IGuiRoot? _hookedRoot;
 	private QuickGuiPhase _phase;
 	private bool _declaredThisFrame;
 	private int _retrievalIndex;
@@ -57,14 +58,32 @@ public class QuickWidgetManager : WidgetComponent
 	protected override void OnComponentAttached(Widget widget)
 	{
 		widget.BeforeFrameInput += OnBeforeFrameInput;
-		widget.AfterFrameInput += OnAfterFrameInput;
+		widget.RootChanged += OnRootChanged;
+		HookRoot(widget.Root);
 	}
 
 	protected override void OnComponentDetaching(Widget widget)
 	{
 		widget.BeforeFrameInput -= OnBeforeFrameInput;
-		widget.AfterFrameInput -= OnAfterFrameInput;
+		widget.RootChanged -= OnRootChanged;
+		HookRoot(null);
 	}
+
+	/// <summary>
+	/// The Output phase runs when the root says the frame's input is all handled, after the widgets'
+	/// own after-input work (such as clicks on release).
+	/// </summary>
+	private void HookRoot(IGuiRoot? root)
+	{
+		if(_hookedRoot != null)
+			_hookedRoot.OutputRetrievable -= OnOutputRetrievable;
+		_hookedRoot = root;
+		if(_hookedRoot != null)
+			_hookedRoot.OutputRetrievable += OnOutputRetrievable;
+	}
+
+	private void OnRootChanged(object? sender, EventArgs e)
+		=> HookRoot(Widget?.Root);
 
 	private void OnBeforeFrameInput(object? sender, EventArgs e)
 	{
@@ -73,7 +92,7 @@ public class QuickWidgetManager : WidgetComponent
 			RunPhase(QuickGuiPhase.Declaration);
 	}
 
-	private void OnAfterFrameInput(object? sender, EventArgs e)
+	private void OnOutputRetrievable(object? sender, EventArgs e)
 	{
 		// Output needs this frame's declarations to retrieve from.
 		if(_declaredThisFrame && IsActive)
@@ -136,11 +155,20 @@ public class QuickWidgetManager : WidgetComponent
 		IQuickWidgetModifier[] allModifiers = _gui.GetAllModifiers(modifiers);
 		Region region = widgetType.JoinsLayout ? _regions[_layoutStack[^1].children!] : _floating;
 
-		Entry? entry = region.Cursor < region.Entries.Count ? region.Entries[region.Cursor] : null;
-		if(entry == null || entry.WidgetType != widgetType || entry.Widget is not TWidget || !SameModifiers(entry.Modifiers, allModifiers))
+		// The first matching widget from this place on is reused, and the ones skipped to reach
+		// it are removed: they belonged to calls no longer made.
+		int match = region.Cursor;
+		while(match < region.Entries.Count && !Matches(region.Entries[match], widgetType, allModifiers))
+			match++;
+		Entry entry;
+		if(match < region.Entries.Count)
 		{
-			// A new widget goes in at this place; widgets it replaces are removed at the end of the
-			// phase unless declared later.
+			region.RemoveRange(region.Cursor, match - region.Cursor);
+			entry = region.Entries[region.Cursor];
+		}
+		else
+		{
+			// None matches, so a new widget goes in at this place.
 			TWidget widget = widgetType.CreateWidget();
 			bool docked = false;
 			foreach(IQuickWidgetModifier modifier in allModifiers)
@@ -166,10 +194,10 @@ public class QuickWidgetManager : WidgetComponent
 		if(!_retrievalsInvalid && _retrievalIndex < _declared.Count)
 		{
 			Entry entry = _declared[_retrievalIndex];
-			if(entry.WidgetType == widgetType && entry.Widget is TWidget typedWidget && SameModifiers(entry.Modifiers, _gui.GetAllModifiers(modifiers)))
+			if(Matches(entry, widgetType, _gui.GetAllModifiers(modifiers)))
 			{
 				_retrievalIndex++;
-				widget = typedWidget;
+				widget = (TWidget)entry.Widget;
 				return true;
 			}
 		}
@@ -178,6 +206,9 @@ public class QuickWidgetManager : WidgetComponent
 		widget = null;
 		return false;
 	}
+
+	private static bool Matches<TWidget>(Entry entry, IQuickWidgetType<TWidget> widgetType, IQuickWidgetModifier[] modifiers) where TWidget : Widget
+		=> entry.WidgetType == widgetType && entry.Widget is TWidget && SameModifiers(entry.Modifiers, modifiers);
 
 	private static bool SameModifiers(IQuickWidgetModifier[] a, IQuickWidgetModifier[] b)
 	{
@@ -305,8 +336,14 @@ public class QuickWidgetManager : WidgetComponent
 		/// Removes the widgets of the entries from the cursor on.
 		/// </summary>
 		public void RemoveFromCursor()
+			=> RemoveRange(Cursor, Entries.Count - Cursor);
+
+		/// <summary>
+		/// Removes count entries from index on, with their widgets.
+		/// </summary>
+		public void RemoveRange(int index, int count)
 		{
-			for(int i = Entries.Count - 1; i >= Cursor; i--)
+			for(int i = index + count - 1; i >= index; i--)
 			{
 				Widget widget = Entries[i].Widget;
 				if(_children == null)
