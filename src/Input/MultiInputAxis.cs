@@ -80,12 +80,11 @@ namespace Ixmeno.Input {
 			case AxisCombineMode.FirstNonZero:
 				// Exact comparison, so a tiny nonzero value such as 1e-7 still counts as nonzero
 				// and wins.
-				if(!nextValue.Equals(0)) { // Yay, floating points...
+				// A nonzero value already held is the first one and stays.
+				if(curValue.Equals(0)) // Yay, floating points...
 					curValue = nextValue;
-					stop = true;
-					return;
-				}
-				break;
+				stop = !curValue.Equals(0);
+				return;
 			default:
 				throw new NotSupportedException($"Unknown {nameof(AxisCombineMode)} '{_mode}'.");
 			}

@@ -74,12 +74,11 @@ namespace Ixmeno.Input {
 				curValue = curValue.Max(nextValue);
 				break;
 			case AxisCombineMode.FirstNonZero:
-				if(nextValue != 0) {
+				// A nonzero value already held is the first one and stays.
+				if(curValue == 0)
 					curValue = nextValue;
-					stop = true;
-					return;
-				}
-				break;
+				stop = curValue != 0;
+				return;
 			default:
 				throw new NotSupportedException($"Unknown {nameof(AxisCombineMode)} '{_mode}'.");
 			}
