@@ -365,8 +365,9 @@ namespace Ixmeno.Pathfinding
                     // labelled or blocked. Labels are distinct but not consecutive: a region's
                     // label is 1 plus the row-major index, within rect, of its first scanned cell.
                     // For a rect 4 wide, a region first met at (1, 2) gets 1 + 2*4 + 1 = 10.
-                    // Because u is a ushort, it wraps after 65535 increments.
-                    u++;
+                    // Because u is a ushort, it wraps after 65535 increments; it skips 0, which would
+                    // leave a region unmarked and its cells queueing each other forever.
+                    if (++u == 0) { u = 1; }
                 }
             }
 
@@ -487,8 +488,8 @@ namespace Ixmeno.Pathfinding
                         }
                     }
                     // As in the adjacency version, u advances per scanned cell, so labels are
-                    // distinct but not consecutive.
-                    u++;
+                    // distinct but not consecutive. Past the wrap, 0 is skipped as above.
+                    if (++u == 0) { u = 1; }
                 }
             }
 
