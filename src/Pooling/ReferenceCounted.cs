@@ -22,9 +22,8 @@ public abstract class ReferenceCounted : IReferenceCounted, IDisposable
                 "Cannot retain an object whose reference count is zero and thus has been destroyed.");
         }
 
-        // This is not interlocked. Retain and Release on one instance from several threads can
-        // lose counts.
-        _refCount++;
+        // Interlocked, because the network retains and releases one message on several threads.
+        Interlocked.Increment(ref _refCount);
         return this;
     }
 
@@ -36,8 +35,7 @@ public abstract class ReferenceCounted : IReferenceCounted, IDisposable
                 "Cannot further release an object whose reference count is zero and thus has been destroyed.");
         }
 
-        _refCount--;
-        if (_refCount == 0)
+        if (Interlocked.Decrement(ref _refCount) == 0)
         {
             // Destroy runs once, when the count goes from 1 to 0. Later Retain or Release calls
             // throw.

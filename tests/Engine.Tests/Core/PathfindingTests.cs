@@ -105,7 +105,7 @@ public class PathfindingTests
 	/// Labels count the scanned cells in a ushort: the region first met at cell 65535 must still get a non-zero label.
 	/// </summary>
 	[Fact]
-	public void FloodGridsLabelRegionsPastTheUShortWrap()
+	public async Task FloodGridsLabelRegionsPastTheUShortWrap()
 	{
 		var passable = new Fast2DArray<bool>(256, 257);
 		passable[255, 255] = passable[255, 256] = true;
@@ -113,13 +113,12 @@ public class PathfindingTests
 		GridTools.InitializeCosts(costs);
 		costs[3, 255, 255] = costs[0, 255, 256] = 1;
 
-		var floods = Task.Run(() => new[]
+		var floods = await Task.Run(() => new[]
 		{
 			GridTools.CreateFloodGrid(GridTools.CreateAdjacencyGrid(passable, false), false),
 			GridTools.CreateFloodGrid(costs),
-		});
-		Assert.True(floods.Wait(TimeSpan.FromSeconds(20)), "The flood fill did not end.");
-		Assert.All(floods.Result, f =>
+		}).WaitAsync(TimeSpan.FromSeconds(20));
+		Assert.All(floods, f =>
 		{
 			Assert.NotEqual(0, f[255, 255]);
 			Assert.Equal(f[255, 255], f[255, 256]);

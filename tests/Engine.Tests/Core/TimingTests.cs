@@ -70,8 +70,9 @@ public class TimingTests
 	{
 		var byTime = new Dictionary<Time, int> { [Time.NaN] = 1 };
 		Assert.True(byTime.ContainsKey(Time.FromSeconds(double.NaN)));
-		Assert.True(Time.IsNaN(Time.NaN));
-		Assert.False(Time.NaN == Time.NaN);
+		Time nan = Time.NaN;
+		Assert.True(Time.IsNaN(nan));
+		Assert.False(nan == Time.FromSeconds(double.NaN));
 		Assert.True(Time.NaN.CompareTo(Time.MinValue) < 0);
 		Assert.Equal(Time.FromSeconds(90), (Time)TimeSpan.FromMinutes(1.5));
 		Assert.Equal("2.50", $"{(Time)2.5:0.00}");
