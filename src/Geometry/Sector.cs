@@ -208,8 +208,9 @@ namespace Ixmeno.Geometry
         {
             if (!Circle.Contains(point)) return false;
             // The full-circle case skips the direction test. A 360-degree arc accepts every
-            // direction, and the center itself has no meaningful direction from the center.
-            return Arc.Width == Angle.ThreeSixty || Arc.Contains(Circle.Center.DirectionTo(point));
+            // direction, and the center itself has no meaningful direction from the center: as
+            // the apex it belongs to every slice.
+            return Arc.Width == Angle.ThreeSixty || point == Circle.Center || Arc.Contains(Circle.Center.DirectionTo(point));
         }
 
         public readonly bool Contains(in Segment segment)
@@ -219,13 +220,13 @@ namespace Ixmeno.Geometry
 
             // For a segment inside the circle, both endpoints must also lie inside the angular
             // range. If either endpoint falls outside it, the segment leaves the slice.
-            if (Arc.Contains(Circle.Center.DirectionTo(segment.Point1)) && Arc.Contains(Circle.Center.DirectionTo(segment.Point2)))
+            if (Contains(segment.Point1) && Contains(segment.Point2))
             {
                 // A slice narrower than a half circle is convex, so two contained endpoints mean
                 // the whole segment is contained. Wider slices are not convex, so the code also
                 // checks the segment's point nearest the center.
                 if ((float)Arc.Width < (float)Angle.OneEighty) return true;
-                return Arc.Contains(Circle.Center.DirectionTo(segment.FindClosestPoint(Circle.Center)));
+                return Contains(segment.FindClosestPoint(Circle.Center));
             }
 
             return false;

@@ -732,7 +732,8 @@ public partial struct Segment : IBounded2DShape, IEquatable<Segment>, IComparabl
         
         // Each pass visits the current cell and then moves one cell in exactly one axis. Exactly n
         // cells are produced even if floating point error drifts. When the path passes exactly
-        // through a grid corner, error is 0 and the x step is taken first.
+        // through a grid corner, error is 0 and the x step is taken first, unless it runs left: a
+        // path ending on that corner is then still in the cell right of it, so y goes first.
         for (; n > 0; --n) {
             bool terminate = false;
             callbackPerCell(new IntVector2(cellX, cellY), ref terminate);
@@ -741,7 +742,7 @@ public partial struct Segment : IBounded2DShape, IEquatable<Segment>, IComparabl
             
             // After a y step, the next horizontal line is a full cell further away, which is worth
             // diffX in error units. After an x step, the next vertical line adds diffY.
-            if (error > 0) {
+            if (error > 0 || error == 0 && xInc < 0) {
                 cellY += yInc;
                 error -= diffX;
             }
@@ -800,7 +801,7 @@ public partial struct Segment : IBounded2DShape, IEquatable<Segment>, IComparabl
         for (; n > 0; --n) {
             cells.Add(new IntVector2(cellX, cellY));
             
-            if (error > 0) {
+            if (error > 0 || error == 0 && xInc < 0) {
                 cellY += yInc;
                 error -= diffX;
             }
@@ -857,7 +858,7 @@ public partial struct Segment : IBounded2DShape, IEquatable<Segment>, IComparabl
         for (; n > 0; --n) {
             yield return new IntVector2(cellX, cellY);
             
-            if (error > 0) {
+            if (error > 0 || error == 0 && xInc < 0) {
                 cellY += yInc;
                 error -= diffX;
             }
