@@ -305,14 +305,14 @@ public unsafe struct HHex : IEquatable<HHex>, IComparable, IComparable<HHex>, IE
 	{
 		var center = ToPoint();
 
-		// The corners are built from direction offsets added to the centre, in a fixed order
-		// around the cell. GetEdges relies on this order to link neighbouring corners.
-		yield return center + HHex.SW.ToPoint();
-		yield return center + HHex.W.ToPoint();
-		yield return center + new HHex(0, -1).ToPoint();
-		yield return center + new HHex(1, -1).ToPoint();
-		yield return center + HHex.E.ToPoint();
-		yield return center + new HHex(0, 1).ToPoint();
+		// Pointy-topped cells: the corners lie at 30, 90, …, 330 degrees, half a unit from the
+		// centre, where neighbouring centres lie √3/2 apart. GetEdges relies on this order to link
+		// neighbouring corners.
+		for (int i = 0; i < 6; i++)
+		{
+			Mathx.SinCos(Mathx.PIf / 6f + i * Mathx.PIf / 3f, out float sin, out float cos);
+			yield return new(center.X + 0.5f * cos, center.Y + 0.5f * sin);
+		}
 	}
 
 	readonly public IEnumerable<Segment> GetEdges()

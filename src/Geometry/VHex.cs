@@ -400,15 +400,15 @@ public struct VHex : IEquatable<VHex>, IComparable, IComparable<VHex>, IEditable
 
     public readonly IEnumerable<Vector2> GetCorners()
     {
-        float x = (float) this.Q;
-        float y = (float) this.R;
+        var center = this.ToPoint();
 
         for (int i = 0; i < 6; i++)
         {
-            // Corner angles are 30, 90, …, 330 degrees at unit radius around (Q, R) as floats.
-            double angle_deg = 30.0 + 60.0 * i;
+            // Flat-topped cells: corner angles are 0, 60, …, 300 degrees, half a unit around
+            // ToPoint(), where neighbouring centres lie √3/2 apart.
+            double angle_deg = 60.0 * i;
             double angle_rad = Math.PI / 180 * angle_deg;
-            yield return new Vector2(x + (float) Math.Cos(angle_rad), y + (float) Math.Sin(angle_rad));
+            yield return new Vector2(center.X + 0.5f * (float) Math.Cos(angle_rad), center.Y + 0.5f * (float) Math.Sin(angle_rad));
         }
     }
 
