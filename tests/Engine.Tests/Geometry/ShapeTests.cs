@@ -161,4 +161,43 @@ public class ShapeTests
 		new Segment(new(0.5f, 0.5f), new(5.5f, 0.5f)).Raytrace((IntVector2 cell, ref bool stop) => { stopped.Add(cell); stop = stopped.Count == 2; });
 		Assert.Equal(2, stopped.Count);
 	}
+
+	[Theory]
+	[InlineData(false, false, false, true)]
+	[InlineData(true, false, false, true)]
+	[InlineData(false, true, false, false)]
+	[InlineData(false, false, true, false)]
+	public void EndpointFlagsExcludeTheirOwnEndOnly(bool excludeOur1, bool excludeOur2, bool excludeTheir1, bool hits)
+	{
+		// b and the ray start where a ends.
+		var a = new Segment(new Vector2(0, 0), new Vector2(1, 0));
+		var b = new Segment(new Vector2(1, 0), new Vector2(1, 1));
+		var ray = new Ray(new Vector2(1, 0), new Vector2(1, 5));
+		Assert.Equal(hits, a.FindIntersection(b, excludeOur1, excludeOur2, excludeTheir1, false) != null);
+		Assert.Equal(hits, b.FindIntersection(a, excludeTheir1, false, excludeOur1, excludeOur2) != null);
+		Assert.Equal(hits, a.FindIntersection(ray, excludeOur1, excludeOur2, excludeTheir1) != null);
+		Assert.Equal(hits, ray.FindIntersection(a, excludeTheir1, excludeOur1, excludeOur2) != null);
+		Assert.Equal(hits, a.IntersectsWith(ray, excludeOur1, excludeOur2, excludeTheir1));
+	}
+
+	sealed class OtherShape : IShape
+	{
+		public bool Contains(in IShape s) => false;
+		public bool ContainedBy(in IShape s) => false;
+		public bool IntersectsWith(in IShape s) => false;
+		public IShape? FindIntersection(in IShape s) => null;
+		public float DistanceTo(in IShape s) => 0;
+		public float DistanceSquaredTo(in IShape s) => 0;
+	}
+
+	[Fact]
+	public void UnknownAndMissingShapesAreRefused()
+	{
+		IShape circle = new Circle(0, 0, 1), point = Vector2.One;
+		Assert.Throws<NotSupportedException>(() => circle.Contains(new OtherShape()));
+		Assert.Throws<NotSupportedException>(() => point.DistanceTo(new OtherShape()));
+		Assert.Throws<NotSupportedException>(() => Matrix.Identity.TransformShape<IShape>(new OtherShape()));
+		Assert.Throws<ArgumentNullException>(() => circle.IntersectsWith(null!));
+		Assert.Throws<ArgumentNullException>(() => point.ContainedBy(null!));
+	}
 }
