@@ -32,10 +32,10 @@ public class TempMinQueue<T> : MinQueue<T>, IDisposable
         ObjectPool<TempMinQueue<T>>.Allocator = () => new TempMinQueue<T>();
         ObjectPool<TempMinQueue<T>>.Deinitializer = static obj =>
         {
-            // The comparer is reset before Clear, so the next plain Alloc gets the default
-            // ordering.
-            obj.Comparer = Comparer<T>.Default;
+            // Cleared before the comparer is reset, so no leftover item is reordered by the
+            // default ordering; the next plain Alloc gets that ordering.
             obj.Clear();
+            obj.Comparer = Comparer<T>.Default;
         };
     }
 

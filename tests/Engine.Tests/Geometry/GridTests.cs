@@ -163,7 +163,10 @@ public class GridTests
 			Assert.Equal(eligible.Count, closest.Count);
 			Assert.Equal(closest.Select(c => c.Distance).Order(), closest.Select(c => c.Distance));
 			if (eligible.Count > 0)
+			{
 				Assert.Equal(eligible.Min(v => v.Pos.DistanceTo(point)), closest[0].Distance, 0.0001f);
+				Assert.Equal(closest[0].Distance, tree.FindSingleClosest(point, mask)!.Value.Distance, 0.0001f);
+			}
 		}
 	}
 }
