@@ -157,25 +157,21 @@ public abstract class OTNode : IOTNode
     /// <summary>
     /// Finds or makes the node at the '/'-separated path below <paramref name="dest"/>. A node on the way that
     /// cannot hold children becomes a group, <paramref name="dest"/> included (then the reference is updated).
-    /// New nodes are void; in a list the segment is an index, and the index equal to the count appends.
+    /// New nodes are void; in a list the segment is an index, and the index equal to the count appends. With an
+    /// empty path, <paramref name="dest"/> itself is made a group, so an object without members is written as <c>{}</c>.
     /// </summary>
     public static IOTNode MakeAtPath(ref IOTNode dest, string path)
     {
         ArgumentNullException.ThrowIfNull(dest);
         ArgumentNullException.ThrowIfNull(path);
-        OTNode node = (OTNode)dest;
-        bool atDest = true;
+        OTNode node = dest as OTParentNode ?? OTGroupNode.Replace(dest);
+        dest = node;
         foreach (string segment in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
         {
             if (node is not OTParentNode)
             {
                 node = OTGroupNode.Replace(node);
-                if (atDest)
-                {
-                    dest = node;
-                }
             }
-            atDest = false;
             if (node is OTGroupNode group)
             {
                 node = group.GetChild(segment) ?? group.AddChild(new OTVoidNode(), segment);

@@ -152,7 +152,7 @@ public abstract class BaseSerializer<TSerializer, TSource, TDest, TDestSymlink, 
 			ReflectiveSerialProperties = properties.ToArray();
 
 			// The attribute alone makes this true. A type marked [ReflectiveSerialization] with no
-			// members writes nothing instead of failing.
+			// members writes an empty object instead of failing.
 			CanReflectiveWrite = (rsa != null || ReflectiveSerialFields.Length != 0 || ReflectiveSerialProperties.Length != 0);
 		}
 	}
@@ -1705,6 +1705,8 @@ public abstract class BaseSerializer<TSerializer, TSource, TDest, TDestSymlink, 
 			// its own weight. Example: two fields at 1 and a property at 2 give 4, so the property
 			// takes half the bar.
 			pt?.BeginSubOperation(GetTotalWeights(sri.ReflectiveSerialFields) + GetTotalWeights(sri.ReflectiveSerialProperties), null, 1f);
+			// Makes dest hold an object even when no member is written, so it does not read back as null.
+			MakeDestAtPath(ref dest, string.Empty);
 			foreach (FieldSerializationInfo field in sri.ReflectiveSerialFields)
 			{
 				object? val = field.GetValue(obj);
