@@ -12,7 +12,8 @@ namespace Ixmeno.Serialization.DefaultSerializers
     {
         public bool CanWrite(Type type)
         {
-            return type == typeof(IPAddress);
+            // IPAddress.Loopback, Any and the like are instances of a subclass.
+            return typeof(IPAddress).IsAssignableFrom(type);
         }
 
         public void Write(BinarySerializer s, BinaryWriter dest, object obj, Type type, ProgressTracker? progressTracker, MemberInfo? member)
