@@ -128,7 +128,8 @@ namespace Ixmeno.Serialization.DefaultSerializers
                 tasks = new List<Task>();
 
             Type elementType = type.GetElementType()!;
-            Array arr = Array.CreateInstance(elementType, dimensions);
+            // Ranks below an empty list were never measured (-1): they are empty too.
+            Array arr = Array.CreateInstance(elementType, Array.ConvertAll(dimensions, d => Math.Max(d, 0)));
             FillArrayRanks(arr, elementType, member, s, listNode, new List<int>(), arrayRank,
                 tasks == null ? progressTracker : null, tasks);
             if (tasks != null)
@@ -187,7 +188,8 @@ namespace Ixmeno.Serialization.DefaultSerializers
                 tasks = new List<Task>();
             
             Type elementType = type.GetElementType()!;
-            Array arr = Array.CreateInstance(elementType, dimensions);
+            // Ranks below an empty list were never measured (-1): they are empty too.
+            Array arr = Array.CreateInstance(elementType, Array.ConvertAll(dimensions, d => Math.Max(d, 0)));
             // The tree is walked on the calling thread in both modes; only the leaf element reads
             // are moved into tasks.
             FillArrayRanks(arr, elementType, member, s, node, new List<int>(), arrayRank,
