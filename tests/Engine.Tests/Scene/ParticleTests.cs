@@ -22,7 +22,7 @@ public class ParticleTests
 	/// <summary>
 	/// Keeps the state its system runs on, so a test can read the particle data.
 	/// </summary>
-	sealed class StateProbe : IParticleDataUpdater
+	internal sealed class StateProbe : IParticleDataUpdater
 	{
 		public ParticleSystemState? State;
 		public bool AllowMultithreading => false;

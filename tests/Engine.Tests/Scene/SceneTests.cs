@@ -1,0 +1,221 @@
+using Ixmeno.Geometry;
+using Ixmeno.Input;
+using Ixmeno.Numerics;
+using Ixmeno.Particles;
+using Ixmeno.Particles.Updaters;
+using Ixmeno.Physics2D.Dynamics;
+using Ixmeno.Scene2D;
+using Ixmeno.Scene2D.Collision;
+using Ixmeno.Scene2D.Particles;
+using Ixmeno.Scene2D.Physics;
+using Ixmeno.Timing;
+using Xunit;
+
+namespace Ixmeno.Tests.Scene;
+
+[Collection("App")]
+public class SceneTests
+{
+	/// <summary>
+	/// Logs its steps; bounded when given bounds.
+	/// </summary>
+	class Probe : SceneComponent
+	{
+		protected readonly List<string> Log;
+		protected readonly string Name;
+
+		public Probe(List<string> log, string name, int bucket)
+		{
+			Log = log;
+			Name = name;
+			RenderBucket = UpdateBucket = FixedUpdateBucket = bucket;
+		}
+
+		public void Once(string text) => AddOneTimePreSceneUpdateCallback(_ => Log.Add(text));
+		protected override void Draw(SceneViewport viewport, SceneCamera camera, SceneRoot root, RotRect viewRect) => Log.Add(Name);
+		protected override void Update(SceneRoot root) => Log.Add("update " + Name);
+		protected override void FixedUpdate(FixedUpdater fixedUpdater, SceneRoot root) => Log.Add("fixed " + Name);
+	}
+
+	sealed class BoundedProbe(List<string> log, string name, Rect bounds) : Probe(log, name, 0)
+	{
+		protected override Rect? GetRenderBounds(SceneViewport viewport, SceneCamera camera, SceneRoot root, RotRect viewRect) => bounds;
+	}
+
+	[Fact]
+	public void RootRunsStepsByBucketOnceCallbacksOnceAndDrawsWhatTheCameraSees()
+	{
+		var log = new List<string>();
+		var root = new SceneRoot();
+		root.FixedUpdater.Interval = 0.25;
+		var late = new Probe(log, "late", 2);
+		var early = new Probe(log, "early", 1);
+		root.InstantiateChild().Components.Add(late);
+		SceneNode earlyNode = root.InstantiateChild();
+		earlyNode.Components.Add(early);
+		root.InstantiateChild().Components.Add(new BoundedProbe(log, "seen", new Rect(-1, -1, 2, 2)));
+		root.InstantiateChild().Components.Add(new BoundedProbe(log, "culled", new Rect(100, 100, 2, 2)));
+		var camera = new SceneCamera(new Vector2(20, 20));
+		var viewport = new SceneViewport(root, camera);
+
+		late.Once("once");
+		root.Update(0.5);
+		root.Update(0.1);
+		root.Draw(viewport, camera);
+		Assert.Equal(new[] { "fixed early", "fixed late", "fixed early", "fixed late", "once", "update early", "update late", "update early", "update late", "seen", "early", "late" },
+			log.Where(s => !s.EndsWith(" seen") && !s.EndsWith(" culled")));
+
+		log.Clear();
+		earlyNode.SelfActive = false;
+		root.Update(0.1);
+		root.Draw(viewport, camera);
+		Assert.Equal(new[] { "update late", "seen", "late" }, log.Where(s => !s.EndsWith(" seen") && !s.EndsWith(" culled")));
+	}
+
+	[Fact]
+	public void ChildTransformsComposeWithTheParentsAndInvertBack()
+	{
+		var parent = new SceneNode { Location = new Vector2(10, 5), Rotation = Direction.FromDegrees(90), Scale = new Vector2(2, 2) };
+		SceneNode child = parent.InstantiateChild("child", new Vector2(3, 1), Direction.FromDegrees(30));
+		child.Scale = new Vector2(3, 1);
+		var point = new Vector2(1, -2);
+
+		Vector2 world = child.TransformPointToWorld(point);
+		Vector2 expected = parent.TransformPointToWorld(child.LocalTransform.TransformPoint(point));
+		Assert.Equal(expected.X, world.X, 4);
+		Assert.Equal(expected.Y, world.Y, 4);
+		Vector2 back = child.TransformPointFromWorld(world);
+		Assert.Equal(point.X, back.X, 4);
+		Assert.Equal(point.Y, back.Y, 4);
+		Assert.Equal(new Vector2(6, 2), child.WorldScale);
+		Assert.Equal(new Vector2(3, 1), parent.TransformScaleFrom(new Vector2(1, 1), child));
+	}
+
+	[Fact]
+	public void MovingColliderEntersContinuesAndLeavesOnlyMaskedLayers()
+	{
+		var root = new SceneRoot();
+		SceneNode mover = root.InstantiateChild("mover");
+		var collider = new SceneCollider { Shape = new RotRect(-2, -2, 4, 4), CollisionMask = ~(1u << 3) };
+		mover.Components.Add(collider);
+		mover.Components.Add(new SceneCollidee());
+		root.InstantiateChild("target", new Vector2(10, 0)).Components.Add(new SceneCollidee());
+		root.InstantiateChild("other layer", new Vector2(10, 0)).Components.Add(new SceneCollidee { CollisionLayer = 3 });
+		var events = new List<string>();
+		collider.CollisionEntered += (_, e) => events.Add("entered " + e.Collidee.Node!.Name);
+		collider.CollisionContinued += (_, e) => events.Add("continued " + e.Collidee.Node!.Name);
+		collider.CollisionLeft += (_, e) => events.Add("left " + e.Collidee.Node!.Name);
+
+		foreach (float x in new[] { 0f, 10, 10.5f, 0 })
+		{
+			mover.X = x;
+			root.Update(1 / 60.0);
+		}
+
+		Assert.Equal(new[] { "entered target", "continued target", "left target" }, events);
+	}
+
+	[Fact]
+	public void PhysicsBodyMovesItsNodeCappedAndInterpolatedBetweenFixedSteps()
+	{
+		var root = new SceneRoot();
+		root.FixedUpdater.Interval = 0.25;
+		SceneNode node = root.InstantiateChild("body", new Vector2(5, 0));
+		var body = new Body(root.PhysicsWorld) { LinearVelocity = new Vector2(8, 0) };
+		var wrapper = new ScenePhysicsWrapper(body) { MaxAbsLinearVelocity = 4 };
+		node.Components.Add(wrapper);
+
+		root.Update(0.25);
+		Assert.Equal(new Vector2(7, 0), node.Location);
+		Assert.Equal(new Vector2(4, 0), body.LinearVelocity);
+
+		wrapper.Interpolate = true;
+		root.Update(0.125);
+		Assert.Equal(new Vector2(6, 0), node.Location);
+		root.Update(0.1875);
+		Assert.Equal(new Vector2(7.25f, 0), node.Location);
+		Assert.Equal(new Vector2(8, 0), body.Position);
+	}
+
+	[Fact]
+	public void SceneEmitterPutsNewParticlesInWorldSpaceOfItsNode()
+	{
+		var probe = new ParticleTests.StateProbe();
+		var systemDef = new ParticleSystemDef();
+		systemDef.Initializers.Add(new ParticleOperatorConst { AIn = ParticleDataID.Allocate("velocity"), ResultOut = ParticleDataID.Allocate("velocity"), Operator = Operator.Add,
+			Value = new FlexValue { Type = ParticleDataType.Vector2, Vector2Value = new Vector2(1, 0) } });
+		systemDef.Updaters.Add(probe);
+		using var system = new ParticleSystem(App.Graphics, systemDef);
+		var emitterDef = new ParticleEmitterDef { EmitPerSecond = 32 };
+		emitterDef.PostInitializers.Add(new ParticleLocationToWorldSpace());
+		emitterDef.PostInitializers.Add(new ParticleVelocityToWorldSpace());
+		emitterDef.PostInitializers.Add(new ParticleRotationToWorldSpace());
+		var root = new SceneRoot();
+		SceneNode parent = root.InstantiateChild("parent", new Vector2(10, 5), Direction.FromDegrees(90));
+		parent.Scale = new Vector2(2, 2);
+		SceneNode node = parent.InstantiateChild("emitter", new Vector2(3, 1));
+		node.Components.Add(new SceneParticleEmitter(emitterDef, system));
+
+		root.Update(1 / 16.0);
+
+		Assert.Equal(2, system.ParticleCount);
+		float[] locations = ParticleTests.Floats(probe.State!, ParticleDataID.Lookup("location"), ParticleDataType.Vector2, 4);
+		float[] velocities = ParticleTests.Floats(probe.State!, ParticleDataID.Lookup("velocity"), ParticleDataType.Vector2, 4);
+		float[] rotations = ParticleTests.Floats(probe.State!, ParticleDataID.Lookup("rot"), ParticleDataType.Float, 2);
+		Vector2 location = node.WorldLocation, velocity = node.TransformOffsetToWorld(new Vector2(1, 0));
+		for (int i = 0; i < 2; i++)
+		{
+			Assert.Equal(location.X, locations[2 * i], 4);
+			Assert.Equal(location.Y, locations[2 * i + 1], 4);
+			Assert.Equal(velocity.X, velocities[2 * i], 4);
+			Assert.Equal(velocity.Y, velocities[2 * i + 1], 4);
+			Assert.Equal((float)node.WorldRotation, rotations[i], 4);
+		}
+	}
+
+	/// <summary>
+	/// Reports a fixed mouse location.
+	/// </summary>
+	sealed class MouseAt(int x, int y) : BaseInputFilter
+	{
+		public override void FilterValue(InputIntAxisID id, InputIntAxis axis, ref int value) => value = id == InputIntAxisID.CursorXLocation ? x : y;
+	}
+
+	sealed class GraphicsProbe : SceneComponent
+	{
+		public Matrix Transform;
+		public IntRect? Viewport;
+		public Vector2 Mouse;
+		protected override void Draw(SceneViewport viewport, SceneCamera camera, SceneRoot root, RotRect viewRect) => (Transform, Viewport) = (App.Graphics.Transform, App.Graphics.Viewport);
+		protected override void Input(Vector2 worldMouseLoc, SceneViewport viewport, SceneRoot root) => Mouse = worldMouseLoc;
+	}
+
+	[Fact]
+	public void ViewportDrawsThroughTheCameraInItsRegionAndMapsTheMouseToWorld()
+	{
+		var root = new SceneRoot();
+		var camera = new SceneCamera(new Vector2(40, 20)) { Location = new Vector2(100, 50) };
+		var viewport = new SceneViewport(root, camera) { Region = new IntRect(10, 20, 400, 200) };
+		var probe = new GraphicsProbe();
+		root.InstantiateChild().Components.Add(probe);
+		Matrix before = App.Graphics.Transform;
+
+		viewport.Draw();
+		IInputFilter filter = App.Input.InputFilter;
+		App.Input.InputFilter = new MouseAt(10, 20);
+		try
+		{
+			viewport.Input();
+		}
+		finally
+		{
+			App.Input.InputFilter = filter;
+		}
+
+		Assert.Equal(camera.ViewMatrix, probe.Transform);
+		Assert.Equal(new IntRect(10, 20, 400, 200), probe.Viewport);
+		Assert.Equal(before, App.Graphics.Transform);
+		Assert.Equal(80, probe.Mouse.X, 4);
+		Assert.Equal(40, probe.Mouse.Y, 4);
+	}
+}
