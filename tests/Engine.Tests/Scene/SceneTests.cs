@@ -1,14 +1,18 @@
 using Ixmeno.Geometry;
 using Ixmeno.Input;
+using Ixmeno.Network;
 using Ixmeno.Numerics;
 using Ixmeno.Particles;
 using Ixmeno.Particles.Updaters;
 using Ixmeno.Physics2D.Dynamics;
 using Ixmeno.Scene2D;
 using Ixmeno.Scene2D.Collision;
+using Ixmeno.Scene2D.Networking;
 using Ixmeno.Scene2D.Particles;
 using Ixmeno.Scene2D.Physics;
 using Ixmeno.Timing;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace Ixmeno.Tests.Scene;
@@ -217,5 +221,60 @@ public class SceneTests
 		Assert.Equal(before, App.Graphics.Transform);
 		Assert.Equal(80, probe.Mouse.X, 4);
 		Assert.Equal(40, probe.Mouse.Y, 4);
+	}
+
+	[Fact]
+	public void TransformNetworkerMovesTheRemoteCopyToTheOwnersTransform()
+	{
+		var udpA = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+		var udpB = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+		var a = new NetworkMessenger(7, new NonVirtualSocket(udpA, null, true));
+		var b = new NetworkMessenger(7, new NonVirtualSocket(udpB, null, true));
+		try
+		{
+			RemoteConnection? atB = null;
+			b.ConnectionRequested += (_, e) =>
+			{
+				atB = e.Connection;
+				e.Accept();
+			};
+			Task<ConnectionResult> connecting = a.ConnectTo(udpB.Client.LocalEndPoint!);
+			for (int i = 0; i < 500 && !(connecting.IsCompleted && atB != null); i++)
+				Pump();
+			var rootA = new SceneRoot { NetworkSplitter = new ChannelObjectIDSplitter(connecting.Result.Connection!) { ThrowIfChannelNotOpen = false }, LocalMessengerID = a.UniqueID };
+			var rootB = new SceneRoot { NetworkSplitter = new ChannelObjectIDSplitter(atB!) { ThrowIfChannelNotOpen = false }, LocalMessengerID = b.UniqueID };
+			SceneNode owned = rootA.InstantiateChild("owned", new Vector2(0, 0), Direction.FromDegrees(45));
+			owned.Scale = new Vector2(2, 2);
+			owned.Components.Add(new SceneTransformNetworker(a.UniqueID, 0));
+			SceneNode copy = rootB.InstantiateChild("copy");
+			copy.Components.Add(new SceneTransformNetworker(a.UniqueID, 0));
+
+			for (int frame = 1; frame <= 60; frame++)
+			{
+				owned.Location = new Vector2(Math.Min(frame, 30) / 3f, 0);
+				rootA.Update(1 / 30.0);
+				Pump();
+				rootB.Update(1 / 30.0);
+			}
+
+			Assert.Equal(10, copy.Location.X, 3);
+			Assert.Equal(0, copy.Location.Y, 3);
+			Assert.Equal(45, copy.Rotation.ToDegrees(), 1);
+			Assert.Equal(new Vector2(2, 2), copy.Scale);
+		}
+		finally
+		{
+			a.ShutdownNetworking(true).Wait();
+			b.ShutdownNetworking(true).Wait();
+		}
+
+		void Pump()
+		{
+			a.SendMessages();
+			b.SendMessages();
+			Thread.Sleep(2);
+			a.ReceiveMessages();
+			b.ReceiveMessages();
+		}
 	}
 }
