@@ -328,9 +328,9 @@ namespace Ixmeno.Particles
                 if (Def.EnableMultithreading && Def.Renderer.AllowMultithreading)
                 {
                     if (_boundingRectLock == null) _boundingRectLock = new LockObject();
-                    // Each chunk merges its rect into the cache under the lock; this relies on the
-                    // cache being null or stale-free before the pass, as chunks union into
-                    // whatever it holds.
+                    // Each chunk merges its rect into the cache under the lock, so the stale rect
+                    // is dropped first.
+                    _cachedBoundingRect = null;
                     FastParallel.For(
                         0,
                         _state.ParticleCount,

@@ -103,18 +103,24 @@ public class ParticleTests
 	{
 		if (!FastParallel.IsRunning) FastParallel.Start();
 		var locations = new Vector2[2][];
+		var bounds = new Rect?[2][];
 		foreach (bool multithreaded in new[] { false, true })
 		{
 			var probe = new StateProbe();
 			var def = MovingDef(probe);
 			def.EnableMultithreading = multithreaded;
 			def.FpsCompensation = FpsCompensationMode.Uniform;
+			def.Renderer = new QuadParticleRenderer();
 			using var system = new ParticleSystem(App.Graphics, def);
 			system.EmitOneShot(200, 0.5);
 			locations[multithreaded ? 1 : 0] = Enumerable.Range(0, 200).Select(i => LocationOf(probe, i)).ToArray();
+			Rect? first = system.GetBoundingRect();
+			system.Update(2);
+			bounds[multithreaded ? 1 : 0] = new[] { first, system.GetBoundingRect() };
 		}
 		Assert.Equal(locations[0], locations[1]);
 		Assert.Equal(new Vector2(2 * 0.5f * 199 / 200, -0.5f * 199 / 200), locations[1][199]);
+		Assert.Equal(bounds[0], bounds[1]);
 	}
 
 	[Fact]
