@@ -10,11 +10,14 @@ namespace Ixmeno.Physics2D.Dynamics;
 /// </summary>
 public class Body
 {
+    private readonly World? _world;
+
     /// <summary>
     /// Creates a body and adds it to world, unless world is null.
     /// </summary>
     public Body(World? world)
     {
+        _world = world;
         world?.Add(this);
     }
 
@@ -38,11 +41,12 @@ public class Body
     public bool Enabled { get; set; } = true;
 
     /// <summary>
-    /// Copies the pose, velocities and Enabled into a new body of world.
+    /// Copies the pose, velocities and Enabled into a new body of world, or of this body's world
+    /// when world is null.
     /// </summary>
     public Body DeepClone(World? world)
     {
-        return new Body(world)
+        return new Body(world ?? _world)
         {
             Position = Position,
             Rotation = Rotation,

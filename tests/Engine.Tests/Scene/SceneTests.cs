@@ -120,7 +120,7 @@ public class SceneTests
 	}
 
 	[Fact]
-	public void PhysicsBodyMovesItsNodeCappedAndInterpolatedBetweenFixedSteps()
+	public void PhysicsBodyMovesItsNodeAndItsClonesCappedAndInterpolatedBetweenFixedSteps()
 	{
 		var root = new SceneRoot();
 		root.FixedUpdater.Interval = 0.25;
@@ -128,9 +128,11 @@ public class SceneTests
 		var body = new Body(root.PhysicsWorld) { LinearVelocity = new Vector2(8, 0) };
 		var wrapper = new ScenePhysicsWrapper(body) { MaxAbsLinearVelocity = 4 };
 		node.Components.Add(wrapper);
+		SceneNode copy = root.InstantiateChild(node, new Vector2(0, 3), default);
 
 		root.Update(0.25);
 		Assert.Equal(new Vector2(7, 0), node.Location);
+		Assert.Equal(new Vector2(2, 3), copy.Location);
 		Assert.Equal(new Vector2(4, 0), body.LinearVelocity);
 
 		wrapper.Interpolate = true;
