@@ -141,8 +141,9 @@ public class NullAudioManager : AudioManager
                 if (Paused || IsStopped) return;
 
                 // Group speeds multiply down the group tree, so at speed 2 in a group with total
-                // speed 0.5, one second of real time moves the position by one second.
-                Position += Speed * _audioGroup!.TotalSpeed * (float)dt;
+                // speed 0.5, one second of real time moves the position by one second. The field is
+                // set, not Position, whose setter would also move _prevPosition past the callbacks.
+                p_position += Speed * _audioGroup!.TotalSpeed * (float)dt;
 
                 if (Position > Sound.Duration)
                 {
@@ -150,11 +151,11 @@ public class NullAudioManager : AudioManager
                     {
                         // Wraps to the beginning; time past the end is dropped rather than carried
                         // into the next loop.
-                        Position = 0;
+                        p_position = 0;
                     }
                     else
                     {
-                        Position = Sound.Duration;
+                        p_position = Sound.Duration;
                         // Time.MaxValue as the upper bound lets every callback beyond the previous
                         // position fire once before the instance stops.
                         InvokePositionCallbacks(_prevPosition, Time.MaxValue);
