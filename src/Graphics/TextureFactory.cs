@@ -816,11 +816,11 @@ public abstract partial class TextureFactory :
                     // Load texture and apply post processing
                     data = TextureData.LoadFrom(filepath);
                     sourceSize = resize ?? data.PixelSize;
-                    // Padding to power of 2 is done before post processing, so post processing
-                    // sees the padded size.
+                    // Padding to power of 2 follows post processing, so a resized image is
+                    // padded and keeps its sourceSize at the top-left.
+                    data.ApplyPostProcessParams(processParams);
                     if (RequirePow2Textures())
                         data.MakePowerOf2();
-                    data.ApplyPostProcessParams(processParams);
                 }
             }
             else
@@ -828,9 +828,9 @@ public abstract partial class TextureFactory :
                 // Load texture and apply post processing
                 data = TextureData.LoadFrom(stream!);
                 sourceSize = resize ?? data.PixelSize;
+                data.ApplyPostProcessParams(processParams);
                 if (RequirePow2Textures())
                     data.MakePowerOf2();
-                data.ApplyPostProcessParams(processParams);
             }
 
             // The texture owns the loaded data. Its CreateParams records absPath, and that is what

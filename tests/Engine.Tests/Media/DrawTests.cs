@@ -35,6 +35,30 @@ internal class CaptureGraphics : NullGraphicsManager
 public class DrawTests
 {
 	[Fact]
+	public void StateStacksRestoreAndScreenPointsFollowTheRenderTargetSize()
+	{
+		var gfx = new CaptureGraphics();
+		RenderTarget target = gfx.CreateRenderTarget(new IntVector2(200, 100));
+		using (gfx.PushRenderTarget(target))
+		using (gfx.PushTransform(Matrix.ProjectionOrthographic(gfx)))
+		using (gfx.PushClipperIntersect(new IntRect(0, 0, 50, 50)))
+		using (gfx.PushClipperIntersect(new IntRect(25, 25, 50, 50)))
+		{
+			Assert.Equal(new IntRect(25, 25, 25, 25), gfx.Clipper);
+			Vector3 screen = gfx.WorldPointToScreenPoint(new Vector3(50, 25, 0));
+			Assert.Equal(50f, screen.X, 4);
+			Assert.Equal(25f, screen.Y, 4);
+			Vector3 world = gfx.ScreenPointToWorldPoint(new Vector3(150, 75, 0));
+			Assert.Equal(150f, world.X, 3);
+			Assert.Equal(75f, world.Y, 3);
+		}
+
+		Assert.Null(gfx.Clipper);
+		Assert.Null(gfx.RenderTarget);
+		Assert.Equal(Matrix.Identity, gfx.Transform);
+	}
+
+	[Fact]
 	public void ConstantOfARealShaderCanBeSetAndReadByName()
 	{
 		_ = new ShaderConstant(App.Graphics.DefaultShader, "_mediaTestScale", ShaderConstantType.Float);
@@ -43,6 +67,49 @@ public class DrawTests
 
 		Assert.Equal(2.5f, App.Graphics.GetFloat("_mediaTestScale"));
 		Assert.Equal(2.5f, App.Graphics.GetFloat(ShaderConstantID.Lookup("_mediaTestScale", ShaderConstantType.Float)));
+	}
+
+	[Fact]
+	public void ShaderLoadsOnceAndRoundTripsThroughObjectText()
+	{
+		string path = SoundStreamTests.Data("pixels4x2.png");
+		Shader shader = App.Graphics.Shaders.Load(path, "v", "p");
+
+		Assert.Same(shader, App.Graphics.Shaders.Load(path, "v", "p"));
+		Assert.NotSame(shader, App.Graphics.Shaders.Load(path));
+		Assert.Same(shader, SpriteTests.RoundTrip(shader, out _));
+	}
+
+	[Fact]
+	public void RenderStateModesRoundTripByNameOrByTheirFields()
+	{
+		var blend = new TargetBlendMode(BlendFactor.InverseDestAlpha, BlendFactor.DestColor, BlendOperator.Max, BlendFactor.Zero, BlendFactor.One, BlendOperator.SubtractDestFromSource);
+		var stencil = new StencilBufferMode(0x0F, 0xF0, 3, StencilComparison.GreaterOrEqual, StencilModification.Invert);
+
+		Assert.Equal(blend, SpriteTests.RoundTrip(blend, out _));
+		Assert.Equal(stencil, SpriteTests.RoundTrip(stencil, out _));
+		Assert.Equal(TargetBlendMode.Multiply, SpriteTests.RoundTrip(TargetBlendMode.Multiply, out string text));
+		Assert.Contains("Multiply", text);
+		Assert.Equal(DepthBufferMode.TestOnly, SpriteTests.RoundTrip(DepthBufferMode.TestOnly, out _));
+	}
+
+	[Fact]
+	public void GraphicsListKeepsItsOrderThroughInsertRemoveReplaceAndGrowth()
+	{
+		var gfx = new CaptureGraphics();
+		using var list = new GraphicsList<Quad>(gfx, 2, PerformanceMode.Dynamic);
+		Quad Q(float x) => new(new Rect(x, 0, 1, 1));
+		float[] Xs() => Enumerable.Range(0, list.Count).Select(i => list[i].V1.Location.X).ToArray();
+
+		list.AddRange(Q(1), Q(2), Q(3));
+		list.Insert(0, Q(0));
+		list.RemoveAt(2);
+		list.ReplaceRange(1, 1, [Q(5), Q(6), Q(7)]);
+		list.InsertRange(4, [Q(8), Q(9)]);
+		Assert.Equal([0f, 5, 6, 7, 8, 9, 3], Xs());
+
+		list.Draw(gfx, 1, 3);
+		Assert.Equal([5f, 6, 7], gfx.Quads.Select(q => q.V1.Location.X));
 	}
 
 	[Fact]

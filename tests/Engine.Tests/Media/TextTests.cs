@@ -67,4 +67,22 @@ public class TextTests
 		Assert.Equal(Color.Red, background.Quad!.Value.V1.Color);
 		Assert.Equal(new Vector2(50, 20), builder.MeasureSize());
 	}
+
+	[Fact]
+	public void OuterStrokeReadFromTextPadsGlyphsAndFadesAnOutlineAroundThem()
+	{
+		var text = "E = { Type = OuterStroke, Value = { Color = { R = 255, G = 0, B = 0, A = 255 }, AbsoluteThickness = 2 } }";
+		var effect = App.ObjectTextSerializer.Read<IFontEffect>(ObjectText.OTFileNode.Parse(text)["E"]);
+		var data = new TextureData(new IntVector2(5, 5), 1);
+		data[2, 2, 0] = new IntColor(255, 255, 255, 255);
+
+		GlyphPadding padding = effect.GetExtraGlyphPadding(16);
+		effect.ApplyEffect(data, 16, new IntRect(2, 2, 1, 1), padding);
+
+		Assert.Equal(new IntRect(0, 0, 5, 5), padding.ExtendRect(new IntRect(2, 2, 1, 1)));
+		Assert.Equal(new IntColor(255, 255, 255, 255), data[2, 2, 0]);
+		Assert.Equal(new IntColor(255, 0, 0, 127), data[3, 2, 0]);
+		Assert.Equal(new IntColor(255, 0, 0, 74), data[1, 1, 0]);
+		Assert.Equal(IntColor.Zero, data[4, 2, 0]);
+	}
 }

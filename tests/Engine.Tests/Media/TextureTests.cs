@@ -59,6 +59,42 @@ public class TextureTests
 		Assert.Equal(new IntColor(128, 128, 128, 223), tex[0, 0, 1]);
 	}
 
+	/// <summary>
+	/// A factory for a renderer that needs power-of-2 sizes; the Null renderer makes its textures.
+	/// </summary>
+	class Pow2Factory : TextureFactory
+	{
+		protected override Texture CreateTexture(TextureData data, bool ownsData, Texture.CreationParameters createParams, TextureSampleMode sampleMode,
+			TextureUVMode uMode, TextureUVMode vMode, PerformanceMode perfMode, IntVector2 sourceSize)
+			=> App.Graphics.Textures.Create(data, sampleMode, uMode, vMode, perfMode, sourceSize);
+
+		protected override bool RequirePow2Textures() => true;
+	}
+
+	[Fact]
+	public void Pow2FactoryResizesThenPadsKeepingTheFullMipChain()
+	{
+		Texture tex = new Pow2Factory().Load(Png, mipLevels: 0, resize: new IntVector2(6, 3));
+
+		Assert.Equal(new IntVector2(8, 4), tex.ActualSize);
+		Assert.Equal(new IntVector2(6, 3), tex.SourceSize);
+		Assert.Equal(4, tex.MipLevels);
+		Assert.Equal(new IntColor(255, 0, 0, 255), tex[0, 0]);
+		Assert.Equal(IntColor.Zero, tex[6, 0]);
+		Assert.Equal(IntColor.Zero, tex[0, 3]);
+	}
+
+	[Fact]
+	public void TextureRoundTripsThroughObjectTextToTheSameCachedTexture()
+	{
+		Texture plain = App.Graphics.Textures.Load(Png);
+		Texture keyed = App.Graphics.Textures.Load(Png, mipLevels: 0, colorKey: Magenta, sampleMode: TextureSampleMode.Point, uMode: TextureUVMode.Wrap);
+
+		Assert.Same(plain, SpriteTests.RoundTrip(plain, out _));
+		Assert.Same(keyed, SpriteTests.RoundTrip(keyed, out string text));
+		Assert.Contains("MipLevels = max", text);
+	}
+
 	[Fact]
 	public void AtlasPacksEachImageIntoItsOwnRectOrFailsWhenTooSmall()
 	{
