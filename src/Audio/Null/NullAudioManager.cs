@@ -264,8 +264,11 @@ public class NullAudioManager : AudioManager
         var nsound = (NullSound)sound;
         var inst = nsound.Play(this, volume, speed, start, loop, (NullAudioGroup)(audioGroup ?? DefaultAudioGroup), filter);
 
+        // A pooled instance stopped since the last HandleEvents is still listed, so it is not
+        // added twice (it would advance twice per update).
         lock (_instancesThreaded)
-            _instancesThreaded.Add(inst);
+            if (!_instancesThreaded.Contains(inst))
+                _instancesThreaded.Add(inst);
 
         return inst!;
     }

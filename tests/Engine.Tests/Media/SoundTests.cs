@@ -41,6 +41,23 @@ public class SoundTests
 	}
 
 	[Fact]
+	public void InstanceReusedRightAfterItStoppedAdvancesOncePerUpdate()
+	{
+		Sound sound = LoadLong();
+		App.Audio.HandleEvents();
+		App.Audio.Play(sound).Stop();
+		SoundInstance reused = App.Audio.Play(sound);
+		SoundInstance fresh = App.Audio.Play(sound);
+
+		Thread.Sleep(20);
+		App.Audio.HandleEvents();
+
+		Assert.Equal((double)fresh.Position, (double)reused.Position, 5);
+		reused.Stop();
+		fresh.Stop();
+	}
+
+	[Fact]
 	public void ChildOfASlowedGroupPlaysAtTheGroupSpeedUntilTheParentStopsAll()
 	{
 		Sound sound = LoadLong();
