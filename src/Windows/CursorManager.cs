@@ -67,9 +67,8 @@ public abstract class CursorManager : IEnumerable<Cursor>, IObjectTextSerializer
 
         if (useExisting)
         {
-            // OS cursors are skipped first because they have no file, which is what makes the
-            // File! access here hold.
-            var existing = this.FirstOrDefault(cur => !cur.IsOSCursor && cur.File!.Equals(filepath));
+            // OS cursors and cursors made from a stream or data have no file and are skipped.
+            var existing = this.FirstOrDefault(cur => cur.File is not null && cur.File.Equals(filepath));
             if (existing != null)
                 return existing;
         }

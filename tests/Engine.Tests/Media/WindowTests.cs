@@ -13,7 +13,9 @@ public class WindowTests
 	[Fact]
 	public void CursorLoadsFromAPngOnceAndRoundTripsWithItsHotSpot()
 	{
+		Cursor made = App.Window.Cursors.Create(new Graphics.TextureData(new IntVector2(2, 2), 1));
 		Cursor cursor = App.Window.Cursors.Load(Png, new IntVector2(1, 1), 2);
+		GC.KeepAlive(made);
 
 		Assert.Equal(new IntVector2(8, 4), cursor.Size);
 		Assert.Same(cursor, App.Window.Cursors.Load(Png));
