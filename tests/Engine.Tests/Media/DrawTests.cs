@@ -174,4 +174,26 @@ public class DrawTests
 		root.Draw(gfx);
 		Assert.Equal(9f, gfx.Draws[1].Quads[1].V1.Location.Y);
 	}
+
+	[Theory]
+	[InlineData(20, new[] { 2, 1 })] // the third quad joins the first batch: it overlaps nothing between
+	[InlineData(3, new[] { 1, 1, 1 })] // it overlaps the second quad, so it must be drawn after it
+	public void StaticQuadJoinsAnEarlierBatchOfItsMaterialOnlyOverNothingItOverlaps(float thirdX, int[] batches)
+	{
+		var gfx = new CaptureGraphics();
+		Texture t1 = gfx.Textures.Create(new IntVector2(2, 2), 1), t2 = gfx.Textures.Create(new IntVector2(2, 2), 1);
+		using var root = new RenderTreeRoot();
+		var node = new InternalNode { PerformanceMode = RenderPerformanceMode.Static };
+		foreach (var (tex, x) in new[] { (t1, 0f), (t2, 2f), (t1, thirdX) })
+		{
+			var quad = new QuadNode { Texture = tex };
+			quad.GetQuadRef() = new Quad(new Rect(x, 0, 5, 5));
+			node.Add(quad);
+		}
+		root.Add(node);
+
+		root.Draw(gfx);
+
+		Assert.Equal(batches, gfx.Draws.Select(d => d.Quads.Length));
+	}
 }

@@ -25,16 +25,16 @@ public class SoundStreamTests
 	}
 
 	[Theory]
-	[InlineData("tone8k-stereo.ogg", 2, SoundStreamEncoding.Float)]
-	[InlineData("tone8k-mono.mp3", 1, SoundStreamEncoding.Float)]
-	[InlineData(null, 2, SoundStreamEncoding.Pcm)]
-	public void FileDecodesToSamplesWithItsChannelsRateAndDuration(string? file, int channels, SoundStreamEncoding encoding)
+	[InlineData("tone8k-stereo.ogg", 2, 8000, SoundStreamEncoding.Float)]
+	[InlineData("tone16k-mono.mp3", 1, 16000, SoundStreamEncoding.Float)]
+	[InlineData(null, 2, 8000, SoundStreamEncoding.Pcm)]
+	public void FileDecodesToSamplesWithItsChannelsRateAndDuration(string? file, int channels, int rate, SoundStreamEncoding encoding)
 	{
 		string path = file is null ? WriteWav(2, 8000, 2000) : Data(file);
 		using var stream = SoundStream.FromFile(path);
 
 		Assert.Equal(channels, stream.ChannelCount);
-		Assert.Equal(8000, stream.Frequency);
+		Assert.Equal(rate, stream.Frequency);
 		Assert.Equal(encoding, stream.Encoding);
 		// The files hold a quarter of a second; MP3 adds encoder delay and padding frames.
 		Assert.InRange((double)stream.Duration, 0.25, 0.45);
@@ -50,7 +50,7 @@ public class SoundStreamTests
 
 	[Theory]
 	[InlineData("tone8k-stereo.ogg")]
-	[InlineData("tone8k-mono.mp3")]
+	[InlineData("tone16k-mono.mp3")]
 	[InlineData(null)]
 	public void SeekLandsOnABlockAndReadsGoOnFromThere(string? file)
 	{

@@ -81,10 +81,12 @@ public class SoundTests
 	}
 
 	[Fact]
-	public void SoundEffectPlaysOneOfItsSoundsWithinItsRanges()
+	public void SoundEffectReadBackPlaysOneOfItsSoundsWithinItsRanges()
 	{
 		var sounds = new[] { LoadLong(), LoadLong() };
-		var effect = new SoundEffect(sounds, new Range<float>(0.2f, 0.4f), (Range<float>)1.5f, new Range<Timing.Time>(1, 3));
+		var written = new SoundEffect(sounds, new Range<float>(0.2f, 0.4f), (Range<float>)1.5f, new Range<Timing.Time>(1, 3)) { Filter = FilterParams.Notch(440, 2) };
+		SoundEffect effect = SpriteTests.RoundTrip(written, out _);
+		Assert.Equal(written.Filter, effect.Filter);
 
 		for (int i = 0; i < 10; i++)
 		{
