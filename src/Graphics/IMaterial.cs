@@ -1,8 +1,12 @@
+using Ixmeno.Serialization;
+
 namespace Ixmeno.Graphics;
 
 /// <summary>
 /// The render state that <see cref="GraphicsManager.SetToMaterial"/> applies before drawing.
+/// Read and written as a <see cref="Material"/> (the material of a ParticleSystemDef).
 /// </summary>
+[DeserializeAs(typeof(Material))]
 public interface IMaterial
 {
     /// <summary>The shader, or null for the default shader.</summary>

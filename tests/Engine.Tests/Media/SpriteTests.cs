@@ -41,7 +41,7 @@ public class SpriteTests
 	public void MaterialReadFromTextDefaultsItsMissingFields()
 	{
 		Material empty = App.ObjectTextSerializer.Read<Material>(OTFileNode.Parse("M = {}")["M"]);
-		Material textured = App.ObjectTextSerializer.Read<Material>(OTFileNode.Parse($"M = {{ Texture = \"{Png}\" }}")["M"]);
+		IMaterial textured = App.ObjectTextSerializer.Read<IMaterial>(OTFileNode.Parse($"M = {{ Texture = \"{Png}\" }}")["M"]);
 
 		Assert.Equal(Color.Zero, empty.Color);
 		Assert.Null(empty.Texture);
@@ -50,7 +50,7 @@ public class SpriteTests
 	}
 
 	[Fact]
-	public void AnimatedSpriteSlicesAnAtlasGridAndPicksFramesByTime()
+	public void AnimatedSpriteSlicesAnAtlasGridPicksFramesByTimeAndRoundTrips()
 	{
 		var text = $"A = {{ AtlasSprite = {{ Texture = \"{Png}\" }}, FrameCount = 3, FrameSize = {{ X = 1, Y = 2 }}, FramesPerRow = 2, " +
 			"FramePadding = { X = 1, Y = 0 }, Interval = 0.5, WrapMode = PingPong }";
@@ -61,5 +61,10 @@ public class SpriteTests
 		Assert.Same(anim.Frames[1], anim.GetSprite(0.7));
 		Assert.Same(anim.Frames[2], anim.GetSprite(1.4));
 		Assert.Same(anim.Frames[1], anim.GetSprite(2.2));
+
+		AnimatedSprite back = RoundTrip(anim, out _);
+		Assert.Equal(3, back.Frames.Length);
+		Assert.Equal(anim.Frames[2].UVRect, back.Frames[2].UVRect);
+		Assert.Equal(AnimationWrapMode.PingPong, back.WrapMode);
 	}
 }
