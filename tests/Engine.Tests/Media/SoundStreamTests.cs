@@ -8,11 +8,11 @@ public class SoundStreamTests
 	internal static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
 
 	/// <summary>
-	/// Writes a 16-bit PCM WAV of a rising ramp to a temporary file.
+	/// Writes a 16-bit PCM WAV of a rising ramp to a new file in the output folder.
 	/// </summary>
 	internal static string WriteWav(int channels, int rate, int blocks)
 	{
-		string path = Path.Combine(Path.GetTempPath(), $"ixmeno-{Guid.NewGuid():N}.wav");
+		string path = Path.Combine(Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "MediaTemp")).FullName, $"{Guid.NewGuid():N}.wav");
 		using var w = new BinaryWriter(File.Create(path));
 		int dataBytes = blocks * channels * 2;
 		w.Write("RIFF"u8); w.Write(36 + dataBytes); w.Write("WAVEfmt "u8);
