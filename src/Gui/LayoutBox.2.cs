@@ -42,13 +42,13 @@ public class LayoutBox<TChild, TDockedChild> : StaticWidget
         // nothing is clipped unless a copied setting turns it on.
         AddMask(ChildMask, DockedChildren, Children);
 
-        // The desired size sums the nine slice, docked and layout children, so borders and docked
-        // bars add to the size the laid-out content needs.
+        // The desired size adds the nine slice to the docked children stacked around the layout
+        // children, so borders and docked bars add to the size the laid-out content needs.
+        DockedChildren.RemainderContentsDesiredSizeProvider = Children;
         AutoSize.DesiredSizeProvider = new DesiredSizeMultiProvider(
             DesiredSizeMultiOperation.Add,
             NineSlice,
-            DockedChildren,
-            Children
+            DockedChildren
         );
 
         // Settings are copied last, because the components they copy into must already exist.

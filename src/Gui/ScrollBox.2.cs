@@ -85,7 +85,8 @@ namespace Ixmeno.Gui
 			// vertical bar, wheel input is left alone.
 			ComponentToggles[ScrollWheelController] =
 				new SelfActiveStateToggle( VerticalScrollBar, true );
-			Components.Add( ScrollWheelController );
+			// Put before the children, so they get the mouse before it, which always takes it.
+			Components.Insert( Components.IndexOf( DockedChildren ), ScrollWheelController );
 
 			// Copy settings if necessary.
 			if( copySettingsFrom != null )

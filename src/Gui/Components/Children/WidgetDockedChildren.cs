@@ -1,4 +1,5 @@
 using Ixmeno.Geometry;
+using Ixmeno.Gui.Components.AutoSizing;
 using Ixmeno.Gui.Components.Rects;
 using Ixmeno.Serialization;
 
@@ -20,6 +21,7 @@ public class WidgetDockedChildren<TChild> : WidgetChildren<TChild>, IRectProvide
 
     readonly List<(TChild child, Rect target)> _placed = new();
     readonly SimpleRectProvider _remainingRect;
+    IDesiredSizeProvider? p_remainderContentsDesiredSizeProvider;
     bool _isDocking;
 
     public event EventHandler<RectEventArgs> ScreenRectChanged
@@ -52,6 +54,30 @@ public class WidgetDockedChildren<TChild> : WidgetChildren<TChild>, IRectProvide
     /// </summary>
     public Rect ScreenRect => _remainingRect.ScreenRect;
 
+    /// <summary>
+    /// The desired size of what fills the space the docked children leave; they are stacked
+    /// around it.
+    /// </summary>
+    public IDesiredSizeProvider? RemainderContentsDesiredSizeProvider
+    {
+        get => p_remainderContentsDesiredSizeProvider;
+        set
+        {
+            if(p_remainderContentsDesiredSizeProvider != null)
+            {
+                p_remainderContentsDesiredSizeProvider.DesiredScreenWidthPotentiallyChanged -= OnRemainderDesiredSizeChanged;
+                p_remainderContentsDesiredSizeProvider.DesiredScreenHeightPotentiallyChanged -= OnRemainderDesiredSizeChanged;
+            }
+            p_remainderContentsDesiredSizeProvider = value;
+            if(value != null)
+            {
+                value.DesiredScreenWidthPotentiallyChanged += OnRemainderDesiredSizeChanged;
+                value.DesiredScreenHeightPotentiallyChanged += OnRemainderDesiredSizeChanged;
+            }
+            OnRemainderDesiredSizeChanged(null, EventArgs.Empty);
+        }
+    }
+
     public void CopySettingsFrom<T>(WidgetDockedChildren<T> other) where T : Widget
     {
         if(other == null)
@@ -69,13 +95,14 @@ public class WidgetDockedChildren<TChild> : WidgetChildren<TChild>, IRectProvide
     }
 
     /// <summary>
-    /// Docked children stack their own sizes along the edge they take; across it they need only
-    /// what their auto size asks for, since they are stretched to the space there is.
+    /// Docked children stack their own sizes along the edge they take, around the remainder's
+    /// contents; across it they need only what their auto size asks for, since they are stretched
+    /// to the space there is.
     /// </summary>
     protected override Vector2 CalculateDesiredSizes()
     {
-        float width = 0;
-        float height = 0;
+        float width = p_remainderContentsDesiredSizeProvider?.DesiredScreenWidth ?? 0;
+        float height = p_remainderContentsDesiredSizeProvider?.DesiredScreenHeight ?? 0;
         // From the innermost child out: each one adds its own size to the space the later ones
         // need.
         for(int i = Count - 1; i >= 0; i--)
@@ -203,6 +230,12 @@ public class WidgetDockedChildren<TChild> : WidgetChildren<TChild>, IRectProvide
         InvalidateDesiredWidth();
         InvalidateDesiredHeight();
         Dock();
+    }
+
+    void OnRemainderDesiredSizeChanged(object? sender, EventArgs e)
+    {
+        InvalidateDesiredWidth();
+        InvalidateDesiredHeight();
     }
 
     void OnChildOrderChanged(object? sender, EventArgs e) => Dock();

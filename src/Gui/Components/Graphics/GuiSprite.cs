@@ -204,8 +204,9 @@ public class GuiSprite : ISprite, IWidgetSprite, IObjectTextContentDeserializabl
                 {
                     Shader = s.Read<Shader>(groupNode["Shader"], ReadFlags.None, pt);
                     // Only constants that the loaded shader declares are read; other keys in the
-                    // group with those names are ignored.
-                    foreach(var shaderConstant in Shader!.Constants)
+                    // group with those names are ignored. A null shader is written as an empty
+                    // entry and declares none.
+                    foreach(var shaderConstant in Shader?.Constants ?? [])
                     {
                         if(groupNode.Contains(shaderConstant.Name))
                         {
