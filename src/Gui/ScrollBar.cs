@@ -371,6 +371,9 @@ namespace Ixmeno.Gui
             ScrollBar bar = new ScrollBar((ScrollBar)null);
             bar.CopySettingsFrom(StaticWidget.Default);
             bar.NineSlice.Flags = NineSliceFlags.Center;
+            // Docked as a scroll box docks it before its thickness is set, so docking keeps the
+            // thickness and a bar copying these settings gets it too.
+            bar.DockMode = vertical ? DockMode.Right : DockMode.Bottom;
             if (vertical) bar.Width = 16; else bar.Height = 16;
             SetUpArrowButton(bar.DecrementButton, vertical ? DockMode.Top : DockMode.Left, vertical ? DefaultResources.ArrowUp : DefaultResources.ArrowLeft);
             SetUpArrowButton(bar.IncrementButton, vertical ? DockMode.Bottom : DockMode.Right, vertical ? DefaultResources.ArrowDown : DefaultResources.ArrowRight);

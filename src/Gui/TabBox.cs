@@ -54,6 +54,8 @@ namespace Ixmeno.Gui
 					// never reserves space for them.
 					tabBox.TabsListBox.HorizontalScrollBar.SelfActive = false;
 					tabBox.TabsListBox.VerticalScrollBar.SelfActive = false;
+					// One tab is selected at a time, so one page is shown.
+					tabBox.TabsListBox.SelectionManager.MaxSelectedMode = Gui.Components.Selection.MaxSelectedMode.DeselectPrevious;
 					p_default = tabBox;
 				}
 

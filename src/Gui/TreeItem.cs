@@ -42,8 +42,9 @@ public class TreeItem : TreeItem<TreeItem>
         p_default.Children.BorderPadding = new Borders(14f, 0f, 0f, 0f);
 
         p_default.ItemBox.CopySettingsFrom(LayoutBox.Default);
-        p_default.ItemBox.Height = 28f;
+        // Docked at the top before the height is set, which docking would otherwise take over.
         p_default.ItemBox.DockMode = DockMode.Top;
+        p_default.ItemBox.Height = 28f;
         p_default.ItemBox.NineSlice.Flags = NineSliceFlags.None;
 
         p_default.ShowToggle.CopySettingsFrom(ToggleButton.DefaultCheck);
@@ -61,6 +62,8 @@ public class TreeItem : TreeItem<TreeItem>
         p_default.Item.CopySettingsFrom(ListItem.Default);
         // Item fills 0 to 100 percent of the ItemBox space that the docked toggle does not take.
         p_default.Item.PercentileRect = new Rect(0f, 0f, 100f, 100f);
+        // The list item's own height is added to its anchored rect, so it is dropped.
+        p_default.Item.Rect = Rect.Zero;
       }
       return p_default;
     }

@@ -79,6 +79,23 @@ sealed class GuiHarness : BaseInputFilter, IDisposable
 		MouseAt(x, y);
 	}
 
+	/// <summary>
+	/// Ctrl (the platform's command key here) and then the key, over three frames.
+	/// </summary>
+	public void Ctrl(InputButtonID key)
+	{
+		Frame(InputButtonID.ViKeyControl, InputButtonID.ViKeyPlatformCmdCtrl);
+		Frame(InputButtonID.ViKeyControl, InputButtonID.ViKeyPlatformCmdCtrl, key);
+		Frame();
+	}
+
+	public void Type(string text)
+	{
+		foreach(char c in text)
+			Typed.Enqueue(c);
+		Frame();
+	}
+
 	public void Wait(double seconds) => App.Clock.SetTime(App.Clock.Time + Time.FromSeconds(seconds));
 
 	protected override void FilterIsDownOrWasDown(InputButtonID id, InputButton button, ref bool down) { }

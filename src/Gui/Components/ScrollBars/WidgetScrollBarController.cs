@@ -409,6 +409,14 @@ public class WidgetScrollBarController : WidgetComponent
             if (HorizontalScrollBar.SelfActive != wasSelfActivePrior)
                 repass = true;
         }
+        else if (HorizontalScrollBar is not null)
+        {
+            // A bar that is never shown is still scrolled, e.g. to a single-line field's caret, so
+            // its value is kept within the contents and shorter contents scroll back.
+            HorizontalScrollBar.MinValue = Mathx.Min(_contentsBounds.Left, 0);
+            HorizontalScrollBar.MaxValue = Mathx.Max(_contentsBounds.Right - view.X, 0);
+            HorizontalScrollBar.ClampValue();
+        }
         if (VerticalScrollBar is not null && ShowVertical != ScrollBarShowMode.Never)
         {
             bool wasSelfActivePrior = VerticalScrollBar.SelfActive;
@@ -444,6 +452,12 @@ public class WidgetScrollBarController : WidgetComponent
 
             if (VerticalScrollBar.SelfActive != wasSelfActivePrior)
                 repass = true;
+        }
+        else if (VerticalScrollBar is not null)
+        {
+            VerticalScrollBar.MinValue = Mathx.Min(_contentsBounds.Top, 0);
+            VerticalScrollBar.MaxValue = Mathx.Max(_contentsBounds.Bottom - view.Y, 0);
+            VerticalScrollBar.ClampValue();
         }
 
         // The event fires only after a pass with no visibility change, so listeners see the final
