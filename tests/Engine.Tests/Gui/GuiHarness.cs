@@ -28,7 +28,7 @@ sealed class GuiHarness : BaseInputFilter, IDisposable
 
 	public readonly GuiRoot Root = new(new SimpleRectProvider(new Rect(0, 0, 800, 600)));
 	public readonly Queue<char> Typed = new();
-	public Vector2 Mouse;
+	public Vector2 Mouse = new(-100, -100);
 	public float Wheel;
 
 	public GuiHarness()

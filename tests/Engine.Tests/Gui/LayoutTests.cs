@@ -159,6 +159,11 @@ public class LayoutTests
 		Assert.Equal(82, box.VerticalScrollBar.MaxValue);
 		Assert.Equal(new Rect(1, 31, 182, 30), buttons[1].ScreenRect);
 
+		box.ScrollBarController.ShowHorizontal = ScrollBarShowMode.Always;
+		h.Frame();
+		Assert.Equal(new Rect(1, 83, 198, 16), box.HorizontalScrollBar.ScreenRect);
+		Assert.Equal(new Rect(183, 1, 16, 82), box.VerticalScrollBar.ScreenRect);
+
 		box.VerticalScrollBar.Value = 20;
 		Assert.Equal(11, buttons[1].ScreenRect.Y);
 
