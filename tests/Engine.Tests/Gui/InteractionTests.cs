@@ -157,6 +157,11 @@ public class InteractionTests
 		menu.ShowNear(h.Root, new Vector2(300, 200));
 		h.Frame();
 		Assert.Equal(new Vector2(300, 200), menu.ScreenRect.Location);
+		for(int i = 0; i < 30; i++)
+			menu.AddItem("Item " + i);
+		h.Frame();
+		Assert.Equal((0, 600), (menu.ScreenRect.Top, menu.ScreenRect.Height));
+		Assert.True(menu.VerticalScrollBar.IsActive);
 		h.Click(600, 500);
 		Assert.Null(menu.Root);
 	}

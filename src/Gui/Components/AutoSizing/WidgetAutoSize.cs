@@ -16,6 +16,7 @@ public class WidgetAutoSize : WidgetComponent, IDesiredSizeProvider
     Vector2 p_anchor;
     float p_widthPadding;
     float p_maxWidth = float.MaxValue;
+    Vector2 p_boundsLimit = new Vector2(float.MaxValue, float.MaxValue);
 
     public event EventHandler<EventArgs>? DesiredScreenWidthPotentiallyChanged;
     public event EventHandler<EventArgs>? DesiredScreenHeightPotentiallyChanged;
@@ -132,9 +133,27 @@ public class WidgetAutoSize : WidgetComponent, IDesiredSizeProvider
         }
     }
 
-    public float DesiredScreenWidth => Mathx.Min((p_desiredSizeProvider?.DesiredScreenWidth ?? 0) + p_widthPadding, p_maxWidth);
+    /// <summary>
+    /// Set by a rect controller that keeps the widget within its bounds; the desired size never
+    /// exceeds it.
+    /// </summary>
+    internal Vector2 BoundsLimit
+    {
+        get => p_boundsLimit;
+        set
+        {
+            if(value != p_boundsLimit)
+            {
+                p_boundsLimit = value;
+                OnProviderWidthChanged(null, EventArgs.Empty);
+                OnProviderHeightChanged(null, EventArgs.Empty);
+            }
+        }
+    }
 
-    public float DesiredScreenHeight => p_desiredSizeProvider?.DesiredScreenHeight ?? 0;
+    public float DesiredScreenWidth => Mathx.Min(Mathx.Min((p_desiredSizeProvider?.DesiredScreenWidth ?? 0) + p_widthPadding, p_maxWidth), p_boundsLimit.X);
+
+    public float DesiredScreenHeight => Mathx.Min(p_desiredSizeProvider?.DesiredScreenHeight ?? 0, p_boundsLimit.Y);
 
     /// <summary>
     /// Copies the modes and limits; the desired size provider belongs to the widget's own parts

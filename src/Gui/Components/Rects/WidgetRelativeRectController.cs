@@ -55,7 +55,8 @@ public class WidgetRelativeRectController : WidgetComponent
     }
 
     /// <summary>
-    /// Moves the widget back inside the root's bounds where its size would take it out.
+    /// Moves the widget back inside the root's bounds where its size would take it out, and keeps
+    /// its auto size within them.
     /// </summary>
     [Serialize(Optional = true)]
     public bool RestrictAutoSizeBounds
@@ -129,8 +130,10 @@ public class WidgetRelativeRectController : WidgetComponent
             return;
         Widget widget = Widget!;
         Rect target = _targetRectProvider.ScreenRect;
-        Rect self = widget.ScreenRect;
         Rect? bounds = _boundsProvider?.ScreenRect;
+        // The auto size is kept within the bounds too, so e.g. a menu taller than them scrolls.
+        widget.AutoSize.BoundsLimit = p_restrictAutoSizeBounds && bounds.HasValue ? bounds.Value.Size : new Vector2(float.MaxValue, float.MaxValue);
+        Rect self = widget.ScreenRect;
 
         bool sourceLeft = p_sourceCorner == Corner.TopLeft || p_sourceCorner == Corner.BottomLeft;
         bool targetLeft = p_targetCorner == Corner.TopLeft || p_targetCorner == Corner.BottomLeft;
