@@ -98,8 +98,6 @@ sealed class GuiHarness : BaseInputFilter, IDisposable
 
 	public void Wait(double seconds) => App.Clock.SetTime(App.Clock.Time + Time.FromSeconds(seconds));
 
-	protected override void FilterIsDownOrWasDown(InputButtonID id, InputButton button, ref bool down) { }
-
 	public override void FilterIsDown(InputButtonID id, InputButton button, ref bool isDown)
 	{
 		isDown = _down.Contains(id);

@@ -58,6 +58,33 @@ public class GuiRootTests
 	}
 
 	[Fact]
+	public void SwitchingABoxOrItsInputOffReachesItsChildren()
+	{
+		using var h = new GuiHarness();
+		var box = new SimpleBox { Rect = new Rect(0, 0, 300, 300) };
+		var button = new Button { Rect = new Rect(10, 10, 100, 30) };
+		var events = new List<string>();
+		button.Clicked += (_, _) => events.Add("click");
+		button.Activated += (_, _) => events.Add("on");
+		button.Deactivated += (_, _) => events.Add("off");
+		button.InputActivated += (_, _) => events.Add("input on");
+		button.InputDeactivated += (_, _) => events.Add("input off");
+		box.AddChild(button);
+		h.Root.AddChild(box);
+		box.SelfInputActive = false;
+		h.Click(50, 25);
+		Assert.True(button.IsActive);
+		Assert.Equal(InputState.Disabled, button.InputStateController.State);
+		box.SelfInputActive = true;
+		box.SelfActive = false;
+		Assert.False(button.IsRenderingActive);
+		Assert.False(box.GetRenderNode().IsEnabled);
+		box.SelfActive = true;
+		h.Click(50, 25);
+		Assert.Equal(["on", "input on", "input off", "input on", "input off", "off", "on", "input on", "click"], events);
+	}
+
+	[Fact]
 	public void ADropTargetIsAboveTheTreeAndTakesTheMouseFirst()
 	{
 		using var h = new GuiHarness();

@@ -110,10 +110,13 @@ public class InteractionTests
 		var events = new List<string>();
 		field.FocusController.Focused += (_, _) => events.Add("focused");
 		field.FocusController.Defocused += (_, _) => events.Add("defocused");
+		h.MouseAt(50, 14);
+		Assert.Same(field.Cursors.HighlightedCursor, h.Root.Cursor);
 		h.Click(50, 14);
 		Assert.True(field.FocusController.IsFocused);
 		h.Click(500, 300);
 		Assert.False(field.FocusController.IsFocused);
+		Assert.Null(h.Root.Cursor);
 		Assert.Equal(["focused", "defocused"], events);
 	}
 
