@@ -222,11 +222,12 @@ namespace Ixmeno.Serialization.DefaultSerializers {
 		/// <param name="progressTracker"><inheritdoc/></param>
 		/// <param name="member"><inheritdoc/></param>
 		public void Write(GenericSerialWriter writer, object obj, Type type, ProgressTracker progressTracker, MemberInfo member) {
-			// Get the elements as array.
-			Array array = Array.CreateInstance(type.GetGenericArguments()[0], (int)type.GetProperty("Count").GetValue(obj));
+			// Get the elements as array. Count and CopyTo are ICollection<T>'s, which IList<T> does not redeclare.
+			Type collectionType = typeof(ICollection<>).MakeGenericType(type.GetGenericArguments()[0]);
+			Array array = Array.CreateInstance(type.GetGenericArguments()[0], (int)collectionType.GetProperty("Count").GetValue(obj));
 			// CopyTo writes the elements from index 0 in list order into an array sized by Count.
 			// An empty list gives a zero-length array.
-			type.InvokeMember("CopyTo", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, obj, new object[] { array, 0 });
+			collectionType.InvokeMember("CopyTo", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, obj, new object[] { array, 0 });
 			// The array's own runtime type is passed, so the writer treats the value as T[] rather
 			// than as the list type.
 			writer.Write(array, array.GetType(), WriteFlags.None, progressTracker, member);

@@ -147,6 +147,7 @@ public class SerializerTests
 		{ typeof(Dictionary<string, int[]>), typeof(Type) },
 		{ new Dictionary<string, int> { ["a b"] = 1, ["C"] = 2 }, typeof(Dictionary<string, int>) },
 		{ (FilePath)"dir/file.png", typeof(FilePath) },
+		{ new List<int> { 1, 2 }, typeof(IList<int>) },
 	};
 
 	[Theory]
