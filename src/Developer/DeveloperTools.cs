@@ -465,8 +465,8 @@ public class DeveloperTools : GuiRoot
                 gui.Label(" Log History: ", QuickWidgetModifiers.PercentileWidth(60), QuickWidgetModifiers.TextAlignLeft);
 
                 // Clamped to at least 1 so the log history never becomes zero-sized from the edit
-                // field.
-                Logger.History.MaxLogEntries = (int)Math.Max(1, gui.UInt32EditField((uint)Logger.History.MaxLogEntries, QuickWidgetModifiers.PercentileWidth(40)));
+                // field, and to int.MaxValue so a larger uint does not wrap to a negative limit.
+                Logger.History.MaxLogEntries = (int)Math.Clamp(gui.UInt32EditField((uint)Logger.History.MaxLogEntries, QuickWidgetModifiers.PercentileWidth(40)), 1, int.MaxValue);
             }
 
             using (gui.LayoutRegion(LayoutAlgorithms.StretchLeftToRight,
@@ -476,8 +476,8 @@ public class DeveloperTools : GuiRoot
             {
                 gui.Label(" Command History: ", QuickWidgetModifiers.PercentileWidth(60), QuickWidgetModifiers.TextAlignLeft);
 
-                // Clamped to at least 1 like the log limit, since the console rejects a zero limit.
-                _console.MaxCommandHistory = (int)Math.Max(1, gui.UInt32EditField((uint)_console.MaxCommandHistory, QuickWidgetModifiers.PercentileWidth(40)));
+                // Clamped like the log limit, since the console rejects a zero or negative limit.
+                _console.MaxCommandHistory = (int)Math.Clamp(gui.UInt32EditField((uint)_console.MaxCommandHistory, QuickWidgetModifiers.PercentileWidth(40)), 1, int.MaxValue);
             }
 
             if (gui.MenuItem("Clear Log"))

@@ -3,6 +3,9 @@ using Ixmeno.Developer;
 using Ixmeno.Developer.Profiling;
 using Ixmeno.Gui;
 using Ixmeno.Gui.Components.Graphics;
+using Ixmeno.Gui.Quick;
+using Ixmeno.Gui.Quick.Components;
+using Ixmeno.Input;
 using Xunit;
 
 namespace Ixmeno.Tests.Quick;
@@ -12,25 +15,46 @@ public class DeveloperToolsTests
 {
 	private static IEnumerable<Widget> DevWidgets => QuickHarness.All(App.Dev.RootWidget);
 
-	[Fact]
-	public void ZeroTypedAsTheCommandHistoryLimitInTheConsoleMenuGivesOne()
+	/// <summary>
+	/// The limit is kept between 1 and int.MaxValue, though the field takes any uint.
+	/// </summary>
+	[Theory]
+	[InlineData("0", 1)]
+	[InlineData("3000000000", int.MaxValue)]
+	public void DebugMenusJoinTheMenuBarAndTheCommandHistoryLimitIsClamped(string typed, int limit)
 	{
 		var console = DevWidgets.OfType<ScriptConsole>().Single();
+		int hits = 0;
+		QuickGuiCallback debugMenu = gui =>
+		{
+			using (gui.MenuCategory("Debug"))
+			{
+				if (gui.MenuItem("Hit"))
+					hits++;
+			}
+		};
+		App.Dev.AddDebugMenus(debugMenu);
 		using var h = new QuickHarness(App.Dev);
 		App.Dev.ShowConsole();
 		try
 		{
 			h.Frame();
+			var debug = DevWidgets.OfType<MenuCategory>().Single(c => c.Text == "Debug");
+			h.Click(debug);
+			h.Click(QuickHarness.All(debug.MenuBox).OfType<MenuItem>().Single());
+			Assert.Equal(1, hits);
+
 			var category = DevWidgets.OfType<MenuCategory>().Single(c => c.Text == "Console");
 			h.Click(category);
 			var field = QuickHarness.All(category.MenuBox).OfType<TextEditField>().Last();
 			h.Click(field);
-			field.Text = "0";
+			field.Text = typed;
 			h.Click(console);
-			Assert.Equal(1, console.MaxCommandHistory);
+			Assert.Equal(limit, console.MaxCommandHistory);
 		}
 		finally
 		{
+			App.Dev.RemoveDebugMenus(debugMenu);
 			App.Dev.HideConsole();
 			console.MaxCommandHistory = 100;
 		}
@@ -42,12 +66,17 @@ public class DeveloperToolsTests
 		using var h = new QuickHarness(App.Dev);
 		h.Mouse = new(300, 200);
 		h.Frame();
-		App.Dev.OpenEditorWindow(new List<int> { 1 });
+		App.Dev.OpenEditorWindow(new List<List<int>> { new() { 1 } });
 		h.Frame();
 		var editor = DevWidgets.OfType<WindowBox>().Single(w => w.TitleText == "List`1");
 		Assert.Equal(h.Mouse, editor.Location);
-		h.Click(editor.CloseButton);
-		Assert.DoesNotContain(editor, DevWidgets);
+		h.Click(QuickHarness.All(editor).OfType<Button>().Single(b => b.Text == "+ [0] (List`1)"), InputButtonID.MouseRight);
+		h.Click(h.MenuItem("Open in Window"));
+		var editors = DevWidgets.OfType<WindowBox>().Where(w => w.TitleText == "List`1").ToList();
+		Assert.Equal(2, editors.Count);
+		foreach (var window in editors)
+			h.Click(window.CloseButton);
+		Assert.Empty(DevWidgets.OfType<WindowBox>().Where(w => w.TitleText == "List`1"));
 
 		Profiler.BeginFrame();
 		Profiler.BeginSample("outer");

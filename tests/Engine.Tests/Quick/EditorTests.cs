@@ -26,6 +26,8 @@ public class EditorTests
 		[Editable] public DayOfWeek Day;
 		[Editable] public FileAttributes Attrs;
 		[Editable(Polymorphic = true, Nullable = true)] public Shape? Shape;
+		[Editable] public int Twice => Count * 2;
+		[Editable] public int Broken => throw new InvalidOperationException("no value");
 		public int Poked;
 		[Invokable(Name = "Poke")] public void Poke() => Poked++;
 	}
@@ -75,6 +77,10 @@ public class EditorTests
 		h.Click(attrs);
 		h.Click(Find<MenuToggleItem>(attrs.MenuBox, "System"));
 
+		var twice = InRow<TextEditField>(window, "Twice");
+		Assert.False(twice.IsInputActive);
+		Assert.Equal("20", twice.Text);
+		Assert.Equal("no value", InRow<Label>(window, "Broken").Text);
 		Assert.True(thing.On);
 		Assert.Equal(6, thing.Level);
 		Assert.Equal(1, thing.Poked);
@@ -142,13 +148,18 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void AnOperatorInAParticleSystemDefExpandsIntoItsValueAndMembers()
+	public void ElementTypesAreChosenFromAMenuAndAnOperatorExpandsIntoItsValueAndMembers()
 	{
 		using var h = new QuickHarness();
 		var def = new ParticleSystemDef();
 		def.Updaters.Add(new ParticleOperatorConst());
 		var window = Open(h, def);
 		h.Click(Find<Button>(window, "+ Updaters (List`1)"));
+		h.Frame();
+		var add = Find<MenuCategory>(window, "Add");
+		h.Click(add);
+		h.Click(Find<MenuItem>(add.MenuBox, "ParticleOperatorConst"));
+		Assert.Equal(2, def.Updaters.Count);
 		h.Frame();
 		h.Click(Find<Button>(window, "+ [0] (ParticleOperatorConst)"));
 		h.Frame();
