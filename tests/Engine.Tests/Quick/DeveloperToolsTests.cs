@@ -1,3 +1,4 @@
+// The profiler's calls are [Conditional("PROFILER")]: defined here, this file's calls are compiled in.
 #define PROFILER
 using Ixmeno.Developer;
 using Ixmeno.Developer.Profiling;

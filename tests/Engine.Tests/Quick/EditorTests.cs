@@ -3,6 +3,8 @@ using Ixmeno.Geometry;
 using Ixmeno.Graphics;
 using Ixmeno.Gui;
 using Ixmeno.Input;
+using Ixmeno.Gui.Quick;
+using Ixmeno.Timing;
 using Ixmeno.Particles;
 using Ixmeno.Particles.Updaters;
 using Xunit;
@@ -90,7 +92,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void ListsExpandAddAndRemoveAndPolymorphicMembersChooseTheirType()
+	public void ListsExpandAddAndRemoveAndPolymorphicMembersChooseTheirTypeFromTheRowMenu()
 	{
 		using var h = new QuickHarness();
 		var thing = new Thing();
@@ -99,6 +101,14 @@ public class EditorTests
 		h.Frame();
 		h.Click(Find<Button>(window, "Add"));
 		Assert.Equal([1, 2, 0], thing.Numbers);
+		// A row with a context menu says so in a tooltip once the mouse has rested on it.
+		var tip = Find<QuickScrollBox>(window).ToolTipLabel;
+		h.Mouse = InRow<TextEditField>(window, "[0]").ScreenRect.Center;
+		h.Frame();
+		App.Clock.SetTime(App.Clock.Time + Time.FromSeconds(1));
+		h.Frame();
+		Assert.True(tip.IsActive);
+		Assert.Equal("Right-click for options.", tip.Text);
 		h.Click(InRow<TextEditField>(window, "[0]"), InputButtonID.MouseRight);
 		h.Click(h.MenuItem("Remove"));
 		Assert.Equal([2, 0], thing.Numbers);

@@ -26,20 +26,21 @@ public class QuickGuiTests
 	private static string[] Texts(IEnumerable<Widget> widgets) => widgets.OfType<Label>().Select(l => l.Text).ToArray();
 
 	[Fact]
-	public void WidgetsAreReusedInOrderDroppedWhenNotDeclaredAndDockedApart()
+	public void WidgetsAreReusedInOrderAndForEqualModifiersDroppedWhenNotDeclaredAndDockedApart()
 	{
 		using var h = new QuickHarness();
 		var names = new List<string> { "a", "c" };
+		float width = 50;
 		var host = Host(h, gui =>
 		{
 			foreach (var name in names)
 				gui.Label(name);
-			gui.Label("side", Dock(DockMode.Left), Width(50));
+			gui.Label("side", Dock(DockMode.Left), Width(width));
 		});
 		h.Frame();
-		var first = host.Children.ToArray();
+		var first = host.Children.Concat(host.DockedChildren).ToArray();
 		h.Frame();
-		Assert.Equal(first, host.Children.ToArray());
+		Assert.Equal(first, host.Children.Concat(host.DockedChildren).ToArray());
 		Assert.Equal(["a", "c"], Texts(host.Children));
 		Assert.Equal(["side"], Texts(host.DockedChildren));
 
@@ -49,9 +50,12 @@ public class QuickGuiTests
 		Assert.Same(first[0], host.Children[0]);
 
 		names.Remove("a");
+		width = 60;
 		h.Frame();
 		Assert.Equal(["b", "c"], Texts(host.Children));
-		Assert.Single(host.DockedChildren);
+		// A modifier with another argument makes a new widget.
+		Assert.NotSame(first[^1], Assert.Single(host.DockedChildren));
+		Assert.Equal(60, host.DockedChildren[0].Width);
 	}
 
 	[Fact]
