@@ -116,6 +116,17 @@ public class LayoutTests
 	}
 
 	[Fact]
+	public void ALayoutChildrenWidthChangeRaisesTheBoxsDesiredWidthChangeOnce()
+	{
+		// Once, not once per axis: nested boxes would multiply the repeats level by level.
+		var box = new LayoutBox();
+		int raised = 0;
+		box.AutoSize.DesiredScreenWidthPotentiallyChanged += (_, _) => raised++;
+		box.Children.WidgetPadding = new Vector2(3, 3);
+		Assert.Equal(1, raised);
+	}
+
+	[Fact]
 	public void AnActiveChildMaskClipsTheChildrenToTheBox()
 	{
 		using var h = new GuiHarness();

@@ -65,16 +65,17 @@ public class WidgetDockedChildren<TChild> : WidgetChildren<TChild>, IRectProvide
         {
             if(p_remainderContentsDesiredSizeProvider != null)
             {
-                p_remainderContentsDesiredSizeProvider.DesiredScreenWidthPotentiallyChanged -= OnRemainderDesiredSizeChanged;
-                p_remainderContentsDesiredSizeProvider.DesiredScreenHeightPotentiallyChanged -= OnRemainderDesiredSizeChanged;
+                p_remainderContentsDesiredSizeProvider.DesiredScreenWidthPotentiallyChanged -= OnRemainderWidthChanged;
+                p_remainderContentsDesiredSizeProvider.DesiredScreenHeightPotentiallyChanged -= OnRemainderHeightChanged;
             }
             p_remainderContentsDesiredSizeProvider = value;
             if(value != null)
             {
-                value.DesiredScreenWidthPotentiallyChanged += OnRemainderDesiredSizeChanged;
-                value.DesiredScreenHeightPotentiallyChanged += OnRemainderDesiredSizeChanged;
+                value.DesiredScreenWidthPotentiallyChanged += OnRemainderWidthChanged;
+                value.DesiredScreenHeightPotentiallyChanged += OnRemainderHeightChanged;
             }
-            OnRemainderDesiredSizeChanged(null, EventArgs.Empty);
+            InvalidateDesiredWidth();
+            InvalidateDesiredHeight();
         }
     }
 
@@ -232,11 +233,9 @@ public class WidgetDockedChildren<TChild> : WidgetChildren<TChild>, IRectProvide
         Dock();
     }
 
-    void OnRemainderDesiredSizeChanged(object? sender, EventArgs e)
-    {
-        InvalidateDesiredWidth();
-        InvalidateDesiredHeight();
-    }
+    void OnRemainderWidthChanged(object? sender, EventArgs e) => InvalidateDesiredWidth();
+
+    void OnRemainderHeightChanged(object? sender, EventArgs e) => InvalidateDesiredHeight();
 
     void OnChildOrderChanged(object? sender, EventArgs e) => Dock();
 
