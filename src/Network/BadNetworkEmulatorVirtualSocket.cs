@@ -215,7 +215,7 @@ namespace Ixmeno.Network
 			{
 				corruptedBytes = MessageData.Alloc(data);
 				var ptr = corruptedBytes.GetStream(true).GetBuffer();
-				ptr[this._rand.Int32(0, ptr.Length - 1)] = this._rand.UInt8();
+				ptr[this._rand.Int32(0, corruptedBytes.Length - 1)] = this._rand.UInt8();
 				data = corruptedBytes;
 			}
 			
@@ -356,7 +356,7 @@ namespace Ixmeno.Network
 			{
 				corruptedBytes = MessageData.Alloc(data);
 				var ptr = corruptedBytes.GetStream(true).GetBuffer();
-				ptr[this._rand.Int32(0, ptr.Length - 1)] = this._rand.UInt8();
+				ptr[this._rand.Int32(0, corruptedBytes.Length - 1)] = this._rand.UInt8();
 				data = corruptedBytes;
 			}
 			

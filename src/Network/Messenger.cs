@@ -15,6 +15,7 @@ namespace Ixmeno.Network;
 public abstract class Messenger : IConnectionManager<Connection>
 {
     private readonly RealTimeClock _clock = new();
+    private ChannelMulticaster<Connection>? _channel;
 
     public event EventHandler<ConnectionEventArgs<Connection>>? ConnectionOpened;
 
@@ -57,6 +58,11 @@ public abstract class Messenger : IConnectionManager<Connection>
     protected abstract void SubclassReceiveMessages();
 
     protected abstract void SubclassSendMessages();
+
+    /// <summary>
+    /// Gets one channel over all open connections; it follows them as they open and close.
+    /// </summary>
+    public ChannelMulticaster<Connection> Channel => _channel ??= new(this);
 
     public virtual int ConnectionCount => 0;
 

@@ -1,0 +1,88 @@
+using Ixmeno.Network;
+using Xunit;
+using static Ixmeno.Tests.Network.Loopback;
+
+namespace Ixmeno.Tests.Network;
+
+public class ChannelTests
+{
+	[Fact]
+	public void ObjectIDSplitterRoutesMessagesByObjectWithSixteenBitAliases()
+	{
+		var a = Create(out _);
+		var b = Create(out var endPointB);
+		try
+		{
+			var (atA, atB) = Connect(a, b, endPointB);
+			using var splitA = new ChannelObjectIDSplitter(atA, AliasSize.Bits16);
+			using var splitB = new ChannelObjectIDSplitter(atB, AliasSize.Bits16);
+			var first = splitA.OpenChannel(a.UniqueID);
+			var second = splitA.OpenChannel(a.UniqueID);
+			var firstAtB = splitB.OpenChannel(first.UniqueID);
+			var secondAtB = splitB.OpenChannel(second.UniqueID);
+
+			foreach (byte i in new byte[] { 1, 2 })
+				using (var data = Data(i))
+					first.SendMessage(data, TransmitMode.Unreliable);
+			using (var data = Data(3))
+				second.SendMessage(data, TransmitMode.Unreliable);
+			PumpUntil(() => firstAtB.QueuedMessageCount == 2 && secondAtB.QueuedMessageCount == 1, [a, b]);
+
+			//the first message to an object carries its alias definition, which goes reliably
+			foreach (var (content, mode) in new[] { ((byte)1, TransmitMode.Reliable), ((byte)2, TransmitMode.Unreliable) })
+			{
+				using var m = firstAtB.DequeueMessage();
+				Assert.Equal([content], Bytes(m.Data));
+				Assert.Equal(mode, m.Mode);
+			}
+			Assert.Equal([3], Dequeue(secondAtB));
+			Assert.Equal(0, atB.QueuedMessageCount);
+		}
+		finally
+		{
+			Shutdown(a, b);
+		}
+	}
+
+	[Fact]
+	public void MulticasterWithAReflectorPassesEachClientsMessagesToTheOthers()
+	{
+		var server = Create(out var endPoint);
+		var a = Create(out _);
+		var b = Create(out _);
+		try
+		{
+			var (aAtA, aAtServer) = Connect(a, server, endPoint, b);
+			var (bAtB, bAtServer) = Connect(b, server, endPoint, a);
+			var reflector = new ChannelReflector(server.Channel, receiveLocally: true);
+
+			using (var data = Data(1))
+				aAtA.SendMessage(data);
+			PumpUntil(() => bAtB.QueuedMessageCount == 1 && reflector.QueuedMessageCount == 1, [server, a, b]);
+			using (var m = bAtB.DequeueMessage())
+			{
+				Assert.Equal([1], Bytes(m.Data));
+				Assert.Equal(server.UniqueID, m.SenderID);
+			}
+			using (var m = reflector.DequeueMessage())
+			{
+				Assert.Equal([1], Bytes(m.Data));
+				Assert.Same(aAtServer, m.SourceChannel);
+			}
+
+			using (var data = Data(2))
+				reflector.SendMessage(data);
+			PumpUntil(() => aAtA.QueuedMessageCount == 1 && bAtB.QueuedMessageCount == 1, [server, a, b]);
+			Assert.Equal([2], Dequeue(aAtA));
+			Assert.Equal([2], Dequeue(bAtB));
+
+			bAtB.Close();
+			PumpUntil(() => !bAtServer.IsOpen, [server, a, b]);
+			Assert.Equal([aAtServer], server.Channel.Connections);
+		}
+		finally
+		{
+			Shutdown(server, a, b);
+		}
+	}
+}
