@@ -10,7 +10,7 @@ namespace Ixmeno.Tests.Network;
 public class BadNetworkEmulatorTests
 {
 	[Fact]
-	public void ReliableMessagesArriveOnceInOrderAndIntactThroughLossDelayDuplicationAndCorruption()
+	public async Task ReliableMessagesArriveOnceInOrderAndIntactThroughLossDelayDuplicationAndCorruption()
 	{
 		var a = Create(out _, s => new BadNetworkEmulatorVirtualSocket(s)
 		{
@@ -26,16 +26,17 @@ public class BadNetworkEmulatorTests
 			ReceivedPacketDuplication = 0.3f,
 			ReceivedPacketCorruption = 0.2f,
 		});
+		a.ResendDelayMax = b.ResendDelayMax = (Time)0.1;
 		try
 		{
-			var (atA, atB) = Connect(a, b, endPointB);
+			var (atA, atB) = await Connect(a, b, endPointB);
 			var big = new byte[8000];
 			new System.Random(2).NextBytes(big);
 			for (byte i = 0; i < 10; i++)
 				using (var data = Data(i == 5 ? big : [i]))
 					atA.SendMessage(data);
-			PumpUntil(() => atB.QueuedMessageCount == 10, [a, b], 30);
-			PumpFor(0.2, a, b);
+			await PumpUntil(() => atB.QueuedMessageCount == 10, [a, b], 30);
+			await PumpFor(0.2, a, b);
 			Assert.Equal(10, atB.QueuedMessageCount);
 			for (byte i = 0; i < 10; i++)
 				Assert.Equal(i == 5 ? big : [i], Dequeue(atB));

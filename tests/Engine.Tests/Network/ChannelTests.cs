@@ -7,13 +7,13 @@ namespace Ixmeno.Tests.Network;
 public class ChannelTests
 {
 	[Fact]
-	public void ObjectIDSplitterRoutesMessagesByObjectWithSixteenBitAliases()
+	public async Task ObjectIDSplitterRoutesMessagesByObjectWithSixteenBitAliases()
 	{
 		var a = Create(out _);
 		var b = Create(out var endPointB);
 		try
 		{
-			var (atA, atB) = Connect(a, b, endPointB);
+			var (atA, atB) = await Connect(a, b, endPointB);
 			using var splitA = new ChannelObjectIDSplitter(atA, AliasSize.Bits16);
 			using var splitB = new ChannelObjectIDSplitter(atB, AliasSize.Bits16);
 			var first = splitA.OpenChannel(a.UniqueID);
@@ -26,7 +26,7 @@ public class ChannelTests
 					first.SendMessage(data, TransmitMode.Unreliable);
 			using (var data = Data(3))
 				second.SendMessage(data, TransmitMode.Unreliable);
-			PumpUntil(() => firstAtB.QueuedMessageCount == 2 && secondAtB.QueuedMessageCount == 1, [a, b]);
+			await PumpUntil(() => firstAtB.QueuedMessageCount == 2 && secondAtB.QueuedMessageCount == 1, [a, b]);
 
 			//the first message to an object carries its alias definition, which goes reliably
 			foreach (var (content, mode) in new[] { ((byte)1, TransmitMode.Reliable), ((byte)2, TransmitMode.Unreliable) })
@@ -45,20 +45,20 @@ public class ChannelTests
 	}
 
 	[Fact]
-	public void MulticasterWithAReflectorPassesEachClientsMessagesToTheOthers()
+	public async Task MulticasterWithAReflectorPassesEachClientsMessagesToTheOthers()
 	{
 		var server = Create(out var endPoint);
 		var a = Create(out _);
 		var b = Create(out _);
 		try
 		{
-			var (aAtA, aAtServer) = Connect(a, server, endPoint, b);
-			var (bAtB, bAtServer) = Connect(b, server, endPoint, a);
+			var (aAtA, aAtServer) = await Connect(a, server, endPoint, b);
+			var (bAtB, bAtServer) = await Connect(b, server, endPoint, a);
 			var reflector = new ChannelReflector(server.Channel, receiveLocally: true);
 
 			using (var data = Data(1))
 				aAtA.SendMessage(data);
-			PumpUntil(() => bAtB.QueuedMessageCount == 1 && reflector.QueuedMessageCount == 1, [server, a, b]);
+			await PumpUntil(() => bAtB.QueuedMessageCount == 1 && reflector.QueuedMessageCount == 1, [server, a, b]);
 			using (var m = bAtB.DequeueMessage())
 			{
 				Assert.Equal([1], Bytes(m.Data));
@@ -72,12 +72,12 @@ public class ChannelTests
 
 			using (var data = Data(2))
 				reflector.SendMessage(data);
-			PumpUntil(() => aAtA.QueuedMessageCount == 1 && bAtB.QueuedMessageCount == 1, [server, a, b]);
+			await PumpUntil(() => aAtA.QueuedMessageCount == 1 && bAtB.QueuedMessageCount == 1, [server, a, b]);
 			Assert.Equal([2], Dequeue(aAtA));
 			Assert.Equal([2], Dequeue(bAtB));
 
 			bAtB.Close();
-			PumpUntil(() => !bAtServer.IsOpen, [server, a, b]);
+			await PumpUntil(() => !bAtServer.IsOpen, [server, a, b]);
 			Assert.Equal([aAtServer], server.Channel.Connections);
 		}
 		finally

@@ -7,7 +7,8 @@ using Xunit;
 namespace Ixmeno.Tests.Network;
 
 /// <summary>
-/// Messengers on 127.0.0.1 at ports the system picks, and a bounded pump.
+/// Messengers on 127.0.0.1 at ports the system picks, and a bounded pump. The pump awaits between frames, so the
+/// sockets' receive loops get thread-pool threads while tests run in parallel.
 /// </summary>
 static class Loopback
 {
@@ -30,50 +31,50 @@ static class Loopback
 	/// <summary>
 	/// Pumps the messengers until <paramref name="done"/> holds; fails after <paramref name="seconds"/>.
 	/// </summary>
-	public static void PumpUntil(Func<bool> done, NetworkMessenger[] messengers, double seconds = 10)
+	public static async Task PumpUntil(Func<bool> done, NetworkMessenger[] messengers, double seconds = 10)
 	{
 		var watch = Stopwatch.StartNew();
 		while (!done())
 		{
 			Assert.True(watch.Elapsed.TotalSeconds < seconds, "Timed out pumping the messengers.");
-			Pump(messengers);
+			await Pump(messengers);
 		}
 	}
 
 	/// <summary>
 	/// Pumps the messengers until <paramref name="task"/> completes; returns its result.
 	/// </summary>
-	public static T Await<T>(Task<T> task, params NetworkMessenger[] messengers)
+	public static async Task<T> Await<T>(Task<T> task, params NetworkMessenger[] messengers)
 	{
-		PumpUntil(() => task.IsCompleted, messengers);
-		return task.Result;
+		await PumpUntil(() => task.IsCompleted, messengers);
+		return await task;
 	}
 
-	public static void PumpFor(double seconds, params NetworkMessenger[] messengers)
+	public static async Task PumpFor(double seconds, params NetworkMessenger[] messengers)
 	{
 		var watch = Stopwatch.StartNew();
 		while (watch.Elapsed.TotalSeconds < seconds)
-			Pump(messengers);
+			await Pump(messengers);
 	}
 
-	static void Pump(NetworkMessenger[] messengers)
+	static Task Pump(NetworkMessenger[] messengers)
 	{
 		foreach (var m in messengers)
 			m.ReceiveMessages();
 		foreach (var m in messengers)
 			m.SendMessages();
-		Thread.Sleep(1);
+		return Task.Delay(1);
 	}
 
 	/// <summary>
 	/// Connects <paramref name="a"/> to <paramref name="b"/>, which accepts; returns both ends.
 	/// </summary>
-	public static (RemoteConnection AtA, RemoteConnection AtB) Connect(NetworkMessenger a, NetworkMessenger b,
+	public static async Task<(RemoteConnection AtA, RemoteConnection AtB)> Connect(NetworkMessenger a, NetworkMessenger b,
 		IPEndPoint endPointB, params NetworkMessenger[] others)
 	{
 		EventHandler<ConnectionRequestedEventArgs> accept = (_, e) => e.Accept();
 		b.ConnectionRequested += accept;
-		var result = Await(a.ConnectTo(endPointB), [a, b, .. others]);
+		var result = await Await(a.ConnectTo(endPointB), [a, b, .. others]);
 		b.ConnectionRequested -= accept;
 		Assert.Equal(ConnectionResultType.Accepted, result.Type);
 		return (result.Connection!, b.RemoteConnections[a.UniqueID]);

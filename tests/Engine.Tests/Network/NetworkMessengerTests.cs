@@ -10,7 +10,7 @@ namespace Ixmeno.Tests.Network;
 public class NetworkMessengerTests
 {
 	[Fact]
-	public void PeersConnectExchangeMessagesLargerThanAPacketAndSeeTheCloseRemotely()
+	public async Task PeersConnectExchangeMessagesLargerThanAPacketAndSeeTheCloseRemotely()
 	{
 		var a = Create(out _);
 		var b = Create(out var endPointB);
@@ -25,7 +25,7 @@ public class NetworkMessengerTests
 			};
 			ConnectionResult result;
 			using (var request = Data(1, 2, 3))
-				result = Await(a.ConnectTo(endPointB, request), a, b);
+				result = await Await(a.ConnectTo(endPointB, request), a, b);
 			Assert.Equal(ConnectionResultType.Accepted, result.Type);
 			Assert.Equal([7], Bytes(result.Message!.Data));
 			Assert.Equal([1, 2, 3], requestBytes);
@@ -38,7 +38,7 @@ public class NetworkMessengerTests
 				atA.SendMessage(data, TransmitMode.Reliable, 3);
 			using (var data = Data(9))
 				atA.SendMessage(data, TransmitMode.Unreliable, 3);
-			PumpUntil(() => atB.QueuedMessageCount == 2, [a, b]);
+			await PumpUntil(() => atB.QueuedMessageCount == 2, [a, b]);
 			using (var m = atB.DequeueMessage())
 			{
 				Assert.Equal(big, Bytes(m.Data));
@@ -56,7 +56,7 @@ public class NetworkMessengerTests
 			using (var bye = Data(5))
 				atA.Close(bye);
 			Assert.False(atA.IsOpen);
-			PumpUntil(() => closed is not null, [a, b]);
+			await PumpUntil(() => closed is not null, [a, b]);
 			Assert.Equal((DisconnectionCause.DeliberateRemote, atB), (closed!.Cause, closed.Connection));
 			Assert.Equal([5], closeBytes);
 			Assert.Equal(0, b.ConnectionCount);
@@ -68,13 +68,13 @@ public class NetworkMessengerTests
 	}
 
 	[Fact]
-	public void ARequestNobodyAcceptsIsDenied()
+	public async Task ARequestNobodyAcceptsIsDenied()
 	{
 		var a = Create(out _);
 		var b = Create(out var endPointB);
 		try
 		{
-			Assert.Equal(ConnectionResultType.Denied, Await(a.ConnectTo(endPointB), a, b).Type);
+			Assert.Equal(ConnectionResultType.Denied, (await Await(a.ConnectTo(endPointB), a, b)).Type);
 			Assert.Equal(0, a.ConnectionCount + b.ConnectionCount);
 		}
 		finally
@@ -84,7 +84,7 @@ public class NetworkMessengerTests
 	}
 
 	[Fact]
-	public void BroadcasterSendsDirectAndBroadcastMessagesWithThePortConstructor()
+	public async Task BroadcasterSendsDirectAndBroadcastMessagesWithThePortConstructor()
 	{
 		int broadcastPort = FreePort();
 		var a = new NetworkMessenger(AppID, 0, broadcastPort, throwOnBindError: false);
@@ -98,7 +98,7 @@ public class NetworkMessengerTests
 				a.Broadcaster!.SendDirectMessage(new IPEndPoint(IPAddress.Loopback, c.IPV4Port), data);
 			using (var data = Data(2))
 				a.Broadcaster!.BroadcastMessage(data);
-			PumpUntil(() => b.Broadcaster.QueuedMessageCount > 0 && c.Broadcaster.QueuedMessageCount > 0, [a, b, c]);
+			await PumpUntil(() => b.Broadcaster.QueuedMessageCount > 0 && c.Broadcaster.QueuedMessageCount > 0, [a, b, c]);
 			using (var m = c.Broadcaster.DequeueMessage())
 			{
 				Assert.Equal([1], Bytes(m.Data));
@@ -113,16 +113,16 @@ public class NetworkMessengerTests
 	}
 
 	[Fact]
-	public void PingsMeasureTheRoundTripAndConnectionsKeepStatistics()
+	public async Task PingsMeasureTheRoundTripAndConnectionsKeepStatistics()
 	{
 		var a = Create(out _);
 		var b = Create(out var endPointB);
 		try
 		{
-			Assert.InRange((double)Await(a.Ping(endPointB), a, b)!.Value, 0, 5);
+			Assert.InRange((double)(await Await(a.Ping(endPointB), a, b))!.Value, 0, 5);
 
-			var (atA, _) = Connect(a, b, endPointB);
-			PumpUntil(() => !Time.IsNaN(atA.Latency), [a, b]);
+			var (atA, _) = await Connect(a, b, endPointB);
+			await PumpUntil(() => !Time.IsNaN(atA.Latency), [a, b]);
 			Assert.InRange((double)atA.Latency, 0, 5);
 			Assert.True(atA.TotalBytesSent > 0 && atA.TotalBytesReceived > 0 && a.TotalBytesSent >= atA.TotalBytesSent);
 			Assert.Contains(b.UniqueID.ToString(), a.GetDebugText());
@@ -134,14 +134,14 @@ public class NetworkMessengerTests
 	}
 
 	[Fact]
-	public void ShutdownClosesConnectionsAndCancelsPendingRequests()
+	public async Task ShutdownClosesConnectionsAndCancelsPendingRequests()
 	{
 		var a = Create(out _);
 		var b = Create(out var endPointB);
 		using var silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
 		try
 		{
-			var (atA, atB) = Connect(a, b, endPointB);
+			var (atA, atB) = await Connect(a, b, endPointB);
 			var pending = a.ConnectTo((IPEndPoint)silent.Client.LocalEndPoint!);
 			DisconnectionCause? localCause = null, remoteCause = null;
 			a.RemoteConnectionClosed += (_, e) => localCause = e.Cause;
@@ -149,9 +149,9 @@ public class NetworkMessengerTests
 
 			Assert.True(a.ShutdownNetworking(immediate: true).IsCompleted);
 			Assert.Equal(NetworkMessengerState.NotInitialized, a.State);
-			Assert.Equal(ConnectionResultType.Canceled, Await(pending).Type);
+			Assert.Equal(ConnectionResultType.Canceled, (await Await(pending)).Type);
 			Assert.Equal(DisconnectionCause.DeliberateLocal, localCause);
-			PumpUntil(() => remoteCause is not null, [b]);
+			await PumpUntil(() => remoteCause is not null, [b]);
 			Assert.Equal(DisconnectionCause.DeliberateRemote, remoteCause);
 		}
 		finally
@@ -161,14 +161,14 @@ public class NetworkMessengerTests
 	}
 
 	[Fact]
-	public void UnlimitedSendRateStillSendsAfterSlowFrames()
+	public async Task UnlimitedSendRateStillSendsAfterSlowFrames()
 	{
 		var a = Create(out var endPointA);
 		try
 		{
-			Thread.Sleep(600);
+			await Task.Delay(600);
 			a.SendMessages();
-			Thread.Sleep(600);
+			await Task.Delay(600);
 			a.SendMessages();
 			long sent = a.TotalBytesSent;
 			a.SendEmptyMessage(endPointA);
