@@ -180,7 +180,7 @@ partial class NetworkMessenger
             bool processedAny = false;
             foreach ((byte streamIndex, var sss) in streamData)
             {
-                if (sss.IncomingUnprocessedQueue.Count == 0)
+                if (sss.IncomingUnprocessedQueue.Count == 0 && sss.IncomingHalfProcessedQueue.Count == 0)
                 {
                     continue;
                 }
@@ -301,12 +301,12 @@ partial class NetworkMessenger
                     var rebuiltMessage = RebuildSplitMessage(sss, qm.Data, qm.ID, qm.StreamIndex, count,
                         storedMessageType);
 
+                    //remove all rebuilt fragments
+                    RemoveAllMessages(sss, qm.ID, count);
+
                     //process the rebuilt message
                     ProcessReceivedMessage(rebuiltMessage, sid, streamIndex, ss);
                     rebuiltMessage.Release();
-
-                    //remove all rebuilt fragments
-                    RemoveAllMessages(sss, qm.ID, count);
                 }
                 else
                 {
@@ -339,11 +339,11 @@ partial class NetworkMessenger
                 break;
             default:
                 //process normal message
-                ProcessReceivedMessage(qm, sid, streamIndex, ss);
                 if (!sss.IncomingHalfProcessedQueue.Remove(qm.ID))
                 {
                     throw new Exception("Internal Error: Failed to remove message from half-processed queue.");
                 }
+                ProcessReceivedMessage(qm, sid, streamIndex, ss);
                 qm.Release();
                 break;
             }

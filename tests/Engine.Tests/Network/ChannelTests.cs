@@ -45,6 +45,47 @@ public class ChannelTests
 	}
 
 	[Fact]
+	public async Task AMessageForAnUnopenedObjectThrowsOnceAndTheMessagesBehindItStillArrive()
+	{
+		var a = Create(out _);
+		var b = Create(out var endPointB);
+		try
+		{
+			var (atA, atB) = await Connect(a, b, endPointB);
+			using var splitA = new ChannelObjectIDSplitter(atA);
+			using var splitB = new ChannelObjectIDSplitter(atB);
+			var unopenedAtB = splitA.OpenChannel(a.UniqueID);
+			var opened = splitA.OpenChannel(a.UniqueID);
+			var openedAtB = splitB.OpenChannel(opened.UniqueID);
+			using (var data = Data(1))
+			{
+				unopenedAtB.SendMessage(data);
+				opened.SendMessage(data);
+			}
+			int thrown = 0;
+			await PumpUntil(() =>
+			{
+				try
+				{
+					b.ReceiveMessages();
+				}
+				catch (RoutingException<NetObjectID>)
+				{
+					thrown++;
+				}
+				b.SendMessages();
+				return openedAtB.QueuedMessageCount == 1;
+			}, [a]);
+			await PumpFor(0.1, a, b);
+			Assert.Equal(1, thrown);
+		}
+		finally
+		{
+			Shutdown(a, b);
+		}
+	}
+
+	[Fact]
 	public async Task MulticasterWithAReflectorPassesEachClientsMessagesToTheOthers()
 	{
 		var server = Create(out var endPoint);
