@@ -10,7 +10,7 @@ namespace Ixmeno.Tests.Network;
 public class BadNetworkEmulatorTests
 {
 	[Fact]
-	public async Task ReliableMessagesArriveOnceInOrderAndIntactThroughLossDelayDuplicationAndCorruption()
+	public async Task ReliableMessagesArriveOnceInOrderAndIntactThroughLossDelayDuplicationAndCorruptionAndLossIsCounted()
 	{
 		var a = Create(out _, s => new BadNetworkEmulatorVirtualSocket(s)
 		{
@@ -40,6 +40,17 @@ public class BadNetworkEmulatorTests
 			Assert.Equal(10, atB.QueuedMessageCount);
 			for (byte i = 0; i < 10; i++)
 				Assert.Equal(i == 5 ? big : [i], Dequeue(atB));
+
+			//unreliable messages are lost at about the rate the links lose packets, and counted so
+			for (int i = 0; i < 50; i++)
+			{
+				using (var data = Data(1))
+					atA.SendMessage(data, TransmitMode.Unreliable, 1);
+				await PumpFor(0.002, a, b);
+			}
+			await PumpFor(0.1, a, b);
+			Assert.InRange(atB.AverageUnreliableMessageLossRate, 0.05f, 0.95f);
+			Assert.InRange(atB.QueuedMessageCount, 3, 47);
 		}
 		finally
 		{
