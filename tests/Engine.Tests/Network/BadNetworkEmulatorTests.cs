@@ -10,7 +10,7 @@ namespace Ixmeno.Tests.Network;
 public class BadNetworkEmulatorTests
 {
 	[Fact]
-	public async Task ReliableMessagesArriveOnceInOrderAndIntactThroughLossDelayDuplicationAndCorruptionAndLossIsCounted()
+	public async Task ReliableMessagesSurviveABadNetworkOnceInOrderAndIntactAndUnreliableLossIsCounted()
 	{
 		var a = Create(out _, s => new BadNetworkEmulatorVirtualSocket(s)
 		{

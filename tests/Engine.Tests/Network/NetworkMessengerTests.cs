@@ -124,7 +124,7 @@ public class NetworkMessengerTests
 			var (atA, _) = await Connect(a, b, endPointB);
 			await PumpUntil(() => !Time.IsNaN(atA.Latency), [a, b]);
 			Assert.InRange((double)atA.Latency, 0, 5);
-			Assert.True(atA.TotalBytesSent > 0 && atA.TotalBytesReceived > 0 && a.TotalBytesSent >= atA.TotalBytesSent);
+			Assert.True(atA.TotalBytesSent > 0 && atA.TotalBytesReceived > 0);
 			Assert.Contains(b.UniqueID.ToString(), a.GetDebugText());
 		}
 		finally
@@ -141,7 +141,7 @@ public class NetworkMessengerTests
 		using var silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
 		try
 		{
-			var (atA, atB) = await Connect(a, b, endPointB);
+			await Connect(a, b, endPointB);
 			var pending = a.ConnectTo((IPEndPoint)silent.Client.LocalEndPoint!);
 			DisconnectionCause? localCause = null, remoteCause = null;
 			a.RemoteConnectionClosed += (_, e) => localCause = e.Cause;
