@@ -30,21 +30,14 @@ public class FixedSizePool<T> where T : class
         _objects = new T[capacity];
     }
 
-    /** Will always contiguously copy all objects from takeFrom to this (thus, this.Capacity must be >= takeFrom.Count). */
+    /** Contiguously copies objects from takeFrom to this until this is full; other threads may still be putting objects into takeFrom, and what doesn't fit is left to the garbage collector. */
     public FixedSizePool(int capacity, FixedSizePool<T> takeFrom) : this(capacity)
     {
         // Objects are packed from index 0 in the order they are taken, whatever slots they held
         // before.
-        while (takeFrom.TryTake(out T? obj))
+        while (_nextAvailableIndex < _objects.Length - 1 && takeFrom.TryTake(out T? obj))
         {
             int index = ++_nextAvailableIndex;
-
-            if (index >= _objects.Length)
-            {
-                throw new ArgumentException(
-                    $"The '{nameof(takeFrom)}' pool had more objects than we had capacity for.");
-            }
-
             _objects[index] = obj;
             ++_count;
         }
