@@ -62,8 +62,6 @@ public class TreeItem : TreeItem<TreeItem>
         p_default.Item.CopySettingsFrom(ListItem.Default);
         // Item fills 0 to 100 percent of the ItemBox space that the docked toggle does not take.
         p_default.Item.PercentileRect = new Rect(0f, 0f, 100f, 100f);
-        // The list item's own height is added to its anchored rect, so it is dropped.
-        p_default.Item.Rect = Rect.Zero;
       }
       return p_default;
     }

@@ -239,7 +239,9 @@ public class Widget : IChildWidget, IRectProvider, IFrameEvents, IWidgetStatus, 
 
     /// <summary>
     /// The part of the parent's rect the widget spans, as fractions: (0, 0, 1, 1) fills the
-    /// parent, (1, 0, 0, 0) pins the widget to the parent's top right corner.
+    /// parent, (1, 0, 0, 0) pins the widget to the parent's top right corner. An axis it spans
+    /// takes its size from the anchor, so a size the widget had there (e.g. copied from a
+    /// preset) is dropped rather than added to it.
     /// </summary>
     [Serialize(Optional = true)]
     public Rect AnchorRect
@@ -250,6 +252,10 @@ public class Widget : IChildWidget, IRectProvider, IFrameEvents, IWidgetStatus, 
             if(value != p_anchorRect)
             {
                 p_anchorRect = value;
+                if(value.Width != 0)
+                    p_rect.Width = 0;
+                if(value.Height != 0)
+                    p_rect.Height = 0;
                 RefreshRects();
             }
         }

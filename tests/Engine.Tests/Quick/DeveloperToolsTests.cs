@@ -95,4 +95,29 @@ public class DeveloperToolsTests
 		h.Click(profiler.CloseButton);
 		Assert.Empty(DevWidgets.OfType<ProfilerWindow>());
 	}
+
+	/// <summary>
+	/// The entry field fills the console's bottom bar beside its buttons, though its single-line
+	/// style is 28 high.
+	/// </summary>
+	[Fact]
+	public void TheConsoleEntryFieldFillsTheBottomBar()
+	{
+		var console = DevWidgets.OfType<ScriptConsole>().Single();
+		using var h = new QuickHarness(App.Dev);
+		App.Dev.ShowConsole();
+		try
+		{
+			h.Frame();
+			var field = QuickHarness.All(console).OfType<TextEditField>().Single();
+			var submit = QuickHarness.All(console).OfType<Button>().Single(b => b.Text == "Submit");
+			Assert.Equal(submit.ScreenRect.Y, field.ScreenRect.Y);
+			Assert.Equal(submit.ScreenRect.Height, field.ScreenRect.Height);
+			Assert.Equal(submit.ScreenRect.X, field.ScreenRect.Right);
+		}
+		finally
+		{
+			App.Dev.HideConsole();
+		}
+	}
 }
