@@ -145,7 +145,7 @@ public partial class NetworkMessenger : Messenger
         {
             broadcastPort = IPV4Port;
         }
-        _broadcaster = new(this, new IPEndPoint(IPAddress.Broadcast, broadcastPort));
+        _broadcaster = new(this, new IPEndPoint(BroadcastAddress, broadcastPort));
 
         _socket.PacketReceivedAsync += OnReceivedAsync;
 
@@ -548,6 +548,11 @@ public partial class NetworkMessenger : Messenger
     #endregion
 
     #region Info
+
+    /// <summary>
+    /// The IPv4 address LAN broadcasts are sent to; a run on one machine points it at loopback's broadcast address.
+    /// </summary>
+    public static IPAddress BroadcastAddress { get; set; } = IPAddress.Broadcast;
 
     public int IPV4Port { get; private set; }
 

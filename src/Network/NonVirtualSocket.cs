@@ -40,7 +40,9 @@ public class NonVirtualSocket : IVirtualSocket
 
         if (ipv4Client?.Client.LocalEndPoint is IPEndPoint ep)
         {
-            BroadcastEndPoint = new IPEndPoint(IPAddress.Broadcast, ep.Port);
+            // UdpClient enables broadcasting by itself only for 255.255.255.255.
+            ipv4Client.EnableBroadcast = true;
+            BroadcastEndPoint = new IPEndPoint(NetworkMessenger.BroadcastAddress, ep.Port);
         }
 
         if (ipv4Client is not null)
@@ -56,7 +58,7 @@ public class NonVirtualSocket : IVirtualSocket
     public int MaxPacketSize => MAX_PACKET_SIZE;
 
     /// <summary>
-    /// Gets the IPv4 broadcast address at the port of the IPv4 client, or null without one.
+    /// Gets <see cref="NetworkMessenger.BroadcastAddress"/> at the port of the IPv4 client, or null without one.
     /// </summary>
     public EndPoint? BroadcastEndPoint { get; }
 

@@ -86,6 +86,7 @@ public class NetworkMessengerTests
 	[Fact]
 	public async Task BroadcasterSendsDirectAndBroadcastMessagesWithThePortConstructor()
 	{
+		NetworkMessenger.BroadcastAddress = IPAddress.Parse("127.255.255.255");
 		int broadcastPort = FreePort();
 		var a = new NetworkMessenger(AppID, 0, broadcastPort, throwOnBindError: false);
 		var b = new NetworkMessenger(AppID, 0, broadcastPort, throwOnBindError: false);
