@@ -174,11 +174,13 @@ public partial class Director
     /// Runs the application's main loop as an enumerator; the loop will end when there are no more states on the
     /// state stacks or exit is called.
     /// </summary>
+    /// <param name="state">The state set as the initial state once the loop's synchronization context is installed,
+    /// so awaits in its Pushed resume on the main thread; <see langword="null"/> keeps the states already pushed.</param>
     /// <returns>The enumerator.</returns>
-    public IEnumerable<ApplicationMainIterationResult> GetRunIterator()
+    public IEnumerable<ApplicationMainIterationResult> GetRunIterator( IAppState? state = null )
     {
 	    // The run needs a normal state; developer states alone never keep the loop running.
-	    if( _stateStack is { Count: 0 } )
+	    if( state == null && _stateStack is { Count: 0 } )
 		    throw new InvalidOperationException( "No state was specified." );
 	    MainThread = Thread.CurrentThread;
 
@@ -186,6 +188,8 @@ public partial class Director
 	    // Continuations awaited on the main thread are posted to this context and run at
 	    // HandleQueue in each frame; the previous context is put back on exit.
 	    System.Threading.SynchronizationContext.SetSynchronizationContext( SynchronizationContext );
+	    if( state != null )
+		    SetState( state );
 
 	    _stateChanged   = true;
 	    Paused  = false;
@@ -346,12 +350,6 @@ public partial class Director
 	    MainThread = null;
     }
 
-    public IEnumerable<ApplicationMainIterationResult> GetRunIterator( IAppState state )
-    {
-	    SetState( state );
-	    return GetRunIterator();
-    }
-    
     /// <summary>
     /// Clears the state stack, then sets the specified state as the initial state and executes it.
     /// This method returns immediately.

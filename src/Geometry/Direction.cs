@@ -73,7 +73,17 @@ public readonly struct Direction : IBinarySerializable, IObjectBitsSerializable,
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public Direction(float radians)
 	{
-		_radians = Mathx.WrapAngle(radians);
+		_radians = Wrap(radians);
+	}
+
+	/// <summary>
+	/// Wraps into [LowerBound, UpperBound): <see cref="Mathx.WrapAngle(float)"/> gives π for −π − 2πk, taken here as −π.
+	/// </summary>
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	private static float Wrap(float radians)
+	{
+		float wrapped = Mathx.WrapAngle(radians);
+		return wrapped == UpperBound ? LowerBound : wrapped;
 	}
 
 	/// <summary>
@@ -88,7 +98,7 @@ public readonly struct Direction : IBinarySerializable, IObjectBitsSerializable,
 			// degree form written below, goes through the expression evaluator.
 			if(!float.TryParse(field.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float radians))
 				radians = ExpressionEvaluator.Evaluate<float>(field);
-			_radians = Mathx.WrapAngle(radians);
+			_radians = Wrap(radians);
 		}
 		else
 		{
@@ -102,7 +112,7 @@ public readonly struct Direction : IBinarySerializable, IObjectBitsSerializable,
 	[BinaryConstructor][ObjectBitsConstructor]
 	private Direction(BinaryReader reader)
 	{
-		_radians = Mathx.WrapAngle(reader.ReadSingle());
+		_radians = Wrap(reader.ReadSingle());
 	}
 
 	/// <summary>

@@ -115,6 +115,8 @@ namespace Ixmeno.Network
         {
             if(MessageReceived != null)
                 MessageReceived(this, e);
+            else
+                e.Enqueue = true;
         }
         private void OnMessageEnqueued(object sender, EventArgs e)
         {

@@ -1317,12 +1317,13 @@ public abstract class SceneComponent : IRenderableSceneObject, IUpdateableSceneO
     }
 
     /// <summary>
-    /// Syncs activation state first, so handlers of Attached see IsActive already set.
+    /// The component's own attach runs before activation, so it can read the node first (a physics wrapper stores
+    /// the node's pose for its body creator); handlers of Attached see IsActive already set.
     /// </summary>
     internal void InvokeAttached(SceneNode node)
     {
-        OnAttached();
         OnComponentAttached(node);
+        OnAttached();
         _events.Get<EventHandler<NodeEventArgs>>(E_ATTACHED)?.Invoke(this, new(node));
     }
 

@@ -204,6 +204,27 @@ public class DirectorTests
 		Assert.Same(loopThread, postedOn);
 	}
 
+	private class AwaitingState : AppStateEx
+	{
+		public Thread? ResumedOn;
+
+		protected override async void Pushed()
+		{
+			await App.Director.UntilNewFrame();
+			ResumedOn = Thread.CurrentThread;
+		}
+	}
+
+	[Fact]
+	public void AwaitsInTheFirstStatesPushedResumeOnTheLoopThread()
+	{
+		var director = NewDirector();
+		var state = new AwaitingState();
+		ExitAt(director, 3);
+		director.GetRunIterator(state).Count();
+		Assert.Same(Thread.CurrentThread, state.ResumedOn);
+	}
+
 	[Fact]
 	public void WindowCloseAsksBeforeExitingAndLosingFocusPausesTheLoop()
 	{

@@ -14,6 +14,7 @@ public class AngleTests
 	{
 		Near(Direction.Up, new Direction(3 * MathF.PI / 2));
 		Near(Direction.Left, new Direction(-MathF.PI));
+		Assert.Equal(Direction.Left, new Direction(-5 * MathF.PI)); // -π - 2πk is kept at the lower bound, not +π
 		Assert.Equal(MathF.PI / 2, (float)Direction.Up.PositiveAngleTo(Direction.Right), 0.00001f);
 		Assert.Equal(3 * MathF.PI / 2, (float)Direction.Right.PositiveAngleTo(Direction.Up), 0.00001f);
 		Assert.Equal(20f, Deg(170).AngularDistanceTo(Deg(-170)) * 180 / MathF.PI, 0.001f);

@@ -86,6 +86,26 @@ public class ChannelTests
 	}
 
 	[Fact]
+	public async Task MulticasterWithoutListenersQueuesTheMessagesOfItsConnections()
+	{
+		var a = Create(out _);
+		var b = Create(out var endPointB);
+		try
+		{
+			var (atA, _) = await Connect(a, b, endPointB);
+			var channel = b.Channel;
+			using (var data = Data(1))
+				atA.SendMessage(data);
+			await PumpUntil(() => channel.QueuedMessageCount == 1, [a, b]);
+			Assert.Equal([1], Dequeue(channel));
+		}
+		finally
+		{
+			Shutdown(a, b);
+		}
+	}
+
+	[Fact]
 	public async Task MulticasterWithAReflectorPassesEachClientsMessagesToTheOthers()
 	{
 		var server = Create(out var endPoint);

@@ -144,6 +144,20 @@ public class SceneTests
 	}
 
 	[Fact]
+	public void BodyCreatorStartsTheBodyAtItsNodesPose()
+	{
+		var root = new SceneRoot();
+		SceneNode node = root.InstantiateChild("body", new Vector2(-3, 0), new Direction(1));
+		(Vector2, Direction)? pose = null;
+		node.Components.Add(new ScenePhysicsWrapper((_, location, rotation) =>
+		{
+			pose = (location, rotation);
+			return new Body(root.PhysicsWorld);
+		}));
+		Assert.Equal((new Vector2(-3, 0), new Direction(1)), pose);
+	}
+
+	[Fact]
 	public void SceneEmitterPutsNewParticlesInWorldSpaceOfItsNode()
 	{
 		var probe = new ParticleTests.StateProbe();
