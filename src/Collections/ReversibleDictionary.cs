@@ -50,10 +50,5 @@ public class ReversibleDictionary<TKey, TValue> : DictionaryBase<TKey, TValue>
 
     public override bool TryGetValue(TKey key, [MaybeNullWhen(false)] out TValue value) => _forward.TryGetValue(key, out value);
 
-    /// <summary>
-    /// The reverse lookup: finds the key that holds the value.
-    /// </summary>
-    public bool TryGetKey(TValue value, [MaybeNullWhen(false)] out TKey key) => _reverse.TryGetValue(value, out key);
-
     public override IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() => _forward.GetEnumerator();
 }

@@ -88,8 +88,6 @@ public class DeveloperTools : GuiRoot
         _topWindow = new WindowBox
         {
             AnchorRect = AnchorPresets.TopStretch,
-            // The anchor spans the screen's width, so no width is added to it.
-            Width = 0,
             Height = App.Preferences?.Get("Developer.ConsoleHeight", 30f) ?? 30f,
             SelfActive = false
         };

@@ -73,10 +73,4 @@ public struct IntVector3 : IEquatable<IntVector3>, IComparable, IComparable<IntV
 
     // The same form as IntVector2's text, space before each comma included.
     public override readonly string ToString() => $"{{X={X} ,Y={Y} ,Z={Z}}}";
-
-    [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static bool operator ==(in IntVector3 v1, in IntVector3 v2) => v1.Equals(in v2);
-
-    [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static bool operator !=(in IntVector3 v1, in IntVector3 v2) => !v1.Equals(in v2);
 }

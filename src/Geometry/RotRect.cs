@@ -15,7 +15,7 @@ namespace Ixmeno.Geometry;
 [ReflectiveSerialization(Explicit = true)]
 [ReflectivePortableHashing(Explicit = true)]
 [ReflectiveEditing(Explicit = true)]
-public partial struct RotRect : IBounded2DShape, IShapeMethods<Circle>, IShapeMethods<Line>, IShapeMethods<Ray>, IShapeMethods<Rect>, IShapeMethods<RotRect>, IShapeMethods<Sector>, IShapeMethods<Segment>, IShapeMethods<Vector2>, IEquatable<RotRect>, IFormattable
+public partial struct RotRect : IBounded2DShape, IShapeMethods<Circle>, IShapeMethods<Line>, IShapeMethods<Ray>, IShapeMethods<Rect>, IShapeMethods<RotRect>, IShapeMethods<Sector>, IShapeMethods<Segment>, IShapeMethods<Vector2>, IEquatable<RotRect>
 {
     /// <summary>
     /// The rect before rotation.
@@ -252,8 +252,5 @@ public partial struct RotRect : IBounded2DShape, IShapeMethods<Circle>, IShapeMe
 
     #region Strings
     public override readonly string ToString() => $"{{Rect={Rect}, Rotation={Rotation}}}";
-    public readonly string ToString(string? format) => $"{{Rect={Rect.ToString(format)}, Rotation={Rotation.ToString(format)}}}";
-    public readonly string ToString(IFormatProvider? provider) => $"{{Rect={Rect.ToString(provider)}, Rotation={Rotation.ToString(provider)}}}";
-    public readonly string ToString(string? format, IFormatProvider? provider) => $"{{Rect={Rect.ToString(format, provider)}, Rotation={Rotation.ToString(format, provider)}}}";
     #endregion
 }

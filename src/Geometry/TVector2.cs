@@ -106,13 +106,4 @@ public struct TVector2<T> : IObjectTextSerializable, IObjectTextContentDeseriali
     }
 
     #endregion
-
-    /// <summary>
-    /// Deconstructs the current instance into the following variables.
-    /// </summary>
-    public readonly void Deconstruct( out T X, out T Y )
-    {
-        X = this.X;
-        Y = this.Y;
-    }
 }

@@ -113,14 +113,4 @@ public struct TVector3<T> : IObjectTextSerializable, IObjectTextContentDeseriali
     }
 
     #endregion
-
-    /// <summary>
-    /// Deconstructs the current instance into the following variables.
-    /// </summary>
-    public readonly void Deconstruct( out T X, out T Y, out T Z )
-    {
-        X = this.X;
-        Y = this.Y;
-        Z = this.Z;
-    }
 }

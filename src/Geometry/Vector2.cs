@@ -89,17 +89,6 @@ public struct Vector2 :
 
     #endregion
 
-    #region Deconstructors
-
-    [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public readonly void Deconstruct(out float x, out float y)
-    {
-        x = X;
-        y = Y;
-    }
-
-    #endregion
-
     #region Overridden Methods
 
     public override readonly bool Equals(object? obj) =>
@@ -401,9 +390,6 @@ public struct Vector2 :
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static Vector2 operator *(in Vector2 v, float factor) => new Vector2(v.X * factor, v.Y * factor);
-
-    [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static Vector2 operator *(float factor, in Vector2 v) => new Vector2(factor * v.X, factor * v.Y);
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static Vector2 operator /(in Vector2 v, float divisor) => new Vector2(v.X / divisor, v.Y / divisor);

@@ -9,6 +9,4 @@ public abstract class InputIntAxis : IInputAxis<int> {
 	public abstract int PrevValue { get; }
 
 	protected abstract InputManager GetInputManager();
-
-	public static implicit operator int(InputIntAxis axis) => axis.Value;
 }

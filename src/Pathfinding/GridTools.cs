@@ -362,16 +362,18 @@ namespace Ixmeno.Pathfinding
                         }
                     }
                     // u advances for every scanned cell, including seeds that were already
-                    // labelled or blocked. Labels are distinct but not consecutive: a region's
-                    // label is 1 plus the row-major index, within rect, of its first scanned cell.
+                    // labelled or blocked. Labels are not consecutive: a region's label is 1 plus the
+                    // row-major index, within rect, of its first scanned cell.
                     // For a rect 4 wide, a region first met at (1, 2) gets 1 + 2*4 + 1 = 10.
-                    // Because u is a ushort, it wraps after 65535 increments; it skips 0, which would
-                    // leave a region unmarked and its cells queueing each other forever.
+                    // Because u is a ushort, it wraps after 65535 increments, so in a larger rect two
+                    // regions can share a label; it skips 0, which would leave a region unmarked and
+                    // its cells queueing each other forever.
                     if (++u == 0) { u = 1; }
                 }
             }
 
-            // Two cells are mutually reachable exactly when both hold the same non-zero label.
+            // Two cells are mutually reachable exactly when both hold the same non-zero label, unless the
+            // label wrapped above.
             return result;
         }
 

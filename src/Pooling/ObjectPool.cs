@@ -180,8 +180,8 @@ public static class ObjectPool<T> where T : class
                 // grown the pool.
                 if (!s_pool.TryPut(obj))
                 {
-                    // Capacity doubles, 8 then 16 then 32, and existing objects are drained into
-                    // the new pool.
+                    // Capacity doubles, 8 then 16 then 32, and existing objects are moved into the
+                    // new pool until it is full.
                     var newPool = new FixedSizePool<T>(s_pool.Capacity * 2, s_pool);
 
                     // Attempt to put the object onto the new pool immediately after backfilling it from our old pool, to avoid a lock-spin/busy-loop on TryPut() if another thread

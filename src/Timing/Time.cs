@@ -123,8 +123,6 @@ public readonly struct Time : IBinarySerializable, IObjectBitsSerializable, IObj
 
     public static Time operator -(Time a, Time b) => new(a._seconds - b._seconds);
 
-    public static Time operator *(Time a, Time b) => new(a._seconds * b._seconds);
-
     public static Time operator /(Time a, Time b) => new(a._seconds / b._seconds);
 
     public static bool operator ==(Time a, Time b) => a._seconds == b._seconds;

@@ -10,10 +10,6 @@ public class SceneCollidee : SceneComponent
     private int p_collisionLayer = 0;
     private IBounded2DShape? _transformedShape;
 
-    /// <summary>
-    /// Update is overridden only so that the re-add can be queued as a one-time pre-update
-    /// callback; the collidee itself takes no update step.
-    /// </summary>
     public SceneCollidee()
     {
         UpdatingEnabled = false;
@@ -67,6 +63,10 @@ public class SceneCollidee : SceneComponent
         }
     }
 
+    /// <summary>
+    /// Update is overridden only so that the re-add can be queued as a one-time pre-update
+    /// callback; the collidee itself takes no update step.
+    /// </summary>
     protected override void Update(SceneRoot root)
     {
     }

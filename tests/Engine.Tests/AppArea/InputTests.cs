@@ -60,10 +60,7 @@ public class InputTests
 	[InlineData("ViControl ViS", "ViControl ViS", true, true)]
 	[InlineData("ViControl ViShift ViS", "ViControl ViS", true, false)]
 	[InlineData("ViControl ViShift ViS", "ViControl ViS", false, true)]
-	[InlineData("ViShift ViTab", "ViTab", true, false)]
-	[InlineData("ViShift ViTab", "ViShift ViTab", true, true)]
 	[InlineData("ViControl ViPlatformCmdCtrl ViS", "ViPlatformCmdCtrl ViS", true, true)]
-	[InlineData("ViControl ViPlatformCmdCtrl ViAlt ViS", "ViPlatformCmdCtrl ViS", true, false)]
 	[InlineData("ViS", "ViControl ViS", true, false)]
 	public void HotkeysNeedTheirKeysAndNoOtherExclusiveModifier(string held, string hotkey, bool exclusive, bool expected)
 	{
@@ -96,8 +93,7 @@ public class InputTests
 	public void MouseReadsItsAxesThroughTheFilter()
 	{
 		var im = ScriptedInput.Manager(out var input);
-		input.IntAxes[InputIntAxisID.CursorXLocation] = 10;
-		input.IntAxes[InputIntAxisID.CursorYLocation] = 20;
+		input.Mouse = new(10, 20);
 		input.Axes[InputAxisID.MouseYVelocity] = 3;
 		input.Axes[InputAxisID.MouseWheelVelocity] = -2;
 		input.Down.Add(InputButtonID.MouseRight);

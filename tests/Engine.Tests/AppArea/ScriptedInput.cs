@@ -8,29 +8,47 @@ using Ixmeno.Geometry;
 namespace Ixmeno.Tests.AppArea;
 
 /// <summary>
-/// Input for a NullInputManager: the keys down now and in the frame before, and the axis values.
+/// Input for a NullInputManager: the buttons down now and in the frame before, the axis values and the cursor, which
+/// reads the same now and in the frame before. An inner filter (one a widget installed in its place) may change the
+/// buttons after it.
 /// </summary>
 public class ScriptedInput : BaseInputFilter
 {
 	public readonly HashSet<InputButtonID> Down = new(), Was = new();
 	public readonly Dictionary<InputAxisID, float> Axes = new();
-	public readonly Dictionary<InputIntAxisID, int> IntAxes = new();
+	public Vector2 Mouse;
+	public IInputFilter? Inner;
+
+	public void Next(params Key[] down) => Next(down.Select(k => k.ToInputButtonID()).ToArray());
 
 	/// <summary>
-	/// Starts a new frame: what was down becomes "was down" and the given keys are down.
+	/// Starts a new frame: what was down becomes "was down" and the given buttons are down.
 	/// </summary>
-	public void Next(params Key[] down)
+	public void Next(InputButtonID[] down)
 	{
 		Was.Clear();
 		Was.UnionWith(Down);
 		Down.Clear();
-		Down.UnionWith(down.Select(k => k.ToInputButtonID()));
+		Down.UnionWith(down);
 	}
 
-	public override void FilterIsDown(InputButtonID id, InputButton button, ref bool isDown) => isDown = Down.Contains(id);
-	public override void FilterWasDown(InputButtonID id, InputButton button, ref bool wasDown) => wasDown = Was.Contains(id);
+	public override void FilterIsDown(InputButtonID id, InputButton button, ref bool isDown)
+	{
+		isDown = Down.Contains(id);
+		Inner?.FilterIsDown(id, button, ref isDown);
+	}
+
+	public override void FilterWasDown(InputButtonID id, InputButton button, ref bool wasDown)
+	{
+		wasDown = Was.Contains(id);
+		Inner?.FilterWasDown(id, button, ref wasDown);
+	}
+
 	public override void FilterValue(InputAxisID id, InputAxis axis, ref float value) => Axes.TryGetValue(id, out value);
-	public override void FilterValue(InputIntAxisID id, InputIntAxis axis, ref int value) => IntAxes.TryGetValue(id, out value);
+	public override void FilterValue(InputIntAxisID id, InputIntAxis axis, ref int value)
+		=> value = (int)(id == InputIntAxisID.CursorXLocation ? Mouse.X : Mouse.Y);
+	public override void FilterPrevValue(InputIntAxisID id, InputIntAxis axis, ref int value)
+		=> value = (int)(id == InputIntAxisID.CursorXLocation ? Mouse.X : Mouse.Y);
 
 	public static NullInputManager Manager(out ScriptedInput input)
 	{

@@ -54,8 +54,6 @@ public class CollectionsTests
 	{
 		var dict = new ReversibleDictionary<string, int> { ["a"] = 1, ["b"] = 2 };
 		dict["a"] = 3;
-		Assert.False(dict.TryGetKey(1, out _));
-		Assert.True(dict.TryGetKey(3, out string? key) && key == "a");
 		Assert.Throws<ArgumentException>(() => dict["c"] = 2);
 		Assert.Throws<ArgumentException>(() => dict.Add("a", 5));
 		Assert.True(dict.Remove("b"));

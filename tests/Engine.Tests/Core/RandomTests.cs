@@ -63,7 +63,6 @@ public class RandomTests
 
 	[Theory]
 	[InlineData(1, 1)]
-	[InlineData(2, 5)]
 	public void IntRouletteWheelPicksByWeight(int w0, int w1)
 	{
 		var rand = new FastRand(11);

@@ -1,9 +1,10 @@
-using System.Reflection;
 using Ixmeno.Application;
 using Ixmeno.Geometry;
 using Ixmeno.Gui;
 using Ixmeno.Gui.Components.Rects;
 using Ixmeno.Input;
+using Ixmeno.Input.Null;
+using Ixmeno.Tests.AppArea;
 using Ixmeno.Timing;
 using Ixmeno.Windows;
 
@@ -11,31 +12,27 @@ namespace Ixmeno.Tests.Gui;
 
 /// <summary>
 /// A GuiRoot over an 800x600 rect pushed on its own Director, with scripted input: the buttons held
-/// down, the cursor, the wheel and typed characters. Each Frame() shifts this frame's buttons to
-/// last frame's and runs one Director frame (poll, GuiRoot.Input, Draw).
+/// down, the cursor, the wheel (Input.Axes) and typed characters, on an input manager of its own whose
+/// keyboard types them. Each Frame() shifts this frame's buttons to last frame's and runs one Director
+/// frame (poll, GuiRoot.Input, Draw).
 /// </summary>
-sealed class GuiHarness : BaseInputFilter, IDisposable
+sealed class GuiHarness : IDisposable
 {
-	static readonly FieldInfo KeyboardField = typeof(Ixmeno.Input.Null.NullInputManager)
-		.GetField("<Keyboard>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)!;
-
-	readonly HashSet<InputButtonID> _down = new(), _wasDown = new();
 	readonly Director _savedDirector = App.Director;
-	readonly Keyboard _savedKeyboard = App.Keyboard;
+	readonly InputManager _savedInput = App.Input;
 	readonly Director _director = new();
 	readonly IEnumerator<ApplicationMainIterationResult> _frames;
-	IInputFilter? _inner;
 
-	public readonly GuiRoot Root = new(new SimpleRectProvider(new Rect(0, 0, 800, 600)));
+	public readonly GuiRoot Root;
 	public readonly Queue<char> Typed = new();
-	public Vector2 Mouse = new(-100, -100);
-	public float Wheel;
+	public readonly ScriptedInput Input = new() { Mouse = new(-100, -100) };
 
 	public GuiHarness()
 	{
-		KeyboardField.SetValue(App.Input, new TypingKeyboard(App.Input, Typed));
+		App.Setters.Input = new TypingInputManager(Typed) { InputFilter = Input };
 		App.Setters.Director = _director;
-		App.Input.InputFilter = this;
+		// The root reads the cursor of the input manager it is made under.
+		Root = new(new SimpleRectProvider(new Rect(0, 0, 800, 600)));
 		_frames = _director.GetRunIterator(Root).GetEnumerator();
 	}
 
@@ -44,15 +41,12 @@ sealed class GuiHarness : BaseInputFilter, IDisposable
 	/// </summary>
 	public void Frame(params InputButtonID[] down)
 	{
-		_wasDown.Clear();
-		_wasDown.UnionWith(_down);
-		_down.Clear();
-		_down.UnionWith(down);
+		Input.Next(down);
 		// A field's or the root's own filter replaces this one; it is kept behind it.
-		if(App.Input.InputFilter != this)
+		if(App.Input.InputFilter != Input)
 		{
-			_inner = App.Input.InputFilter;
-			App.Input.InputFilter = this;
+			Input.Inner = App.Input.InputFilter;
+			App.Input.InputFilter = Input;
 		}
 		_frames.MoveNext();
 	}
@@ -62,7 +56,7 @@ sealed class GuiHarness : BaseInputFilter, IDisposable
 	/// </summary>
 	public void MouseAt(float x, float y, bool pressing = false)
 	{
-		Mouse = new Vector2(x, y);
+		Input.Mouse = new Vector2(x, y);
 		if(pressing)
 			Frame(InputButtonID.MouseLeft);
 		else
@@ -98,39 +92,24 @@ sealed class GuiHarness : BaseInputFilter, IDisposable
 
 	public void Wait(double seconds) => App.Clock.SetTime(App.Clock.Time + Time.FromSeconds(seconds));
 
-	public override void FilterIsDown(InputButtonID id, InputButton button, ref bool isDown)
-	{
-		isDown = _down.Contains(id);
-		_inner?.FilterIsDown(id, button, ref isDown);
-	}
-
-	public override void FilterWasDown(InputButtonID id, InputButton button, ref bool wasDown)
-	{
-		wasDown = _wasDown.Contains(id);
-		_inner?.FilterWasDown(id, button, ref wasDown);
-	}
-
-	public override void FilterValue(InputIntAxisID id, InputIntAxis axis, ref int value) =>
-		value = (int)(id == InputIntAxisID.CursorXLocation ? Mouse.X : Mouse.Y);
-
-	public override void FilterPrevValue(InputIntAxisID id, InputIntAxis axis, ref int prevValue) =>
-		prevValue = (int)(id == InputIntAxisID.CursorXLocation ? Mouse.X : Mouse.Y);
-
-	public override void FilterValue(InputAxisID id, InputAxis axis, ref float value)
-	{
-		if(id == InputAxisID.MouseWheelVelocity)
-			value = Wheel;
-	}
-
 	public void Dispose()
 	{
 		_director.Exit();
 		while(_frames.MoveNext())
 		{
 		}
-		App.Input.InputFilter = null;
-		KeyboardField.SetValue(App.Input, _savedKeyboard);
+		App.Setters.Input = _savedInput;
 		App.Setters.Director = _savedDirector;
+	}
+
+	/// <summary>
+	/// The Null input manager with the typing keyboard.
+	/// </summary>
+	sealed class TypingInputManager : NullInputManager
+	{
+		public override Keyboard Keyboard { get; }
+
+		public TypingInputManager(Queue<char> typed) => Keyboard = new TypingKeyboard(this, typed);
 	}
 
 	/// <summary>

@@ -5,6 +5,7 @@ using Ixmeno.Gui.Components.Input;
 using Ixmeno.Gui.Components.Rects;
 using Ixmeno.Gui.Components.ToolTips;
 using Ixmeno.Input;
+using Ixmeno.Tests.Media;
 using Xunit;
 
 namespace Ixmeno.Tests.Gui;
@@ -228,22 +229,7 @@ public class InteractionTests
 	public void AClickSoundPlaysInTheRootsAudioGroup()
 	{
 		using var h = new GuiHarness();
-		var wav = new MemoryStream();
-		var w = new BinaryWriter(wav);
-		w.Write("RIFF"u8);
-		w.Write(36 + 16000);
-		w.Write("WAVEfmt "u8);
-		w.Write(16);
-		w.Write((short)1);
-		w.Write((short)1);
-		w.Write(8000);
-		w.Write(16000);
-		w.Write((short)2);
-		w.Write((short)16);
-		w.Write("data"u8);
-		w.Write(16000);
-		w.Write(new byte[16000]);
-		wav.Position = 0;
+		var wav = File.OpenRead(SoundStreamTests.WriteWav(1, 8000, 8000));
 		Sound sound = App.Audio.Sounds.Create(new WavSoundStream(wav, true), true)!;
 		h.Root.DefaultAudioGroup = App.Audio.CreateAudioGroup("gui", App.Audio.DefaultAudioGroup);
 		Button button = AddButton(h, new Rect(0, 0, 100, 30), () => { });

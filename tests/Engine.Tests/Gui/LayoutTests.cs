@@ -180,9 +180,9 @@ public class LayoutTests
 
 		h.MouseAt(50, 40);
 		Assert.Equal(Ixmeno.Gui.Components.Input.InputState.Highlighted, buttons[1].InputStateController.State);
-		h.Wheel = -1;
+		h.Input.Axes[InputAxisID.MouseWheelVelocity] = -1;
 		h.Frame();
-		h.Wheel = 0;
+		h.Input.Axes[InputAxisID.MouseWheelVelocity] = 0;
 		Assert.Equal(68, box.VerticalScrollBar.Value);
 	}
 }

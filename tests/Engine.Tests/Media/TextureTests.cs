@@ -117,7 +117,7 @@ public class TextureTests
 				if (other != image)
 					Assert.False(new IntRect(rect.X, rect.Y, rect.Width + 1, rect.Height + 1).IntersectsWith(otherRect));
 		}
-		Assert.True(atlas.PixelSize.X is 8 or 16 && atlas.PixelSize.Y is 8 or 16);
+		Assert.Equal(new IntVector2(8, 16), atlas.PixelSize);
 
 		Assert.Null(AtlasGenerator.CreateAtlasTextureData(images, new IntVector2(16, 6), false, 1, new List<KeyValuePair<TextureData, IntRect>>(), default));
 	}

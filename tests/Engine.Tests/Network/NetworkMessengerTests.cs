@@ -86,6 +86,7 @@ public class NetworkMessengerTests
 	[Fact]
 	public async Task BroadcasterSendsDirectAndBroadcastMessagesWithThePortConstructor()
 	{
+		var broadcastAddress = NetworkMessenger.BroadcastAddress;
 		NetworkMessenger.BroadcastAddress = IPAddress.Parse("127.255.255.255");
 		int broadcastPort = FreePort();
 		var a = new NetworkMessenger(AppID, 0, broadcastPort, throwOnBindError: false);
@@ -110,6 +111,7 @@ public class NetworkMessengerTests
 		finally
 		{
 			Shutdown(a, b, c);
+			NetworkMessenger.BroadcastAddress = broadcastAddress;
 		}
 	}
 

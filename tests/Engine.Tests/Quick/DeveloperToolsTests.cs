@@ -65,12 +65,12 @@ public class DeveloperToolsTests
 	public void EditorAndProfilerWindowsOpenAndClose()
 	{
 		using var h = new QuickHarness(App.Dev);
-		h.Mouse = new(300, 200);
+		h.Input.Mouse = new(300, 200);
 		h.Frame();
 		App.Dev.OpenEditorWindow(new List<List<int>> { new() { 1 } });
 		h.Frame();
 		var editor = DevWidgets.OfType<WindowBox>().Single(w => w.TitleText == "List`1");
-		Assert.Equal(h.Mouse, editor.Location);
+		Assert.Equal(h.Input.Mouse, editor.Location);
 		h.Click(QuickHarness.All(editor).OfType<Button>().Single(b => b.Text == "+ [0] (List`1)"), InputButtonID.MouseRight);
 		h.Click(h.MenuItem("Open in Window"));
 		var editors = DevWidgets.OfType<WindowBox>().Where(w => w.TitleText == "List`1").ToList();

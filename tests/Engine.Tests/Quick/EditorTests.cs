@@ -103,7 +103,7 @@ public class EditorTests
 		Assert.Equal([1, 2, 0], thing.Numbers);
 		// A row with a context menu says so in a tooltip once the mouse has rested on it.
 		var tip = Find<QuickScrollBox>(window).ToolTipLabel;
-		h.Mouse = InRow<TextEditField>(window, "[0]").ScreenRect.Center;
+		h.Input.Mouse = InRow<TextEditField>(window, "[0]").ScreenRect.Center;
 		h.Frame();
 		App.Clock.SetTime(App.Clock.Time + Time.FromSeconds(1));
 		h.Frame();

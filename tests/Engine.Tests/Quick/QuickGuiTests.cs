@@ -102,7 +102,7 @@ public class QuickGuiTests
 		var region = host.Children.OfType<LayoutBox>().Single();
 		h.Click(region.Children[0], InputButtonID.MouseRight);
 		// The menu opens with its top left corner at the cursor.
-		var item = h.Root.GetWidgetsUnderPoint(h.Mouse + new Vector2(10, 5)).OfType<MenuToggleItem>().Single();
+		var item = h.Root.GetWidgetsUnderPoint(h.Input.Mouse + new Vector2(10, 5)).OfType<MenuToggleItem>().Single();
 		Assert.False(item.IsSelected);
 		h.Click(item);
 		h.Frame();

@@ -2,6 +2,7 @@ using Ixmeno.Geometry;
 using Ixmeno.Gui;
 using Ixmeno.Gui.Components.Rects;
 using Ixmeno.Input;
+using Ixmeno.Tests.AppArea;
 
 namespace Ixmeno.Tests.Quick;
 
@@ -9,11 +10,10 @@ namespace Ixmeno.Tests.Quick;
 /// A GuiRoot (by default a new one over 800x1000) run a frame at a time by calling its Input and Draw, with the cursor and the
 /// buttons held down given by the test through App.Input's filter.
 /// </summary>
-sealed class QuickHarness : BaseInputFilter, IDisposable
+sealed class QuickHarness : IDisposable
 {
-	readonly HashSet<InputButtonID> _down = new(), _wasDown = new();
 	public readonly GuiRoot Root;
-	public Vector2 Mouse = new(-1, -1);
+	public readonly ScriptedInput Input = new() { Mouse = new(-1, -1) };
 
 	/// <summary>
 	/// Runs the given root, or a new one.
@@ -21,7 +21,7 @@ sealed class QuickHarness : BaseInputFilter, IDisposable
 	public QuickHarness(GuiRoot? root = null)
 	{
 		Root = root ?? new GuiRoot(new SimpleRectProvider(new Rect(0, 0, 800, 1000)));
-		App.Input.InputFilter = this;
+		App.Input.InputFilter = Input;
 		Root.OnActivated();
 	}
 
@@ -30,11 +30,8 @@ sealed class QuickHarness : BaseInputFilter, IDisposable
 	/// </summary>
 	public void Frame(params InputButtonID[] down)
 	{
-		_wasDown.Clear();
-		_wasDown.UnionWith(_down);
-		_down.Clear();
-		_down.UnionWith(down);
-		App.Input.InputFilter = this;
+		Input.Next(down);
+		App.Input.InputFilter = Input;
 		Root.Input();
 		Root.Draw();
 	}
@@ -44,7 +41,7 @@ sealed class QuickHarness : BaseInputFilter, IDisposable
 	/// </summary>
 	public void Click(Widget widget, InputButtonID button = InputButtonID.MouseLeft)
 	{
-		Mouse = widget.ScreenRect.Center;
+		Input.Mouse = widget.ScreenRect.Center;
 		Frame();
 		Frame(button);
 		Frame();
@@ -54,20 +51,13 @@ sealed class QuickHarness : BaseInputFilter, IDisposable
 	/// The item of a context menu opened at the cursor, found below it.
 	/// </summary>
 	public Button MenuItem(string text)
-		=> Enumerable.Range(0, 80).SelectMany(i => Root.GetWidgetsUnderPoint(Mouse + new Vector2(10, i * 5))).OfType<Button>().First(b => b.Text == text);
+		=> Enumerable.Range(0, 80).SelectMany(i => Root.GetWidgetsUnderPoint(Input.Mouse + new Vector2(10, i * 5))).OfType<Button>().First(b => b.Text == text);
 
 	/// <summary>
 	/// The widget and every widget in its children, depth first.
 	/// </summary>
 	public static IEnumerable<Widget> All(Widget widget)
 		=> widget.Components.OfType<IEnumerable<Widget>>().SelectMany(c => c).SelectMany(All).Prepend(widget);
-
-	public override void FilterIsDown(InputButtonID id, InputButton button, ref bool isDown) => isDown = _down.Contains(id);
-	public override void FilterWasDown(InputButtonID id, InputButton button, ref bool wasDown) => wasDown = _wasDown.Contains(id);
-	public override void FilterValue(InputIntAxisID id, InputIntAxis axis, ref int value)
-		=> value = (int)(id == InputIntAxisID.CursorXLocation ? Mouse.X : Mouse.Y);
-	public override void FilterPrevValue(InputIntAxisID id, InputIntAxis axis, ref int value)
-		=> value = (int)(id == InputIntAxisID.CursorXLocation ? Mouse.X : Mouse.Y);
 
 	public void Dispose()
 	{

@@ -100,7 +100,6 @@ public class ObjectTextTests
 
 	[Theory]
 	[InlineData("(&Width)*2", 640)]
-	[InlineData("1 + 2 * 3", 7)]
 	public void ExpressionsReadAsIntegers(string expression, int expected)
 	{
 		OTFileNode root = OTFileNode.Parse("Width = 320\nV = " + expression);

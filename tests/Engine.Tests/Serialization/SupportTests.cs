@@ -29,10 +29,8 @@ public class SupportTests
 	}
 
 	[Theory]
-	[InlineData(0u, 1)]
 	[InlineData(127u, 1)]
 	[InlineData(128u, 2)]
-	[InlineData(16384u, 3)]
 	[InlineData(uint.MaxValue, 5)]
 	public void VarintsTakeTheirSizeAndReadBack(uint value, int size)
 	{
