@@ -314,9 +314,9 @@ public partial class Director
 				    throw new ArgumentOutOfRangeException();
 		    }
 
-		    // CallGetCursor runs only when a DefaultCursor is set; otherwise the window cursor is
-		    // left as it is.
-		    if( App.Window != null && DefaultCursor != null)
+		    // The states' cursor is applied each frame; when none is returned DefaultCursor is used,
+		    // and a null DefaultCursor clears the window cursor.
+		    if( App.Window != null )
 		    {
 			    App.Window.Cursors.CurrentCursor = CallGetCursor() ?? DefaultCursor;
 		    }

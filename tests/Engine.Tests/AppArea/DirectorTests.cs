@@ -340,6 +340,10 @@ public class DirectorTests
 		frames.MoveNext();
 		Assert.Same(director.DefaultCursor, cursors.CurrentCursor);
 		Assert.True(twoUpdates.IsCompleted);
+		director.DefaultCursor = null;
+		state.Cursor = cursors.GetOSCursor(OSCursor.Hand);
+		frames.MoveNext();
+		Assert.Same(state.Cursor, cursors.CurrentCursor);
 		frames.MoveNext();
 		Assert.True(state.FixedUpdates > 0);
 		Assert.Equal(state.FixedUpdater.FixedUpdateCount, state.FixedUpdates);
