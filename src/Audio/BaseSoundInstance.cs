@@ -59,7 +59,9 @@ namespace Ixmeno.Audio
                     _stoppedTasks.Clear();
                 }
 
+                _retainCount++;
                 Stopped?.Invoke(this, EventArgs.Empty);
+                _retainCount--;
 
                 if (_retainCount <= 0)
                 {
@@ -107,6 +109,11 @@ namespace Ixmeno.Audio
 
             lock (_lockObj)
             {
+                if (IsStopped)
+                {
+                    return Task.CompletedTask;
+                }
+
                 _stoppedTasks ??= new List<TaskCompletionSource<object>>();
 
                 var tcs = new TaskCompletionSource<object>();
@@ -202,6 +209,11 @@ namespace Ixmeno.Audio
                 {
                     posCallback.Callback?.Invoke(this, EventArgs.Empty);
                     posCallback.CompletionSource?.SetResult(null);
+
+                    if (i >= _posCallbacks.Count)
+                    {
+                        return;
+                    }
 
                     if (posCallback.RemoveAfterCalled)
                     {

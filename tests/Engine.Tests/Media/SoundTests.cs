@@ -37,7 +37,11 @@ public class SoundTests
 
 		Assert.True((double)inst.Position > 2.01);
 		Assert.True(reached.IsCompletedSuccessfully);
-		inst.Stop();
+
+		inst.AddPositionCallback(inst.Position + 0.001, (_, _) => inst.Stop(), fireOnce: true);
+		Thread.Sleep(20);
+		App.Audio.HandleEvents();
+		Assert.True(inst.IsStopped);
 	}
 
 	[Fact]
@@ -55,6 +59,15 @@ public class SoundTests
 		Assert.Equal((double)fresh.Position, (double)reused.Position, 5);
 		reused.Stop();
 		fresh.Stop();
+
+		// An owner that releases from its Stopped handler returns the instance to the pool once.
+		SoundInstance owned = App.Audio.Play(sound);
+		owned.Retain();
+		owned.Stopped += (_, _) => owned.Release();
+		owned.Stop();
+		var live = Enumerable.Range(0, 16).Select(_ => App.Audio.Play(sound)).ToList();
+		Assert.Equal(live.Count, live.Distinct().Count());
+		live.ForEach(i => i.Stop());
 	}
 
 	[Fact]
