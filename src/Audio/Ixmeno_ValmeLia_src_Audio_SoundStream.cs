@@ -82,9 +82,9 @@ namespace Ixmeno.Audio
 										this.Position += offset;
 										break;
 								case SeekOrigin.End:
-										// End seeking subtracts the offset, so a positive offset
-										// moves back from the end, unlike the usual Stream sign.
-										this.Position = this.Length - offset;
+										// End seeking adds the offset, so a negative offset
+										// moves back from the end, as with the usual Stream sign.
+										this.Position = this.Length + offset;
 										break;
 								default: throw new NotSupportedException($"Unknown {nameof(SeekOrigin)} '{origin}'.");
 						}

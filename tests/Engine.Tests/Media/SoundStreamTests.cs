@@ -64,7 +64,7 @@ public class SoundStreamTests
 		Assert.Equal(buffer.Length, stream.Read(buffer, 0, buffer.Length));
 		Assert.Equal(1003 * block, stream.Position);
 
-		stream.Seek(block, SeekOrigin.End);
+		stream.Seek(-block, SeekOrigin.End);
 		Assert.Equal(stream.Length - block, stream.Position);
 	}
 
