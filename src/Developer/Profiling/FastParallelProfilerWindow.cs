@@ -106,11 +106,11 @@ namespace Ixmeno.Developer.Profiling
 					var taskColor = new Graphics.Color(1, 0, 0, 0.2f);
 					var overheadColor = new Graphics.Color(1, 1, 1, 0.2f);
 					var text = $"{task.Name}\n{task.JobCount} jobs (batch size: {task.BatchSize})";
-					// Each task draws three spans: start, a middle section in the overhead colour,
-					// and the end.
-					AddHorizontalInterval(task.Start, task.Overhead1End, uiScreenRect.Top, uiScreenRect.Bottom, taskColor, text);
-					AddHorizontalInterval(task.Overhead1End, task.Overhead2Start, uiScreenRect.Top, uiScreenRect.Bottom, overheadColor);
-					AddHorizontalInterval(task.Overhead2Start, task.End, uiScreenRect.Top, uiScreenRect.Bottom, taskColor);
+					// Each task draws three spans: start and end in the overhead colour, and a middle
+					// section in the task colour.
+					AddHorizontalInterval(task.Start, task.Overhead1End, uiScreenRect.Top, uiScreenRect.Bottom, overheadColor, text);
+					AddHorizontalInterval(task.Overhead1End, task.Overhead2Start, uiScreenRect.Top, uiScreenRect.Bottom, taskColor);
+					AddHorizontalInterval(task.Overhead2Start, task.End, uiScreenRect.Top, uiScreenRect.Bottom, overheadColor);
 				}
 
 				// Thread activity
