@@ -45,6 +45,10 @@ namespace Ixmeno
 					return true;
 				}
 			}
+			if (includeInterfaces && toCheck.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == generic))
+			{
+				return true;
+			}
 			return false;
 		}
 
