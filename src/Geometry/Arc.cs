@@ -377,16 +377,16 @@ public struct Arc : IEquatable<Arc>, IComparable, IComparable<Arc>, IFormattable
 		// near edge to arc2's far edge.
 		if(arc1.NearEdge.PositiveAngleTo(arc2.NearEdge) <= arc1.Width)
 		{
-			if(arc1.NearEdge.PositiveAngleTo(arc2.FarEdge) <= arc1.Width)
+			if(arc1.NearEdge.PositiveAngleTo(arc2.NearEdge) + arc2.Width <= arc1.Width)
 				return arc1;
-			return FromEdges(arc1.NearEdge, arc2.FarEdge);
+			return new Arc(arc1.NearEdge, arc1.NearEdge.PositiveAngleTo(arc2.NearEdge) + arc2.Width);
 		}
 		else if(arc2.NearEdge.PositiveAngleTo(arc1.NearEdge) <= arc2.Width)
 		{
 			// Mirror case, where arc1 starts inside arc2.
-			if(arc2.NearEdge.PositiveAngleTo(arc1.FarEdge) <= arc2.Width)
+			if(arc2.NearEdge.PositiveAngleTo(arc1.NearEdge) + arc1.Width <= arc2.Width)
 				return arc2;
-			return FromEdges(arc2.NearEdge, arc1.FarEdge);
+			return new Arc(arc2.NearEdge, arc2.NearEdge.PositiveAngleTo(arc1.NearEdge) + arc1.Width);
 		}
 
 		// Disjoint arcs can be bounded going either way around. The narrower candidate wins, and a

@@ -50,5 +50,6 @@ public class AngleTests
 		Near(Deg(-150), arc.ClampDirection(Deg(-120)));
 		Assert.True(arc.IntersectsWith(new Arc(Deg(-160), Angle.FromDegrees(30))));
 		Assert.True(new Arc(Deg(0), Angle.ThreeSixty).Contains(Deg(-90)));
+		Assert.True(Arc.BoundArcs(new Arc(Deg(0), Angle.FromDegrees(180)), new Arc(Deg(90), Angle.FromDegrees(300))).Contains(Deg(-90)));
 	}
 }
