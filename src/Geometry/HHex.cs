@@ -239,7 +239,7 @@ public unsafe struct HHex : IEquatable<HHex>, IComparable, IComparable<HHex>, IE
 		// giving one cell per step. Step i samples at fraction i/distance. includeStart and
 		// includeEnd only move the first and last step indices.
 		var distance = DistanceTo(hex);
-		float invDistance = 1f / distance;
+		float invDistance = distance == 0 ? 0f : 1f / distance;
 
 		float q0 = Q;
 		float r0 = R;

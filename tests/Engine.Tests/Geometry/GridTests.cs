@@ -42,6 +42,7 @@ public class GridTests
 		Assert.Equal(h.DistanceTo(goal), path.Count);
 		Assert.Equal(goal, path[^1]);
 		Assert.All(path.Zip(path.Prepend(h)), step => Assert.True(step.First.IsNeighborOf(step.Second)));
+		Assert.Equal(new[] { h }, h.GetStraightPathTo(h, includeStart: true));
 		Assert.Equal(h, HHex.FromOffset(h.ToOffset(HexOffsetType.Even), HexOffsetType.Even));
 		Assert.Equal(h, h.Rotate(2).Rotate(-2));
 	}
