@@ -222,7 +222,8 @@ public partial struct Ray : I2DShape, IShape, IShapeMethods<IShape>, IShapeMetho
 
     /// <inheritdoc cref="I2DShape.Contains(in Ray)"/>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public readonly bool Contains(in Ray ray) => Contains(ray.Point1) && Contains(ray.Point2);
+    public readonly bool Contains(in Ray ray) => Contains(ray.Point1) && Contains(ray.Point2)
+        && (Point2.X - Point1.X) * (ray.Point2.X - ray.Point1.X) + (Point2.Y - Point1.Y) * (ray.Point2.Y - ray.Point1.Y) >= 0f;
 
     /// <inheritdoc cref="I2DShape.Contains(in Circle)"/>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
