@@ -403,7 +403,13 @@ public partial class CircleRenderer : ISprite, IMaterial, IRenderable, IDisposab
         CopyFrom((IMaterial)sprite);
         if (sprite != null)
         {
-            VertexColor = sprite.VertexColor;
+            if (sprite is CircleRenderer circle)
+            {
+                InnerVertexColor = circle.InnerVertexColor;
+                OuterVertexColor = circle.OuterVertexColor;
+            }
+            else
+                VertexColor = sprite.VertexColor;
             UVRect = sprite.UVRect;
         }
         else
