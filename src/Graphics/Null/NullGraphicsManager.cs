@@ -347,7 +347,7 @@ namespace Ixmeno.Graphics.Null
 
 			public override IntVector2 GetMipLevelSize(int mipLevel)
 			{
-				if(mipLevel != 0)
+				if(mipLevel < 0 || mipLevel >= MipLevels)
 					throw new ArgumentOutOfRangeException(nameof(mipLevel));
 
 				return TextureData.CalculateMipmapLevelSize(ActualSize, mipLevel);
