@@ -251,38 +251,43 @@ public abstract class ShaderFactory : IEnumerable<Shader>, IObjectTextSerializer
         lock (_shaders)
         {
             TempList<ShaderKey>? toRemove = null;
-            foreach (var (key, collection) in _shaders)
+            try
             {
-                lock (collection)
+                foreach (var (key, collection) in _shaders)
                 {
-                    // Stays true only when the collection yielded no shader, which marks its key
-                    // for removal.
-                    bool getNext = true;
-                    foreach (var shader in collection)
+                    lock (collection)
                     {
-                        yield return shader;
-                        getNext = false;
-                    }
+                        // Stays true only when the collection yielded no shader, which marks its key
+                        // for removal.
+                        bool getNext = true;
+                        foreach (var shader in collection)
+                        {
+                            yield return shader;
+                            getNext = false;
+                        }
 
-                    if (getNext)
-                    {
-                        collection.Dispose();
-                        toRemove ??= TempList<ShaderKey>.Alloc();
-                        toRemove.Add(key);
+                        if (getNext)
+                        {
+                            collection.Dispose();
+                            toRemove ??= TempList<ShaderKey>.Alloc();
+                            toRemove.Add(key);
+                        }
                     }
                 }
             }
-
-            // Keys are removed after the outer loop because changing a dictionary during its own
-            // enumeration throws.
-            if (toRemove is not null)
+            finally
             {
-                foreach (var key in toRemove)
+                // Keys are removed after the outer loop because changing a dictionary during its own
+                // enumeration throws.
+                if (toRemove is not null)
                 {
-                    _shaders.Remove(key);
-                }
+                    foreach (var key in toRemove)
+                    {
+                        _shaders.Remove(key);
+                    }
 
-                toRemove.Dispose();
+                    toRemove.Dispose();
+                }
             }
         }
     }
