@@ -480,33 +480,39 @@ public abstract partial class TextureFactory :
             // Keys are collected and removed after the loop because a Dictionary cannot be changed
             // while foreach walks it.
             TempList<TextureKey>? toRemove = null;
-            foreach (var (key, collection) in _textures)
+            try
             {
-                bool empty = true;
-                lock (collection)
+                foreach (var (key, collection) in _textures)
                 {
-                    foreach (var item in collection)
+                    bool empty = true;
+                    lock (collection)
                     {
-                        yield return item;
-                        empty = false;
-                    }
-                    // An empty bucket is disposed while its lock is still held and is queued for
-                    // removal from the dictionary.
-                    if (empty)
-                    {
-                        // Clean up empty weak collections as we go
-                        collection.Dispose();
-                        (toRemove ??= TempList<TextureKey>.Alloc()).Add(key);
+                        foreach (var item in collection)
+                        {
+                            yield return item;
+                            empty = false;
+                        }
+                        // An empty bucket is disposed while its lock is still held and is queued for
+                        // removal from the dictionary.
+                        if (empty)
+                        {
+                            // Clean up empty weak collections as we go
+                            collection.Dispose();
+                            (toRemove ??= TempList<TextureKey>.Alloc()).Add(key);
+                        }
                     }
                 }
             }
-            // This runs only when the caller iterates to the end. Stopping early leaves empty
-            // buckets in place until a later full pass.
-            if (toRemove is not null)
+            finally
             {
-                foreach (var key in toRemove)
-                    _textures.Remove(key);
-                toRemove.Dispose();
+                // This also runs when the caller stops early, so disposed buckets do not stay in the
+                // dictionary.
+                if (toRemove is not null)
+                {
+                    foreach (var key in toRemove)
+                        _textures.Remove(key);
+                    toRemove.Dispose();
+                }
             }
         }
     }
