@@ -159,10 +159,16 @@ public class WidgetScrollWheelController : WidgetComponent
         // MinSmoothVelocity at 0 the speed shrinks with the distance, so the exact-equality check
         // below may take many frames to hit.
         float velocity = Mathx.Max(Mathx.Abs(diff) * SmoothVelocityFraction, MinSmoothVelocity);
+        float step = velocity * (float)App.Clock.DeltaTime;
+        float previous = ValueProvider.Value;
+        float next = Mathx.MoveToward(previous, SmoothScrollTarget, step);
+        // A step too small to change the value snaps it to the target.
+        if(step > 0 && next.Equals(previous))
+            next = SmoothScrollTarget;
         // Marks this write as its own so OnValueChanged does not treat it as an outside change and
         // cancel the scroll.
         _ignoreValueUpdates = true;
-        ValueProvider.Value = Mathx.MoveToward(ValueProvider.Value, SmoothScrollTarget, velocity * (float)App.Clock.DeltaTime);
+        ValueProvider.Value = next;
         _ignoreValueUpdates = false;
         if(ValueProvider.Value.Equals(SmoothScrollTarget))
             StopSmoothScrolling();
