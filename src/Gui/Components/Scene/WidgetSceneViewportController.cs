@@ -39,7 +39,7 @@ public class WidgetSceneViewportController : WidgetComponent
                     // RectProvider is still null while the constructor assigns Viewport, and the
                     // region is set once the rect provider is assigned or the component activates.
                     if (RectProvider != null && IsActive)
-                        p_viewport.Region = (IntRect)Root.TransformToPixels(RectProvider.ScreenRect);
+                        OnScreenRectOrUIScaleChanged(null, null);
                 }
                 else
                 {
