@@ -280,6 +280,7 @@ namespace Ixmeno
 			var diff = end - start;
 			var dd = diff * 2;
 			var mod = (t - start) % dd;
+			if (mod < 0) mod += dd;
 
 			if (mod < diff) return mod + start;
 			else return dd - mod + start;
@@ -295,6 +296,7 @@ namespace Ixmeno
 			var diff = end - start;
 			var dd = diff * 2;
 			var mod = (t - start) % dd;
+			if (mod < 0) mod += dd;
 
 			if (mod < diff) return mod + start;
 			else return dd - mod + start;
@@ -310,6 +312,7 @@ namespace Ixmeno
 			var diff = end - start;
 			var dd = diff * 2;
 			var mod = (t - start) % dd;
+			if (mod < 0) mod += dd;
 
 			if (mod < diff) return mod + start;
 			else return dd - mod + start;
@@ -329,6 +332,7 @@ namespace Ixmeno
 			long diff = (long)(end - start);
 			var dd = diff * 2;
 			long mod = (long)(t - start) % dd;
+			if (mod < 0) mod += dd;
 
 			if (mod < diff) return (ulong)mod + start;
 			else return (ulong)(dd - mod) + start;
@@ -344,6 +348,7 @@ namespace Ixmeno
 			var diff = end - start;
 			var dd = diff * 2;
 			var mod = (t - start) % dd;
+			if (mod < 0) mod += dd;
 
 			if (mod < diff) return mod + start;
 			else return dd - mod + start;
@@ -359,6 +364,7 @@ namespace Ixmeno
 			int diff = (int)(end - start);
 			var dd = diff * 2;
 			int mod = (int)(t - start) % dd;
+			if (mod < 0) mod += dd;
 
 			if (mod < diff) return (uint)mod + start;
 			else return (uint)(dd - mod) + start;
