@@ -196,6 +196,8 @@ namespace Ixmeno.Network
         }
         public void Close()
         {
+            if(_closed)
+                return;
             _baseChannel.MessageReceived -= OnMessageReceived;
             // CloseAllChannels throws once the splitter is closed, so it must run before the flag
             // is set.
@@ -288,8 +290,12 @@ namespace Ixmeno.Network
             MemoryStream stream = e.Message.Data.GetStream(true);
             BinaryReader reader = e.Message.Data.GetReader(false);
             NetObjectID objectID = _aliases.Read(reader, e.Message.SenderID.Value);
-            // This lookup does not take the lock on the channel dictionary.
-            if(_channels.TryGetValue(objectID, out InternalSplitObjectChannel channel))
+            // This lookup takes the lock on the channel dictionary.
+            InternalSplitObjectChannel channel;
+            bool found;
+            lock(_channels)
+                found = _channels.TryGetValue(objectID, out channel);
+            if(found)
             {
                 MessageData messageData = MessageData.Alloc(stream, (int) (stream.Length - stream.Position));
                 Message message = Message.Alloc(messageData, e.Message.SenderID, e.Message.SenderEP,

@@ -37,6 +37,7 @@ public class ChannelTests
 			}
 			Assert.Equal([3], Dequeue(secondAtB));
 			Assert.Equal(0, atB.QueuedMessageCount);
+			splitA.Close(); // then disposed by its using
 		}
 		finally
 		{
