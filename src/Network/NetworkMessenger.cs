@@ -153,10 +153,23 @@ public partial class NetworkMessenger : Messenger
         if (broadcastPort != 0 && broadcastPort != IPV4Port)
         {
             UdpClient broadcastReceiveClient = new();
-            broadcastReceiveClient.ExclusiveAddressUse = false;
-            broadcastReceiveClient.Client.SetSocketOption(SocketOptionLevel.Socket,
-                SocketOptionName.IpTimeToLive, true);
-            broadcastReceiveClient.Client.Bind(new IPEndPoint(IPAddress.Any, broadcastPort));
+            try
+            {
+                broadcastReceiveClient.ExclusiveAddressUse = false;
+                broadcastReceiveClient.Client.SetSocketOption(SocketOptionLevel.Socket,
+                    SocketOptionName.IpTimeToLive, true);
+                broadcastReceiveClient.Client.Bind(new IPEndPoint(IPAddress.Any, broadcastPort));
+            }
+            catch
+            {
+                broadcastReceiveClient.Close();
+                _socket.PacketReceivedAsync -= OnReceivedAsync;
+                _socket.Close();
+                _socket = null;
+                _broadcaster = null;
+                State = NetworkMessengerState.NotInitialized;
+                throw;
+            }
             _broadcastReceiveSocket = new NonVirtualSocket(broadcastReceiveClient, null, true);
             if (wrapReceiveBroadcastSocket is not null)
             {
