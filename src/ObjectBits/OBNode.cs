@@ -218,8 +218,15 @@ namespace Ixmeno.ObjectBits
 			get
 			{
 				var temp = this;
+				var visited = new HashSet<OBNode>();
 				while (temp != null && temp._type == OBNodeType.Link)
 				{
+					if (!visited.Add(temp))
+					{
+						throw new InvalidOperationException(
+							"The specified OBNode's chain of links forms a cycle and has no final target."
+							);
+					}
 					temp = temp.LinkTarget;
 				}
 				return temp;
@@ -1151,8 +1158,15 @@ namespace Ixmeno.ObjectBits
 						if (bytes.Length == 2)
 						{
 							reader.BaseStream.Position = 0;
-							var value = reader.ReadChar();
-							sb.Append($" Char:{value}");
+							try
+							{
+								var value = reader.ReadChar();
+								sb.Append($" Char:{value}");
+							}
+							catch (EndOfStreamException)
+							{
+								// the bytes do not form a complete character
+							}
 						}
 						if (bytes.Length == 4)
 						{
