@@ -154,12 +154,11 @@ namespace Ixmeno.Particles
         /// <param name="i">The particle index.</param>
         /// <returns>A reference to the vector, backed by the array.</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization)]
-        public unsafe ref Vector2 GetVector2(int i)
+        public ref Vector2 GetVector2(int i)
         {
             // The returned vector overlays this[i] and the next float in the array. With a factor
             // of 1, GetVector2(4) covers slots 4 and 5, so the array must extend past index i.
-            void* ptr = Unsafe.AsPointer(ref this[i]);
-            return ref Unsafe.AsRef<Vector2>(ptr);
+            return ref Unsafe.As<float, Vector2>(ref this[i]);
         }
 
         /// <summary>
@@ -169,12 +168,11 @@ namespace Ixmeno.Particles
         /// <param name="i">The particle index.</param>
         /// <returns>A reference to the vector, backed by the array.</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization)]
-        public unsafe ref Vector3 GetVector3(int i)
+        public ref Vector3 GetVector3(int i)
         {
             // Overlays this[i] and the next two floats. With a factor of 1, GetVector3(4) covers
             // slots 4 to 6.
-            void* ptr = Unsafe.AsPointer(ref this[i]);
-            return ref Unsafe.AsRef<Vector3>(ptr);
+            return ref Unsafe.As<float, Vector3>(ref this[i]);
         }
 
         /// <summary>
@@ -184,12 +182,11 @@ namespace Ixmeno.Particles
         /// <param name="i">The particle index.</param>
         /// <returns>A reference to the vector, backed by the array.</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization)]
-        public unsafe ref Vector4 GetVector4(int i)
+        public ref Vector4 GetVector4(int i)
         {
             // Overlays this[i] and the next three floats. With a factor of 1, GetVector4(4) covers
             // slots 4 to 7.
-            void* ptr = Unsafe.AsPointer(ref this[i]);
-            return ref Unsafe.AsRef<Vector4>(ptr);
+            return ref Unsafe.As<float, Vector4>(ref this[i]);
         }
 
         #endregion
