@@ -257,6 +257,7 @@ namespace Ixmeno.Particles
                         // The count was already scaled by EmissionScale while accumulating.
                         this.EmitOneShot(numPartEmit, dt, useEmissionScale: false);
                         _suppressCachedStateInvalidation = false;
+                        InvalidateCachedState();
                     }
                 }
 

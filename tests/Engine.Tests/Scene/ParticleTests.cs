@@ -268,6 +268,9 @@ public class ParticleTests
 		Assert.Equal(new[] { 2f, 0f }, gfx.Draws[1].Select(q => (q.V1.Location.X + q.V4.Location.X) / 2));
 		system.Clear();
 		Assert.Null(system.GetBoundingRect());
+		def.EmitPerSecond = 2;
+		system.Update(0.5);
+		Assert.Equal(Rect.FromEdges(-1, -1, 1, 1), system.GetBoundingRect());
 	}
 
 	[Fact]
