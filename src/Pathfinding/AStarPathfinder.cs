@@ -288,8 +288,8 @@ public class AStarPathfinder<TNode> : IPathfinder<TNode>
 	}
 	/// <summary>
 	/// Like the plain listing, but the frontier grows toward optimizeTowards first, so nearby
-	/// targets are reached in fewer iterations. The reported cost includes the estimate toward
-	/// optimizeTowards, not just the distance.
+	/// targets are reached in fewer iterations. The reported cost is the distance from the start
+	/// alone, without the estimate toward optimizeTowards.
 	/// </summary>
 	protected IEnumerable<(TNode node, float cost)> FindAllNodeDistancePairs(IEnumerable<TNode> start, TNode optimizeTowards, Predicate<TNode>? filter, int maxIterations)
 	{
@@ -377,9 +377,9 @@ public class AStarPathfinder<TNode> : IPathfinder<TNode>
 			}
 			if (filter == null || filter(currentNode))
 			{
-				// The cost yielded here is the queue priority, which includes the estimate toward
-				// optimizeTowards.
-				yield return (currentNode, current.TotalEstimatedCost);
+				// The cost yielded here is the stored distance from the start, not the queue
+				// priority, which includes the estimate toward optimizeTowards.
+				yield return (currentNode, _distancesFromStart[currentNode]);
 			}
 		}
 		DidReachMaxIterations = _openQueue.Count > 0;

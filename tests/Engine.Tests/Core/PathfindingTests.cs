@@ -44,6 +44,8 @@ public class PathfindingTests
 
 		var all = astar.FindAllShortestPaths(s).ToDictionary(p => p.node, p => p.cost);
 		Assert.Equal(new Dictionary<Node, float> { [s] = 0, [a] = 1, [b] = 2, [g] = 3 }, all);
+		var towardG = new AStarPathfinder<Node>(SelfProvidingNodeProvider<Node>.Instance).FindAllShortestPaths(s, g);
+		Assert.Equal(all, towardG.ToDictionary(p => p.node, p => p.cost));
 
 		var limited = new AStarPathfinder<Node>(SelfProvidingNodeProvider<Node>.Instance);
 		Assert.Equal(float.PositiveInfinity, limited.FindShortestPath(s, g, null, maxIterations: 1));
