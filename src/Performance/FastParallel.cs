@@ -540,7 +540,10 @@ namespace Ixmeno.Performance
             {
                 TimeSpan end = s_profilerSW.Elapsed;
 
-                profilerJobs.Add(new ProfilerThreadInterval(start, end));
+                lock (profilerJobs)
+                {
+                    profilerJobs.Add(new ProfilerThreadInterval(start, end));
+                }
             }
 
             // Last step for this batch. Once the count reaches 0 the caller stops waiting, reads
