@@ -22,13 +22,29 @@ public class GenericListHasher : IPortableHasher
     public int GetPortableHash(PortableHasher hasher, object obj, Type type, MemberInfo? member = null)
     {
         MethodInfo method = typeof(GenericListHasher).GetMethod(
-            nameof(GetPortableHashGeneric),
+            nameof(GetPortableHashCollection),
             BindingFlags.Static | BindingFlags.NonPublic)!;
         method = method.MakeGenericMethod(type.GetGenericArguments());
 
-        // obj must implement IList<T> for the Invoke to bind. An ICollection<T> that is not an
-        // IList<T> fails here.
+        // obj must implement ICollection<T> for the Invoke to bind. An IList<T> is hashed by index,
+        // any other ICollection<T> in enumeration order.
         return (int)method.Invoke(null, new object?[] { hasher, obj, member })!;
+    }
+
+    private static int GetPortableHashCollection<T>(PortableHasher hasher, ICollection<T> collection, MemberInfo? member)
+    {
+        if (collection is IList<T> list)
+        {
+            return GetPortableHashGeneric(hasher, list, member);
+        }
+
+        int hash = 17;
+        foreach (T item in collection)
+        {
+            hash = (hash * 17) + hasher.GetPortableHash(item, member);
+        }
+
+        return hash;
     }
 
     private static int GetPortableHashGeneric<T>(PortableHasher hasher, IList<T> list, MemberInfo? member)
