@@ -306,7 +306,7 @@ namespace Ixmeno.PortableHashing
             var props = new List<PropertyInfo>();
             foreach (var prop in type.GetProperties(BINDING_FLAGS))
             {
-                if (prop.CanRead)
+                if (prop.CanRead && prop.GetIndexParameters().Length == 0)
                 {
                     if (best)
                     {

@@ -47,11 +47,13 @@ public class SupportTests
 	{
 		public int A = 5;
 		public string B = "ab";
+		public int this[int i] => i;
 	}
 
 	[Fact]
 	public void PortableHashIsAFixedValue()
 	{
 		Assert.Equal(-840377517, new PortableHasher().GetPortableHash(new Hashed()));
+		Assert.Equal(new PortableHasher().GetPortableHash(new List<int> { 1, 2 }), new PortableHasher().GetPortableHash(new SortedSet<int> { 2, 1 }, typeof(ICollection<int>)));
 	}
 }
