@@ -33,7 +33,7 @@ namespace Ixmeno.Random
         /// base class.
         /// </summary>
         public override Double Double() => _random.NextDouble();
-        public override Single Single() => (Single)_random.NextDouble();
+        public override Single Single() => _random.Next(0x1000000) / (Single)0x1000000;
         public override Boolean Boolean() => Int32() < 0;
     }
 }
