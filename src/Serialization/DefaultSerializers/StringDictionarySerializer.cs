@@ -68,7 +68,8 @@ public class StringDictionarySerializer : IObjectTextSerializer, IObjectTextDese
         var valueProperty = pairType.GetProperty("Value");
 
         var collection = (IEnumerable) obj;
-        var itemsCount = (int) type.GetProperty("Count").GetValue(obj)!;
+        var itemsCount = (int) (type.GetProperty("Count") ??
+                                typeof(ICollection<>).MakeGenericType(pairType).GetProperty("Count")).GetValue(obj)!;
         using var progressTask = progressTracker?.BeginSubOperation(itemsCount);
         foreach (var pair in collection)
         {
@@ -176,8 +177,11 @@ public class StringDictionarySerializer : IObjectTextSerializer, IObjectTextDese
         using var progressTask = progressTracker?.BeginSubOperation(source.Count);
         // The existing contents are cleared before the read, so keys missing from the source do
         // not survive.
-        type.InvokeMember("Clear", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, obj,
-            null);
+        (type.IsInterface
+                ? typeof(ICollection<>).MakeGenericType(typeof(KeyValuePair<,>).MakeGenericType(keyValueTypes))
+                : type)
+            .InvokeMember("Clear", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, obj,
+                null);
         foreach (var child in source)
         {
             var key = child.Name;
