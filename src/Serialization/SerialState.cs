@@ -100,10 +100,11 @@ public class SerialState : IDisposable
             else
             {
                 // Only depths this thread lacks are copied, so a level already set on this thread
-                // wins over the parent's entry at the same depth.
+                // wins over the parent's entry at the same depth. Depths above the current one are
+                // not copied, since EndOperation disposes the dictionary of the level it closes.
                 foreach (var (key, value) in parentThreadSerialState._customObjects)
                 {
-                    if (!cur._customObjects.TryGetValue(key, out var _))
+                    if (key <= cur._beginCount && !cur._customObjects.TryGetValue(key, out var _))
                     {
                         cur._customObjects.Add(key, value);
                     }
