@@ -176,6 +176,7 @@ public static class Util
         using (HttpClient httpClient = new HttpClient())
         using (HttpResponseMessage response = await httpClient.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwait(false))
         {
+            response.EnsureSuccessStatusCode();
             if (progress != null)
             {
                 // Without a Content-Length header the total is reported as -1. Any processed count
