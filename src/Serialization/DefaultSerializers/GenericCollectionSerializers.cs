@@ -56,7 +56,7 @@ namespace Ixmeno.Serialization.DefaultSerializers {
 
 			// Count sizes the array up front. If enumeration yields more items than Count
 			// reported, SetValue goes past the end and throws.
-			int count = (int)type.GetProperty("Count").GetValue(obj);
+			int count = (int)(type.GetProperty("Count") ?? typeof(ICollection<>).MakeGenericType(keyvalpair_type).GetProperty("Count")).GetValue(obj);
 
 			// The element type is the exact pair type built above. The boxed pairs from the
 			// enumerator must match it, or SetValue throws.
@@ -180,7 +180,7 @@ namespace Ixmeno.Serialization.DefaultSerializers {
 
 			// The target is emptied first so the result holds exactly the stored pairs. Without
 			// this, stored keys that already exist in the target would make Add throw.
-			type.InvokeMember("Clear", BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.Public, null, obj, Array.Empty<object>());
+			(type.IsInterface ? typeof(ICollection<>).MakeGenericType(kv_type) : type).InvokeMember("Clear", BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.Public, null, obj, Array.Empty<object>());
 
 			for (int i = 0; i < array.Length; i++) {
 				object kv = array.GetValue(i);

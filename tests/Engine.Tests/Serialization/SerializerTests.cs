@@ -53,6 +53,7 @@ public class SerializerTests
 		public List<Part> Parts = new();
 		public List<IShape> Shapes = new();
 		public Dictionary<string, int> Counts = new();
+		public IDictionary<string, int> Named = new Dictionary<string, int> { ["stale"] = 0 };
 		public object? Anything;
 		public TimeSpan Duration;
 		public ReadOnlyCollection<int>? Fixed;
@@ -70,6 +71,7 @@ public class SerializerTests
 			Parts = { part, new Part { Name = "other", Size = 4 } },
 			Shapes = { new Circle { Radius = 2.5f }, new Dot() },
 			Counts = { ["x"] = 1, ["y"] = 2 },
+			Named = new Dictionary<string, int> { ["z"] = 3 },
 			Anything = 7L,
 			Duration = new TimeSpan(1, 2, 3, 4, 500),
 			Fixed = new[] { 5, 6 }.AsReadOnly(),
@@ -87,6 +89,7 @@ public class SerializerTests
 		Assert.Equal(2.5f, Assert.IsType<Circle>(m.Shapes[0]).Radius);
 		Assert.IsType<Dot>(m.Shapes[1]);
 		Assert.Equal(2, m.Counts["y"]);
+		Assert.Equal(new Dictionary<string, int> { ["z"] = 3 }, m.Named);
 		Assert.Equal(7L, m.Anything);
 		Assert.Equal(new TimeSpan(1, 2, 3, 4, 500), m.Duration);
 		Assert.Equal(new[] { 5, 6 }, m.Fixed);
