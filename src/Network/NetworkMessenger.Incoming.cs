@@ -141,8 +141,8 @@ partial class NetworkMessenger
             MessageData msgData = MessageData.Alloc(stream, lengthOfData);
 
             bool afterLastReceived = id > sss.LastReceivedOrderedID;
-            bool isSequenced = IsTypeUnordered(type);
-            bool isNewMessage = afterLastReceived || isSequenced;
+            bool isUnordered = IsTypeUnordered(type);
+            bool isNewMessage = afterLastReceived || isUnordered;
 
             if (isNewMessage)
             {
@@ -251,9 +251,9 @@ partial class NetworkMessenger
             {
                 sss.LastReceivedOrderedID = qm.ID;
             }
-            else if (qm.ID - 1073741824 > sss.LastReceivedOrderedID)
+            else if (qm.ID - MsgID.WRAP_PREVENTION_DELTA > sss.LastReceivedOrderedID)
             {
-                sss.LastReceivedOrderedID = qm.ID - 1073741824;
+                sss.LastReceivedOrderedID = qm.ID - MsgID.WRAP_PREVENTION_DELTA;
             }
             if (qm.ID > sss.LastReceivedID)
             {

@@ -67,9 +67,9 @@ partial class NetworkMessenger
         {
             sss.LastSentReliableID = id;
         }
-        else if (id - sss.LastSentReliableID > 1073741824)
+        else if (id - sss.LastSentReliableID > MsgID.WRAP_PREVENTION_DELTA)
         {
-            sss.LastSentReliableID = id - 1073741824;
+            sss.LastSentReliableID = id - MsgID.WRAP_PREVENTION_DELTA;
         }
         data.Release();
 
@@ -108,7 +108,7 @@ partial class NetworkMessenger
         {
             if (splitCount == 0)
             {
-                fragmentCount -= maxLength - 5; //first one is smaller to fit split count and type
+                fragmentCount -= maxLength - SPLIT_MESSAGE_HEADER_OVERHEAD; //first one is smaller to fit split count and type
             }
             else
             {
@@ -128,7 +128,7 @@ partial class NetworkMessenger
                 BinaryWriter writer = partData.GetWriter();
                 writer.Write(splitCount);
                 writer.Write((byte)type);
-                int dataLen = Mathx.Min(lengthRemaining, maxLength - 5);
+                int dataLen = Mathx.Min(lengthRemaining, maxLength - SPLIT_MESSAGE_HEADER_OVERHEAD);
                 writer.Write(stream.GetBuffer(), offset, dataLen);
                 offset += dataLen;
                 lengthRemaining -= dataLen;

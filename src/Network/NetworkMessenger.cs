@@ -329,7 +329,7 @@ public partial class NetworkMessenger : Messenger
             message?.WriteTo(writer, false);
 
             var ss = GetAndUpdateSessionState(sid, target);
-            EnqueueMessage(MessageType.ConnectionRequest, data, ss, 0, 0);
+            EnqueueMessage(MessageType.ConnectionRequest, data, ss, CONNECTION_STREAM_INDEX, QUEUE_PRIORITY_CONNECTION);
             return pc.CompletionSource.Task;
         }
     }
@@ -877,7 +877,7 @@ public partial class NetworkMessenger : Messenger
                 writer.Write(UniqueID);
                 returnMessage?.WriteTo(writer, false);
 
-                EnqueueMessage(MessageType.ConnectionAccept, data, ss, 0, 0);
+                EnqueueMessage(MessageType.ConnectionAccept, data, ss, CONNECTION_STREAM_INDEX, QUEUE_PRIORITY_CONNECTION);
 
                 _connections.Add(messengerID, rc);
                 ss.Connection = rc;
@@ -904,7 +904,7 @@ public partial class NetworkMessenger : Messenger
                 returnMessage.Retain();
             }
 
-            EnqueueMessage(MessageType.ConnectionDeny, returnMessage, ss, 0, 0);
+            EnqueueMessage(MessageType.ConnectionDeny, returnMessage, ss, CONNECTION_STREAM_INDEX, QUEUE_PRIORITY_CONNECTION);
             returnMessage.Release();
         }
     }
@@ -1123,7 +1123,7 @@ public partial class NetworkMessenger : Messenger
         {
             if (IsOpen)
             {
-                LocalMessenger.EnqueueMessage(MessageType.ConnectionClose, message, SessionState, 0, 0);
+                LocalMessenger.EnqueueMessage(MessageType.ConnectionClose, message, SessionState, CONNECTION_STREAM_INDEX, QUEUE_PRIORITY_CONNECTION);
                 OnClosed(null, DisconnectionCause.DeliberateLocal, NotRespondingCause.None, SessionState);
             }
         }
@@ -1175,7 +1175,7 @@ public partial class NetworkMessenger : Messenger
 
             lock (LocalMessenger._lockObj)
             {
-                LocalMessenger.EnqueueMessage(type, data, SessionState, streamIndex, 0);
+                LocalMessenger.EnqueueMessage(type, data, SessionState, streamIndex, QUEUE_PRIORITY_NORMAL);
             }
         }
 
@@ -1219,7 +1219,7 @@ public partial class NetworkMessenger : Messenger
             {
                 _totalElapsedPingTime -= _returnedPings.Dequeue();
             }
-            _latency = (Time)(_totalElapsedPingTime / (Time)(float)_returnedPings.Count);
+            _latency = _totalElapsedPingTime / (Time)(float)_returnedPings.Count;
         }
 
         public override int GetIdealMessageLength(TransmitMode mode)
@@ -1290,7 +1290,7 @@ public partial class NetworkMessenger : Messenger
             {
                 var sid = new SessionID(target);
                 var ss = LocalMessenger.GetAndUpdateSessionState(sid, target);
-                LocalMessenger.EnqueueMessage(MessageType.UnreliableUnorderedUserMessage, data, ss, 0, 0,
+                LocalMessenger.EnqueueMessage(MessageType.UnreliableUnorderedUserMessage, data, ss, 0, QUEUE_PRIORITY_NORMAL,
                     isBroadcast: true);
             }
         }

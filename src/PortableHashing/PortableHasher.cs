@@ -282,7 +282,7 @@ namespace Ixmeno.PortableHashing
             var att = type.GetCustomAttribute<ReflectivePortableHashingAttribute>();
             // Explicit mode takes only members marked with PortableHash, whether public or not.
             // Otherwise it takes only public fields and properties with public getters.
-            var best = att?.Explicit == true;
+            var explicitOnly = att?.Explicit == true;
             var hi = hashingInfo  = new HashingInfo()
             {
                 CustomHasher = GetCustomHasher(type),
@@ -293,7 +293,7 @@ namespace Ixmeno.PortableHashing
             var fields = new List<FieldInfo>();
             foreach (var field in type.GetFields(BINDING_FLAGS))
             {
-                if (best)
+                if (explicitOnly)
                 {
                     if (Attribute.IsDefined(field, typeof(PortableHashAttribute)))
                         fields.Add(field);
@@ -308,7 +308,7 @@ namespace Ixmeno.PortableHashing
             {
                 if (prop.CanRead && prop.GetIndexParameters().Length == 0)
                 {
-                    if (best)
+                    if (explicitOnly)
                     {
                         if (Attribute.IsDefined(prop, typeof(PortableHashAttribute)))
                             props.Add(prop);

@@ -74,7 +74,7 @@ namespace Ixmeno.Serialization
 			/// <param name="type">The formal expected type of the object (The actual type may be something else within type constraints)</param>
 			/// <param name="progressTracker">A <see cref="ProgressTracker" /> that tracks the progress of deserializing</param>
 			/// <param name="member">The member that the object will go into (can be null)</param>
-			public object Read(ObjectText.ObjectTextSerializer s, IOTNode node, System.Type type, ProgressTracker? progressTracker, MemberInfo? member) => (node as OTFieldNode is OTFieldNode field) ? UInt32.TryParse(field.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out UInt32 result) ? result : ObjectText.ExpressionEvaluator.Evaluate<UInt32>(field) : throw new DeserializeException($"Cannot read uint from non-Field node at path \"{node.PathWithFile}\".");
+			public object Read(ObjectText.ObjectTextSerializer s, IOTNode node, System.Type type, ProgressTracker? progressTracker, MemberInfo? member) => (node is OTFieldNode field) ? UInt32.TryParse(field.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out UInt32 result) ? result : ObjectText.ExpressionEvaluator.Evaluate<UInt32>(field) : throw new DeserializeException($"Cannot read uint from non-Field node at path \"{node.PathWithFile}\".");
 		}
 		#endregion
 
@@ -140,7 +140,7 @@ namespace Ixmeno.Serialization
 			/// <param name="type">The formal expected type of the object (The actual type may be something else within type constraints)</param>
 			/// <param name="progressTracker">A <see cref="ProgressTracker" /> that tracks the progress of deserializing</param>
 			/// <param name="member">The member that the object will go into (can be null)</param>
-			public object Read(ObjectText.ObjectTextSerializer s, IOTNode node, System.Type type, ProgressTracker? progressTracker, MemberInfo? member) => (node as OTFieldNode is OTFieldNode field) ? UInt64.TryParse(field.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out UInt64 result) ? result : ObjectText.ExpressionEvaluator.Evaluate<UInt64>(field) : throw new DeserializeException($"Cannot read ulong from non-Field node at path \"{node.PathWithFile}\".");
+			public object Read(ObjectText.ObjectTextSerializer s, IOTNode node, System.Type type, ProgressTracker? progressTracker, MemberInfo? member) => (node is OTFieldNode field) ? UInt64.TryParse(field.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out UInt64 result) ? result : ObjectText.ExpressionEvaluator.Evaluate<UInt64>(field) : throw new DeserializeException($"Cannot read ulong from non-Field node at path \"{node.PathWithFile}\".");
 		}
 		#endregion
 	}

@@ -14,7 +14,7 @@ namespace Ixmeno.Serialization.Generic
         /// </summary>
         public abstract object SourceKey
         {
-            // Identifies the producer of this reader; the shown code only exposes it and never
+            // Identifies the producer of this reader; the engine only exposes it and never
             // reads it.
             get;
         }

@@ -14,7 +14,7 @@ namespace Ixmeno.Serialization.Generic
         /// </summary>
         public abstract object DestKey
         {
-            // Identifies the producer of this writer; the shown code only exposes it and never
+            // Identifies the producer of this writer; the engine only exposes it and never
             // reads it.
             get;
         }

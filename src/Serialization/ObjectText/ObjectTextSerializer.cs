@@ -58,7 +58,7 @@ namespace Ixmeno.Serialization.ObjectText
             {
                 // Best effort only. Any failure to read the file, such as a null path or an I/O
                 // error, is logged instead of hiding the original deserialization problem.
-                Logger.Log("Full source file text:\n" + File.ReadAllText((string)(FilePath)source.FileRoot.FilePath!));
+                Logger.Log("Full source file text:\n" + File.ReadAllText((string)source.FileRoot.FilePath!));
             }
             catch
             {
