@@ -57,7 +57,7 @@ namespace Ixmeno.Audio
             _closeStreamOnDispose = closeStreamOnDispose;
             // Whether the caller's stream is closed is decided here by _closeStreamOnDispose.
             // Frames are decoded through the managed NLayer decompressor.
-            _reader = new Mp3FileReaderBase(stream, CreateAcmFrameDecompressor);
+            _reader = new Mp3FileReaderBase(stream, CreateNLayerFrameDecompressor);
         }
 
         public Mp3SoundStream(string path)
@@ -68,7 +68,7 @@ namespace Ixmeno.Audio
             }
 
             // In this constructor _stream stays null and the reader opens the file itself.
-            _reader = new Mp3FileReaderBase(path, CreateAcmFrameDecompressor);
+            _reader = new Mp3FileReaderBase(path, CreateNLayerFrameDecompressor);
         }
 
         protected override void Dispose(bool disposing)
@@ -95,7 +95,7 @@ namespace Ixmeno.Audio
         /// </summary>
         /// <param name="mp3Format">Mp3 WAV Format</param>
         /// <returns>An NLayer Mp3 frame decompressor, which works on every platform</returns>
-        private static IMp3FrameDecompressor CreateAcmFrameDecompressor(WaveFormat mp3Format) =>
+        private static IMp3FrameDecompressor CreateNLayerFrameDecompressor(WaveFormat mp3Format) =>
             new NLayerMp3FrameDecompressor(mp3Format);
     }
 }

@@ -182,17 +182,17 @@ namespace Ixmeno.Audio
 								{
 										lock (collection)
 										{
-												var first = true;
+												var empty = true;
 												foreach (var sound in collection)
 												{
 														yield return sound;
-														first = false;
+														empty = false;
 												}
 
 												// A bucket whose weak references have all been
 												// collected is disposed and dropped once enumeration
 												// passes it.
-												if (first)
+												if (empty)
 												{
 														collection.Dispose();
 														toRemove ??= TempList<SoundKey>.Alloc();

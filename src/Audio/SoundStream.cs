@@ -142,7 +142,7 @@ namespace Ixmeno.Audio
 				/// <summary>
 				/// The amount of time each segment buffer contains.
 				/// </summary>
-				public Ixmeno.Timing.Time SegmentTime => (Ixmeno.Timing.Time)(BufferTime / (Ixmeno.Timing.Time)(float)BufferSegments);
+				public Ixmeno.Timing.Time SegmentTime => BufferTime / (Ixmeno.Timing.Time)(float)BufferSegments;
 
 				/// <summary>
 				/// Constructs a new <see cref="StreamingSoundConfig"/>.

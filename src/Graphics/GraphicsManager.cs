@@ -401,7 +401,7 @@ public abstract class GraphicsManager : IDisposable
 	private readonly ConstantList<Vector3> _vector3DConstants = new ConstantList<Vector3>();
 	private readonly ConstantList<Vector4> _vector4DConstants = new ConstantList<Vector4>();
 	private readonly ConstantList<Color> _colorConstants = new ConstantList<Color>();
-	private readonly ConstantList<Matrix> _Vector4x4Constants = new ConstantList<Matrix>();
+	private readonly ConstantList<Matrix> _matrixConstants = new ConstantList<Matrix>();
 	private readonly ConstantList<Texture> _textureConstants = new ConstantList<Texture>();
 
 	/// <summary>
@@ -447,7 +447,7 @@ public abstract class GraphicsManager : IDisposable
 					this._colorConstants[constant.Key] = constant.Value;
 			if (constants.MatrixConstants.Count > 0)
 				foreach (KeyValuePair<ShaderConstantID, Matrix> constant in constants.MatrixConstants.FastEnumerable)
-					this._Vector4x4Constants[constant.Key] = constant.Value;
+					this._matrixConstants[constant.Key] = constant.Value;
 			if (constants.TextureConstants.Count > 0)
 				foreach (KeyValuePair<ShaderConstantID, Texture> constant in constants.TextureConstants.FastEnumerable)
 					this._textureConstants[constant.Key] = constant.Value;
@@ -573,12 +573,12 @@ public abstract class GraphicsManager : IDisposable
 			}
 			break;
 		case ShaderConstantType.Matrix:
-			Matrix Vector4x4Val = (Matrix) value;
-			if (!Vector4x4Val.Equals(_Vector4x4Constants[constant.ID]))
+			Matrix matrixVal = (Matrix) value;
+			if (!matrixVal.Equals(_matrixConstants[constant.ID]))
 			{
-				_Vector4x4Constants[constant.ID] = Vector4x4Val;
+				_matrixConstants[constant.ID] = matrixVal;
 				if (!_suppressConstantRefreshing && ReferenceEquals(_nonNullShader, constant.Shader))
-					OnCurrentMatrixConstantChanged(constant, &Vector4x4Val);
+					OnCurrentMatrixConstantChanged(constant, &matrixVal);
 			}
 			break;
 		case ShaderConstantType.Texture:
@@ -741,8 +741,8 @@ public abstract class GraphicsManager : IDisposable
 			// constant. The renderer hears about it only if the effective shader declares a
 			// constant with this ID and type. A later shader switch applies the stored value
 			// through RefreshShaderConstants.
-			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Bool, out ShaderConstant ctnt))
-				OnCurrentBoolConstantChanged(ctnt, value);
+			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Bool, out ShaderConstant constant))
+				OnCurrentBoolConstantChanged(constant, value);
 		}
 	}
 
@@ -775,8 +775,8 @@ public abstract class GraphicsManager : IDisposable
 		if (value != _intConstants[constantID])
 		{
 			_intConstants[constantID] = value;
-			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Int, out ShaderConstant ctnt))
-				OnCurrentIntConstantChanged(ctnt, value);
+			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Int, out ShaderConstant constant))
+				OnCurrentIntConstantChanged(constant, value);
 		}
 	}
 
@@ -809,8 +809,8 @@ public abstract class GraphicsManager : IDisposable
 		if (!value.Equals(_floatConstants[constantID]))
 		{
 			_floatConstants[constantID] = value;
-			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Float, out ShaderConstant ctnt))
-				OnCurrentFloatConstantChanged(ctnt, value);
+			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Float, out ShaderConstant constant))
+				OnCurrentFloatConstantChanged(constant, value);
 		}
 	}
 
@@ -859,8 +859,8 @@ public abstract class GraphicsManager : IDisposable
 		if (!value.Equals(_vector2DConstants[constantID]))
 		{
 			_vector2DConstants[constantID] = value;
-			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Vector2, out ShaderConstant ctnt))
-				OnCurrentVector2ConstantChanged(ctnt, value);
+			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Vector2, out ShaderConstant constant))
+				OnCurrentVector2ConstantChanged(constant, value);
 		}
 	}
 
@@ -910,8 +910,8 @@ public abstract class GraphicsManager : IDisposable
 		if (!value.Equals(_vector3DConstants[constantID]))
 		{
 			_vector3DConstants[constantID] = value;
-			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Vector3, out ShaderConstant ctnt))
-				OnCurrentVector3ConstantChanged(ctnt, value);
+			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Vector3, out ShaderConstant constant))
+				OnCurrentVector3ConstantChanged(constant, value);
 		}
 	}
 
@@ -964,8 +964,8 @@ public abstract class GraphicsManager : IDisposable
 		if (!value.Equals(_vector4DConstants[constantID]))
 		{
 			_vector4DConstants[constantID] = value;
-			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Vector4, out ShaderConstant ctnt))
-				OnCurrentVector4ConstantChanged(ctnt, value);
+			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Vector4, out ShaderConstant constant))
+				OnCurrentVector4ConstantChanged(constant, value);
 		}
 	}
 
@@ -1018,8 +1018,8 @@ public abstract class GraphicsManager : IDisposable
 		if (!value.Equals(_colorConstants[constantID]))
 		{
 			_colorConstants[constantID] = value;
-			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Color, out ShaderConstant ctnt))
-				OnCurrentColorConstantChanged(ctnt, value);
+			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Color, out ShaderConstant constant))
+				OnCurrentColorConstantChanged(constant, value);
 		}
 	}
 
@@ -1051,14 +1051,14 @@ public abstract class GraphicsManager : IDisposable
 	{
 		// The matrix is compared and stored by value. After this call returns, the caller's
 		// pointer is no longer needed.
-		if (!(*value).Equals(_Vector4x4Constants[constantID]))
+		if (!(*value).Equals(_matrixConstants[constantID]))
 		{
-			_Vector4x4Constants[constantID] = *value;
+			_matrixConstants[constantID] = *value;
 			// The same pointer is forwarded, so the notification reads the caller's memory. It
 			// must stay valid for the call, which holds for the local and parameter addresses used
 			// by the overloads here.
-			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Matrix, out ShaderConstant ctnt))
-				OnCurrentMatrixConstantChanged(ctnt, value);
+			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Matrix, out ShaderConstant constant))
+				OnCurrentMatrixConstantChanged(constant, value);
 		}
 	}
 
@@ -1080,13 +1080,13 @@ public abstract class GraphicsManager : IDisposable
 	/// Gets the global mat4 shader constant's value.
 	/// </summary>
 	/// <param name="constantName">The name of the shader constant.</param>
-	public Matrix GetMatrix(string constantName) => _Vector4x4Constants[ShaderConstantID.Lookup(constantName, ShaderConstantType.Matrix)];
+	public Matrix GetMatrix(string constantName) => _matrixConstants[ShaderConstantID.Lookup(constantName, ShaderConstantType.Matrix)];
 
 	/// <summary>
 	/// Gets the global mat4 shader constant's value.
 	/// </summary>
 	/// <param name="constantID">The ID of the shader constant.</param>
-	public Matrix GetMatrix(ShaderConstantID constantID) => _Vector4x4Constants[constantID];
+	public Matrix GetMatrix(ShaderConstantID constantID) => _matrixConstants[constantID];
 
 	/// <summary>
 	/// Sets the global texture shader constant's value.
@@ -1107,8 +1107,8 @@ public abstract class GraphicsManager : IDisposable
 		if (!ReferenceEquals(value, _textureConstants[constantID]))
 		{
 			_textureConstants[constantID] = value;
-			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Texture, out ShaderConstant ctnt))
-				OnCurrentTextureConstantChanged(ctnt, value);
+			if (!_suppressConstantRefreshing && _nonNullShader.TryGetConstant(constantID, ShaderConstantType.Texture, out ShaderConstant constant))
+				OnCurrentTextureConstantChanged(constant, value);
 		}
 	}
 
@@ -1763,7 +1763,7 @@ public abstract class GraphicsManager : IDisposable
 			case ShaderConstantType.Matrix:
 				// The matrix notification takes a pointer, so the value is first copied into a
 				// local whose address stays valid for the call.
-				Matrix tmp = _Vector4x4Constants[curConstant.ID];
+				Matrix tmp = _matrixConstants[curConstant.ID];
 				OnCurrentMatrixConstantChanged(curConstant, &tmp);
 				break;
 			case ShaderConstantType.Texture:

@@ -259,14 +259,14 @@ public abstract class ShaderFactory : IEnumerable<Shader>, IObjectTextSerializer
                     {
                         // Stays true only when the collection yielded no shader, which marks its key
                         // for removal.
-                        bool getNext = true;
+                        bool empty = true;
                         foreach (var shader in collection)
                         {
                             yield return shader;
-                            getNext = false;
+                            empty = false;
                         }
 
-                        if (getNext)
+                        if (empty)
                         {
                             collection.Dispose();
                             toRemove ??= TempList<ShaderKey>.Alloc();

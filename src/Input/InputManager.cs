@@ -58,7 +58,7 @@ namespace Ixmeno.Input
                 // exactly one instance.
                 lock (_lockObj)
                 {
-                    var alt = _buttonCache[index] ??= CreateButton(id);
+                    _buttonCache[index] ??= CreateButton(id);
                     item = _buttonCache[index];
                 }
 
@@ -76,7 +76,7 @@ namespace Ixmeno.Input
 
                 lock (_lockObj)
                 {
-                    var alt = _axisCache[index] ??= CreateFloatAxis(id);
+                    _axisCache[index] ??= CreateFloatAxis(id);
                     item = _axisCache[index];
                 }
 
@@ -131,7 +131,7 @@ namespace Ixmeno.Input
 
                 lock (_lockObj)
                 {
-                    var alt = _intAxisCache[index] ??= CreateIntAxis(id);
+                    _intAxisCache[index] ??= CreateIntAxis(id);
                     item = _intAxisCache[index];
                 }
 

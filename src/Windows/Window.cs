@@ -218,10 +218,10 @@ public abstract class Window : IDisposable , IRectProvider
 
             // This is seconds per frame: FpsLimit 60 gives 1/60 ≈ 0.0167 s. A limit of zero or
             // below means no waiting.
-            var mspf = FpsLimit > 0 ? 1f / FpsLimit : 0f;
+            var secondsPerFrame = FpsLimit > 0 ? 1f / FpsLimit : 0f;
             // DeltaTime here covers the time since the previous frame's wait ended, that is, the
             // frame's work. Only the rest of the budget is waited.
-            var fpsDelay = Mathx.Max((float)((Time)mspf - clock.DeltaTime), 0f);
+            var fpsDelay = Mathx.Max((float)((Time)secondsPerFrame - clock.DeltaTime), 0f);
             diff += fpsDelay;
 
             // The wait runs in 1 ms sleeps, and measured time is subtracted from diff. Oversleep

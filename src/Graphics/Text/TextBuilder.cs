@@ -516,14 +516,14 @@ public partial class TextBuilder
 
         private int FindLastWhitespaceBeforeWidth(int width)
         {
-            // Walks backward from the line's end, so charIndex becomes the width up to character
+            // Walks backward from the line's end, so curWidth becomes the width up to character
             // i, not counting i itself.
-            int charIndex = this.LineWidth;
+            int curWidth = this.LineWidth;
             for (int i = this._characters.Count - 1; i >= 0; i--)
             {
                 TextChar c = this._characters[i];
-                charIndex -= c.BaseSize.X + c.Kerning;
-                if (c.IsWhitespace && charIndex <= width)
+                curWidth -= c.BaseSize.X + c.Kerning;
+                if (c.IsWhitespace && curWidth <= width)
                 {
                     return i;
                 }
@@ -534,14 +534,14 @@ public partial class TextBuilder
 
         private int FindFirstCharacterExceedingWidth(int width)
         {
-            int charIndex = default;
+            int curWidth = default;
             for (int i = 0; i < this._characters.Count; i++)
             {
                 TextChar c = this._characters[i];
-                charIndex += c.BaseSize.X + c.Kerning;
+                curWidth += c.BaseSize.X + c.Kerning;
                 // Index 0 is never returned. Every line keeps at least one character, which
                 // prevents a split that would make an empty line and never end.
-                if (i > 0 && charIndex > width)
+                if (i > 0 && curWidth > width)
                 {
                     return i;
                 }
