@@ -421,9 +421,9 @@ namespace Ixmeno.Gui
 
             ProcessCallbacks(_preInputCallbacks, _preInputOrDrawCallbacks);
 
-            // prev becomes true once a widget has taken the mouse. Widgets handled after that are
-            // told the mouse is already used.
-            bool prev = false;
+            // reacted becomes true once a widget has taken the mouse. Widgets handled after that
+            // are told the mouse is already used.
+            bool reacted = false;
             foreach (IChildWidget dropTarget in _dropTargets)
             {
                 _dropTargetsCopy.Add(dropTarget);
@@ -433,17 +433,17 @@ namespace Ixmeno.Gui
             // tree.
             for (int i = _dropTargetsCopy.Count - 1; i >= 0; i--)
             {
-                prev = _dropTargetsCopy[i].OnMouseInParent(prev) || prev;
+                reacted = _dropTargetsCopy[i].OnMouseInParent(reacted) || reacted;
             }
 
             _dropTargetsCopy.Clear();
 
             if (RootWidget != null)
             {
-                prev = RootWidget.OnMouseInParent(prev) || prev;
+                reacted = RootWidget.OnMouseInParent(reacted) || reacted;
             }
 
-            Reacted = prev;
+            Reacted = reacted;
 
             AfterFrameInput?.Invoke(this, EventArgs.Empty);
             e_afterInputDescendants?.Invoke(this, EventArgs.Empty);

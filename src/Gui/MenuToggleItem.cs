@@ -229,7 +229,7 @@ namespace Ixmeno.Gui
         {
             // Defers the menu notification until after the frame's input is processed, so menus
             // can close without disturbing the click still being handled.
-            if (CloseWhenClicked) AfterFrameInput += acf;
+            if (CloseWhenClicked) AfterFrameInput += OnAfterClickedFrameInput;
         }
 
         private static MenuToggleItem GetDefaultFor(Style style)
@@ -246,10 +246,10 @@ namespace Ixmeno.Gui
         /// One-shot handler: it raises the event once and then unsubscribes, so each click produces
         /// exactly one notification.
         /// </summary>
-        private void acf(object o, EventArgs eventArgs)
+        private void OnAfterClickedFrameInput(object o, EventArgs eventArgs)
         {
             e_menuItemClicked?.Invoke(this, EventArgs.Empty);
-            AfterFrameInput -= acf;
+            AfterFrameInput -= OnAfterClickedFrameInput;
         }
     }
 }

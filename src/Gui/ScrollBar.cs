@@ -368,7 +368,7 @@ namespace Ixmeno.Gui
         /// </summary>
         private static ScrollBar CreateDefault(bool vertical)
         {
-            ScrollBar bar = new ScrollBar((ScrollBar)null);
+            ScrollBar bar = new ScrollBar(null);
             bar.CopySettingsFrom(StaticWidget.Default);
             bar.NineSlice.Flags = NineSliceFlags.Center;
             // Docked as a scroll box docks it before its thickness is set, so docking keeps the

@@ -29,9 +29,9 @@ public class ULongEditField : TextEditField
       if (p_default == null)
       {
         p_default = new ULongEditField(null);
-        // The cast selects the TextEditField overload of CopySettingsFrom instead of this class's
-        // own.
-        p_default.CopySettingsFrom((TextEditField)DefaultSingleLine);
+        // DefaultSingleLine is a TextEditField, so this calls the TextEditField overload of
+        // CopySettingsFrom instead of this class's own.
+        p_default.CopySettingsFrom(DefaultSingleLine);
         // A minus sign can still be typed; ulong.TryParse then fails and the value does not
         // change.
         p_default.TextEditController.CharFilter = CharFilters.SignedInteger;

@@ -93,8 +93,7 @@ public class WidgetDelegatedRenderer : WidgetComponent
 
     void OnScreenRectOrUIScaleChanged(object? sender, RectEventArgs? rectEventArgs)
     {
-        var screenRect = RectProvider.ScreenRect;
-        _delegatedRenderNode.Bounds = screenRect;
+        _delegatedRenderNode.Bounds = RectProvider.ScreenRect;
     }
 
     void OnRenderCallback(GraphicsManager gfx, Ixmeno.Graphics.Color vertexColorScale)
