@@ -819,7 +819,7 @@ namespace Ixmeno
         {
             // Only a boxed Ordered with the same type arguments can match. Any other object,
             // including null, gives false.
-            return (obj is Ordered<TValue, TOrder> oretherwise) && Equals(oretherwise);
+            return (obj is Ordered<TValue, TOrder> other) && Equals(other);
         }
 
         public override readonly int GetHashCode()

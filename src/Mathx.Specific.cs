@@ -111,11 +111,11 @@ public static partial class Mathx {
             // After scaling by 2^54 the value is normal. Its exponent is 54 higher, so the
             // constant added after dividing by 3 differs from the normal path to take out the
             // extra 18 in the cube root's exponent.
-            int leaveMin = __getHighWord(ref t);
+            int highWord = __getHighWord(ref t);
             // Dividing the unsigned high word by 3 roughly divides the exponent by 3. The added
             // constant restores the exponent bias, and the sign bit is put back so negative inputs
             // give negative roots.
-            t = __insertWords(sign | ((leaveMin & int.MaxValue) / 3 + 696219795), 0);
+            t = __insertWords(sign | ((highWord & int.MaxValue) / 3 + 696219795), 0);
         } else {
             // Same estimate for normal inputs: the high word divided by 3 plus a bias correction.
             // The low word is zero, so the estimate is only about 5 bits accurate.

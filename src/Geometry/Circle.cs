@@ -188,13 +188,13 @@ namespace Ixmeno.Geometry
         /// </summary>
         public readonly bool Contains(in Sector sector)
         {
-            // Despite its name, this holds the squared distance between the centres. If the
-            // sector's apex is outside this circle, the sector cannot be inside.
-            var minRadiusSqr = this.Center.DistanceSquaredTo(in sector.Circle.Center);
-            if (minRadiusSqr > this.Radius.Squared())
+            // The squared distance between the centres. If the sector's apex is outside this
+            // circle, the sector cannot be inside.
+            var centerDistanceSqr = this.Center.DistanceSquaredTo(in sector.Circle.Center);
+            if (centerDistanceSqr > this.Radius.Squared())
                 return false;
             // If the sector's whole circle fits inside, the sector does too, whatever its arc.
-            if (this.Radius >= sector.Circle.Radius && minRadiusSqr <=
+            if (this.Radius >= sector.Circle.Radius && centerDistanceSqr <=
                 ((this.Radius - sector.Circle.Radius).Squared()))
                 return true;
             // A full-circle arc is the whole circle, and that already failed the test above.

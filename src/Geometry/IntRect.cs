@@ -926,8 +926,7 @@ namespace Ixmeno.Geometry
         {
             // Truncates each value toward zero, so fractional parts are dropped rather than
             // rounded; the result converts implicitly to IntRect.
-            var rc = Rectangle.Truncate(r);
-            return rc;
+            return Rectangle.Truncate(r);
         }
 
         readonly EditorFormFactor IEditable.GetEditorFormFactor(EditorFactory ef, MemberInfo member, string curPath, EditorFlags flags) => EditorFormFactor.Inline;

@@ -304,8 +304,8 @@ public partial struct IntVector4 :
         // The formula is v - 2(v·n)n. It only gives a true mirror image when the normal has length
         // 1. For v = (3,4,0,0) and n = (1,0,0,0), the dot is 3 and the result is (-3,4,0,0). With
         // n = (2,0,0,0), the dot is 6 and X becomes 3 - 24 = -21.
-        var mag = Dot(in normal);
-        return new IntVector4(X - (2 * mag * normal.X), Y - (2 * mag * normal.Y), Z - (2 * mag * normal.Z), W - (2 * mag * normal.W));
+        var dot = Dot(in normal);
+        return new IntVector4(X - (2 * dot * normal.X), Y - (2 * dot * normal.Y), Z - (2 * dot * normal.Z), W - (2 * dot * normal.W));
     }
 
     /// <summary>

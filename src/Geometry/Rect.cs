@@ -168,7 +168,7 @@ public partial struct Rect : IBounded2DShape, System.IEquatable<Rect>, System.IE
 	/// <summary>
 	/// The radius is half the diagonal. A 6x8 rect gets radius 5, centred on its middle.
 	/// </summary>
-	public readonly Circle BoundingCircle { [MethodImpl(MethodImplOptions.AggressiveInlining)] get { Vector2 c = Center; Vector2 c2 = Center; Vector2 tl = TopLeftCorner; return new Circle(c, c2.DistanceTo(tl)); } }
+	public readonly Circle BoundingCircle { [MethodImpl(MethodImplOptions.AggressiveInlining)] get { Vector2 c = Center; Vector2 tl = TopLeftCorner; return new Circle(c, c.DistanceTo(tl)); } }
 	readonly Rect IBounded2D.BoundingRect { [MethodImpl(MethodImplOptions.AggressiveInlining)] get { return this; } }
 
 	#endregion
@@ -398,8 +398,8 @@ public partial struct Rect : IBounded2DShape, System.IEquatable<Rect>, System.IE
 	/// </summary>
 	public override readonly bool Equals(object obj) {
 		if(obj is Rect) {
-			Rect rotRect = (Rect)obj;
-			return Equals(in rotRect);
+			Rect rect = (Rect)obj;
+			return Equals(in rect);
 		} else if(obj is RotRect) {
 			RotRect rotRect = (RotRect)obj;
 			return Equals(in rotRect);
