@@ -153,13 +153,13 @@ public class DeveloperTools : GuiRoot
 
     public void OpenEditorWindow(object obj)
     {
-        var qwb = _ef.CreateEditorWindow(obj);
+        var window = _ef.CreateEditorWindow(obj);
         // New editor windows open at the mouse position; each call makes a fresh window even for
         // the same object.
-        qwb.Location = UIMouseLocation;
-        RootWidget.AddChild(qwb);
+        window.Location = UIMouseLocation;
+        RootWidget.AddChild(window);
 
-        qwb.CloseButton.Clicked += (_, _) => { RootWidget.Children.Remove(qwb); };
+        window.CloseButton.Clicked += (_, _) => { RootWidget.Children.Remove(window); };
     }
 
     public void ViewTexture(Texture tex)

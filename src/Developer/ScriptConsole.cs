@@ -148,8 +148,7 @@ namespace Ixmeno.Developer
 				{
 					// Down past the newest entry yields null, which clears the field and ends
 					// browsing.
-					var nextCommand = _curCommand?.Next;
-					_curCommand = nextCommand;
+					_curCommand = _curCommand?.Next;
 					_scriptEntryField.Text = _curCommand?.Value ?? "";
 					_scriptEntryField.TextSelection.PutCaretAtEndOfText();
 				}

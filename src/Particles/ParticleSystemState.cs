@@ -23,7 +23,7 @@ namespace Ixmeno.Particles
         /// <summary>
         /// Indexed by data type, then by id; entries stay null until first requested.
         /// </summary>
-        private readonly ParticleData?[][] _d = new ParticleData[TYPE_COUNT][];
+        private readonly ParticleData?[][] _dataByType = new ParticleData[TYPE_COUNT][];
         private readonly List<ParticleData> _allDatas = new List<ParticleData>();
         private bool _usedFlag = false;
 
@@ -91,17 +91,17 @@ namespace Ixmeno.Particles
                 case ParticleDataType.Color: type = ParticleDataType.Vector4; break;
             }
             // Locked because parallel updaters may request data at the same time.
-            lock (_d)
+            lock (_dataByType)
             {
                 // get (and possibly allocate) metadata
-                var listOfType = _d[(int)type];
+                var listOfType = _dataByType[(int)type];
                 var idInt = (uint)id;
                 if (listOfType == null)
                 {
                     // Id lists grow to twice the requested id, with at least 8 slots.
                     var allocSize = Math.Max(idInt * 2, 8);
                     listOfType = new ParticleData[(int)allocSize];
-                    _d[(int)type] = listOfType;
+                    _dataByType[(int)type] = listOfType;
                 }
                 else if (idInt >= (ulong)listOfType.Length)
                 {
@@ -109,7 +109,7 @@ namespace Ixmeno.Particles
                     var newListOfType = new ParticleData[(int)newAllocSize];
                     Array.Copy(listOfType, newListOfType, listOfType.Length);
                     listOfType = newListOfType;
-                    _d[(int)type] = listOfType;
+                    _dataByType[(int)type] = listOfType;
                 }
 
                 var pd = listOfType[(int)idInt];
@@ -138,8 +138,8 @@ namespace Ixmeno.Particles
             {
                 if (pd.UsedFlag != _usedFlag)
                 {
-                    _d[(int)pd.Type][(int)(uint)pd.ID]!.Dispose();
-                    _d[(int)pd.Type][(int)(uint)pd.ID] = null;
+                    _dataByType[(int)pd.Type][(int)(uint)pd.ID]!.Dispose();
+                    _dataByType[(int)pd.Type][(int)(uint)pd.ID] = null;
                     return true;
                 }
                 // Kept data keeps the current flag, which the flip below makes stale, so it must

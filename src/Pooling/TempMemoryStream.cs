@@ -21,8 +21,7 @@ public class TempMemoryStream : MemoryStream
 
     public static TempMemoryStream Alloc()
     {
-        var stream = ObjectPool<TempMemoryStream>.Alloc();
-        return stream;
+        return ObjectPool<TempMemoryStream>.Alloc();
     }
 
     public BinaryWriter Writer { get; }

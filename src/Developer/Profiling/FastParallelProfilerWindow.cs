@@ -99,7 +99,7 @@ namespace Ixmeno.Developer.Profiling
 			using (gfx.PushClipperIntersect(pixelRect))
 			{
 				// Main jobs
-				FastParallel.GetProfilerResults(out var totalTime, out var taskList, out var helperCount);
+				FastParallel.GetProfilerResults(out var totalTime, out var taskList, out var threadCount);
 				totalNS = totalTime.TotalNanoseconds;
 				foreach (var task in taskList)
 				{
@@ -117,7 +117,7 @@ namespace Ixmeno.Developer.Profiling
 				using var r = TempFastRand.Alloc();
 				float threadTop = uiScreenRect.Top + 40;
 				float threadBottom = threadTop + 32;
-				for (int i = 0; i < helperCount; i++)
+				for (int i = 0; i < threadCount; i++)
 				{
 					// Render thread name
 					string name = i == 0 ? "Main Thread" : $"Helper #{i}";

@@ -674,7 +674,7 @@ public partial class ParticleOperatorConst : BaseParticleDataUpdater, IEditable
         var aInPtr = ((Vector4*)state.GetParticleData(AIn, ParticleDataType.Vector4)) + startIndex;
         var resultOutPtr = ((Vector4*)state.GetParticleData(ResultOut, ParticleDataType.Vector4)) + startIndex;
 
-        var value = (Vector4)Value.Vector4Value;
+        var value = Value.Vector4Value;
 
         switch (Operator)
         {
