@@ -517,9 +517,9 @@ public partial class ParticleOperatorConst : BaseParticleDataUpdater, IEditable
         var aInPtr = ((Vector3*)state.GetParticleData(AIn, ParticleDataType.Vector3)) + startIndex;
         var resultOutPtr = ((Vector3*)state.GetParticleData(ResultOut, ParticleDataType.Vector3)) + startIndex;
 
-        // The cast to System.Numerics.Vector3 lets the operators below work on the constant
-        // directly; the Pow and modulus cases still read Value.Vector3Value per component.
-        var value = (Vector3)Value.Vector3Value;
+        // The operators below work on the constant directly; the Pow and modulus cases still
+        // read Value.Vector3Value per component.
+        var value = Value.Vector3Value;
 
         switch (Operator)
         {
