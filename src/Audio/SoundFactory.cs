@@ -178,35 +178,42 @@ namespace Ixmeno.Audio
 						lock (this._sounds)
 						{
 								TempList<SoundKey>? toRemove = null;
-								foreach (var (key, collection) in this._sounds)
+								try
 								{
-										lock (collection)
+										foreach (var (key, collection) in this._sounds)
 										{
-												var empty = true;
-												foreach (var sound in collection)
+												lock (collection)
 												{
-														yield return sound;
-														empty = false;
-												}
+														var empty = true;
+														foreach (var sound in collection)
+														{
+																yield return sound;
+																empty = false;
+														}
 
-												// A bucket whose weak references have all been
-												// collected is disposed and dropped once enumeration
-												// passes it.
-												if (empty)
-												{
-														collection.Dispose();
-														toRemove ??= TempList<SoundKey>.Alloc();
-														toRemove.Add(key);
+														// A bucket whose weak references have all been
+														// collected is disposed and dropped once enumeration
+														// passes it.
+														if (empty)
+														{
+																collection.Dispose();
+																toRemove ??= TempList<SoundKey>.Alloc();
+																toRemove.Add(key);
+														}
 												}
 										}
 								}
-								// Keys are removed after the loop because the dictionary cannot
-								// change while it is being enumerated.
-								if (toRemove is not null)
+								finally
 								{
-										foreach (var key in toRemove)
-												this._sounds.Remove(key);
-										toRemove.Dispose();
+										// Keys are removed after the loop because the dictionary cannot
+										// change while it is being enumerated; the finally also runs when
+										// the caller stops early.
+										if (toRemove is not null)
+										{
+												foreach (var key in toRemove)
+														this._sounds.Remove(key);
+												toRemove.Dispose();
+										}
 								}
 						}
 				}
