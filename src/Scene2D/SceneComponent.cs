@@ -686,6 +686,11 @@ public abstract class SceneComponent : IRenderableSceneObject, IUpdateableSceneO
         // so subclasses need not.
         SceneComponent cloned = GetClone(clones);
 
+        // A GetClone whose references lead back here has already registered a copy, on re-entry or
+        // by itself before cloning them. That copy is kept, so every reference shares it.
+        if (clones.TryGetValue(this, out res))
+            cloned = (SceneComponent)res;
+
         cloned.SelfActive = SelfActive;
 
         // Each block is guarded, because the settings of a step the type does not override throw
@@ -716,9 +721,7 @@ public abstract class SceneComponent : IRenderableSceneObject, IUpdateableSceneO
             cloned.InputingEnabled = InputingEnabled;
         }
 
-        // Registered only after copying. A GetClone that reaches this component again re-enters
-        // before this point, and a duplicate key would make Add throw.
-        clones.Add(this, cloned);
+        clones[this] = cloned;
 
         return cloned;
     }
@@ -1635,7 +1638,8 @@ public abstract class SceneComponent : IRenderableSceneObject, IUpdateableSceneO
 
     /// <summary>
     /// Subclasses that support cloning create and fill the new instance. They pass clones along
-    /// when cloning referenced objects, so shared references stay shared.
+    /// when cloning referenced objects, so shared references stay shared. A reference that can lead
+    /// straight back to this component needs the new instance added to clones before it is cloned.
     /// </summary>
     protected virtual SceneComponent GetClone(IDictionary<object, object> clones)
     {

@@ -143,6 +143,45 @@ public class SceneTests
 		Assert.Equal(new Vector2(8, 0), body.Position);
 	}
 
+	/// <summary>
+	/// Clones what it links to through the clone map, adding its copy there first when asked.
+	/// </summary>
+	sealed class Linker(bool addsItselfFirst) : SceneComponent
+	{
+		public object? Link;
+
+		protected override SceneComponent GetClone(IDictionary<object, object> clones)
+		{
+			var copy = new Linker(addsItselfFirst);
+			if (addsItselfFirst)
+				clones.Add(this, copy);
+			copy.Link = Link switch { SceneNode n => n.Clone(clones), SceneComponent c => c.Clone(clones), _ => null };
+			return copy;
+		}
+	}
+
+	[Fact]
+	public void ClonedReferencesThatLeadBackToAComponentShareOneCopy()
+	{
+		// a links to the child node, whose b links back to a.
+		var node = new SceneNode("a");
+		SceneNode child = node.InstantiateChild("b");
+		var a = new Linker(false) { Link = child };
+		node.Components.Add(a);
+		child.Components.Add(new Linker(false) { Link = a });
+		SceneNode copy = node.Clone();
+		var a2 = Assert.IsType<Linker>(Assert.Single(copy.Components));
+		SceneNode child2 = Assert.Single(copy.Children);
+		Assert.Same(child2, a2.Link);
+		Assert.Same(a2, Assert.IsType<Linker>(Assert.Single(child2.Components)).Link);
+
+		// c and d link straight to each other and add their copies first.
+		var c = new Linker(true);
+		c.Link = new Linker(true) { Link = c };
+		var c2 = (Linker)c.Clone(new Dictionary<object, object>());
+		Assert.Same(c2, ((Linker)c2.Link!).Link);
+	}
+
 	[Fact]
 	public void BodyCreatorStartsTheBodyAtItsNodesPose()
 	{
