@@ -115,11 +115,10 @@ namespace Ixmeno.Gui
 
             DoCopySettingsFrom(base.CopySettingsFrom, other, () =>
             {
-                // Value is copied before the range, so the later MinValue and MaxValue setters
-                // clamp it into the copied range.
-                Value = other.Value;
+                // Value is copied after the range, so this field's old range cannot clamp it.
                 MinValue = other.MinValue;
                 MaxValue = other.MaxValue;
+                Value = other.Value;
             });
         }
 

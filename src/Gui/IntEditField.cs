@@ -203,12 +203,10 @@ namespace Ixmeno.Gui
                 other,
                 () =>
                 {
-                    // Value is copied before the limits, so it is clamped against this field's old
-                    // range and then again as MinValue and MaxValue are set; a value outside the
-                    // old range can end up different from other.Value.
-                    Value = other.Value;
+                    // Value is copied after the limits, so this field's old range cannot clamp it.
                     MinValue = other.MinValue;
                     MaxValue = other.MaxValue;
+                    Value = other.Value;
                 });
         }
 

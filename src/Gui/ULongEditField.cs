@@ -157,11 +157,10 @@ public class ULongEditField : TextEditField
       throw new ArgumentNullException(nameof(other));
     DoCopySettingsFrom(base.CopySettingsFrom, other,
       () => {
-        // Value is copied before the bounds, so it is clamped by this field's old bounds and then
-        // clamped again as MinValue and MaxValue are set.
-        Value = other.Value;
+        // Value is copied after the bounds, so this field's old bounds cannot clamp it.
         MinValue = other.MinValue;
         MaxValue = other.MaxValue;
+        Value = other.Value;
       });
   }
 

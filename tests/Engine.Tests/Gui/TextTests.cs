@@ -79,6 +79,21 @@ public class TextTests
 	}
 
 	[Fact]
+	public void NumberFieldsCopyAValueTheirOldRangeWouldClamp()
+	{
+		using var h = new GuiHarness();
+		var floats = new FloatEditField { MaxValue = 1 };
+		floats.CopySettingsFrom(new FloatEditField { MaxValue = 10, Value = 5 });
+		Assert.Equal(5f, floats.Value);
+		var ints = new IntEditField { MaxValue = 1 };
+		ints.CopySettingsFrom(new IntEditField { MaxValue = 10, Value = 5 });
+		Assert.Equal(5, ints.Value);
+		var ulongs = new ULongEditField { MaxValue = 1 };
+		ulongs.CopySettingsFrom(new ULongEditField { MaxValue = 10, Value = 5 });
+		Assert.Equal(5ul, ulongs.Value);
+	}
+
+	[Fact]
 	public void ASingleLineFieldScrollsBackWhenItsTextGetsShorter()
 	{
 		using var h = new GuiHarness();
