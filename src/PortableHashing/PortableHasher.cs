@@ -289,9 +289,11 @@ namespace Ixmeno.PortableHashing
                 IsSelfHashable = typeof(IPortableHashable).IsAssignableFrom(type)
             };
 
-            // Fields
+            // Fields, taken level by level, since a type's fields leave out the private ones of its
+            // base types
             var fields = new List<FieldInfo>();
-            foreach (var field in type.GetFields(BINDING_FLAGS))
+            for (var level = type; level != null; level = level.BaseType)
+            foreach (var field in level.GetFields(BINDING_FLAGS | BindingFlags.DeclaredOnly))
             {
                 if (explicitOnly)
                 {

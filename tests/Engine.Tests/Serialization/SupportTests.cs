@@ -50,10 +50,21 @@ public class SupportTests
 		public int this[int i] => i;
 	}
 
+	[ReflectivePortableHashing(Explicit = true)]
+	public class Marked(int secret)
+	{
+		[PortableHash] private int _secret = secret;
+	}
+
+	public class DerivedMarked(int secret) : Marked(secret)
+	{
+	}
+
 	[Fact]
 	public void PortableHashIsAFixedValue()
 	{
 		Assert.Equal(-840377517, new PortableHasher().GetPortableHash(new Hashed()));
 		Assert.Equal(new PortableHasher().GetPortableHash(new List<int> { 1, 2 }), new PortableHasher().GetPortableHash(new SortedSet<int> { 2, 1 }, typeof(ICollection<int>)));
+		Assert.NotEqual(new PortableHasher().GetPortableHash(new DerivedMarked(1)), new PortableHasher().GetPortableHash(new DerivedMarked(2)));
 	}
 }
