@@ -322,18 +322,17 @@ public abstract partial class TextureFactory :
         var result = CreateTexture(data, false, new(null, IntColor.Zero, false, false, CompressionFormat.None),
             sampleMode, uMode, vMode, perfMode, sourceSize ?? data.PixelSize);
 
-        // The _textures lock is released before the bucket lock is taken, here and in
-        // LoadInternal. Code outside GetEnumerator never holds both at once, so no opposite-order
-        // nesting can form against the enumerator, which takes _textures first.
+        // The bucket lock is taken before the _textures lock is released, here and in LoadInternal,
+        // the same order as the enumerator's, so an enumeration cannot prune the bucket in between.
         WeakCollection<Texture> collection;
         lock (_textures)
         {
             var key = new TextureKey(result);
             if (!_textures.TryGetValue(key, out collection))
                 _textures.Add(key, collection = new(8, false));
+            lock (collection)
+                collection.Add(result);
         }
-        lock (collection)
-            collection.Add(result);
         return result;
     }
 
@@ -378,9 +377,9 @@ public abstract partial class TextureFactory :
             var key = new TextureKey(result);
             if (!_textures.TryGetValue(key, out collection))
                 _textures.Add(key, collection = new(8, false));
+            lock (collection)
+                collection.Add(result);
         }
-        lock (collection)
-            collection.Add(result);
         return result;
     }
 
@@ -774,12 +773,14 @@ public abstract partial class TextureFactory :
             // until an enumeration prunes it.
             if (!_textures.TryGetValue(key, out collection))
                 _textures.Add(key, collection = new(8, false));
+            Monitor.Enter(collection);
         }
 
         // The bucket lock is held through the whole file load. Two loads with the same key
         // therefore run one after the other, and the second can reuse the first's result. Loads
-        // with different keys lock different buckets and can run in parallel.
-        lock (collection) // Lock on the texture
+        // with different keys lock different buckets and can run in parallel, except that a load
+        // waiting above for a busy bucket holds the _textures lock until it gets it.
+        try
         {
             if (useExisting.Value) // Looking for existing
             {
@@ -850,6 +851,10 @@ public abstract partial class TextureFactory :
             // same key can find it.
             collection.Add(result);
             return result;
+        }
+        finally
+        {
+            Monitor.Exit(collection);
         }
     }
 
